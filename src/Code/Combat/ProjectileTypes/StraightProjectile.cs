@@ -1,0 +1,14 @@
+using FENRELIX.Code.Things;
+using FENRELIX.Code.Movement;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace FENRELIX.Code.Combat
+{
+    public class StraightProjectile : Projectile
+    {
+        public StraightProjectile()
+        {
+        }
+    }
+}
