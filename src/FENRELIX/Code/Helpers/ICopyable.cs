@@ -1,0 +1,7 @@
+namespace FENRELIX.Code.Helpers
+{
+   public interface ICopyable<T>
+   {
+      void Copy(T original);
+   }
+}

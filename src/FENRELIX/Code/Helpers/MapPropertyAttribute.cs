@@ -1,0 +1,9 @@
+using System;
+
+namespace FENRELIX.Code.Helpers
+{
+   [AttributeUsage(AttributeTargets.Property)]
+   public class MapPropertyAttribute : Attribute
+   {
+   }
+}

@@ -1,0 +1,9 @@
+namespace FENRELIX.Code.Players
+{
+   public enum SaveResult
+   {
+      SUCCESS,
+      NOSAVE,
+      ERROR,
+   }
+}

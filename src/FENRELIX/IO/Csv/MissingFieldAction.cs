@@ -1,0 +1,8 @@
+namespace FENRELIX.IO.Csv
+{
+   public enum MissingFieldAction
+   {
+      ParseError,
+      ReplaceByNull,
+   }
+}

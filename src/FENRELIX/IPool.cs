@@ -1,0 +1,8 @@
+namespace FENRELIX
+{
+   public interface IPool
+   {
+      void Init();
+      void Clear();
+   }
+}
