@@ -1,0 +1,10 @@
+namespace FENRELIX
+{
+   public enum ScreenState
+   {
+      TransitionOn,
+      Active,
+      TransitionOff,
+      Hidden,
+   }
+}
