@@ -1,0 +1,7 @@
+namespace FENRELIX
+{
+   public enum RefractMode
+   {
+      DEFAULT
+   }
+}
