@@ -4,9 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 
-using FENRELIX.Code.Camera;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Maps;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Things;
 
@@ -94,9 +92,9 @@ namespace FENRELIX.Code.Combat
                                 AnimationManager.create( m_data.HalfwayFx2, fxLocation, getAngle() );
                             }
 
-                            if ( m_data.DetonateScreenShakeSpeed > 0 && FENRELIX.Code.Camera.Camera.isShaking() == false )
+                            if ( m_data.DetonateScreenShakeSpeed > 0 && Camera.isShaking() == false )
                             {
-                                FENRELIX.Code.Camera.Camera.shake( m_data.DetonateScreenShakeSpeed, 5.0f, 0.1f, Math.PI / 2.0 );
+                                Camera.shake( m_data.DetonateScreenShakeSpeed, 5.0f, 0.1f, Math.PI / 2.0 );
                             }
 
                             if ( m_data.DetonateRumbleIntensity > 0 )
@@ -115,7 +113,7 @@ namespace FENRELIX.Code.Combat
 
                 if ( m_data.TravelZoom > 0 )
                 {
-                    FENRELIX.Code.Camera.Camera.requestZoom( "PROJECTILE", m_data.TravelZoom, 0.5f );
+                    Camera.requestZoom( "PROJECTILE", m_data.TravelZoom, 0.5f );
                 }
 
                 move( ticksPerSecond );
@@ -215,9 +213,9 @@ namespace FENRELIX.Code.Combat
                                 impact(unit);
                             }
 
-                            if ( FENRELIX.Code.Camera.Camera.isShaking() == false )
+                            if ( Camera.isShaking() == false )
                             {
-                                FENRELIX.Code.Camera.Camera.shake( m_data.ScreenShakeSpeed, 5.0f, 0.1f, Math.PI / 2.0 );
+                                Camera.shake( m_data.ScreenShakeSpeed, 5.0f, 0.1f, Math.PI / 2.0 );
                             }
                         }
                     }
@@ -262,7 +260,7 @@ namespace FENRELIX.Code.Combat
                             notifier.TextOutlineColor = Color.White;
                         }
                         
-                        FENRELIX.Code.Camera.Camera.showImpactTextureLowPriority( Color.White, 0.25f );
+                        Camera.showImpactTextureLowPriority( Color.White, 0.25f );
 
                         if ( player != null )
                         {

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 
-using FENRELIX.Code.Camera;
 using FENRELIX.Code.Helpers;
 using FENRELIX.Code.Things;
 

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 
-using FENRELIX.Code.Camera;
 using FENRELIX.Code.Helpers;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Things;
@@ -185,9 +184,9 @@ namespace FENRELIX.Code.Combat
                         impact( unit );
                     }
 
-                    if ( FENRELIX.Code.Camera.Camera.isShaking() == false )
+                    if ( Camera.isShaking() == false )
                     {
-                        FENRELIX.Code.Camera.Camera.shake( m_data.ScreenShakeSpeed, 5.0f, 0.1f, Math.PI / 2.0 );
+                        Camera.shake( m_data.ScreenShakeSpeed, 5.0f, 0.1f, Math.PI / 2.0 );
                     }
 
                     if ( m_numPenetrations > 0 )

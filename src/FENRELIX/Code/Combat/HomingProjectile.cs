@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using FENRELIX.Code.Things;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Camera;
 using FENRELIX.Code.DataStructures;
 
 namespace FENRELIX.Code.Combat

@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 
 using FENRELIX.Code.Things;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Maps;
 
 namespace FENRELIX.Code.Combat
 {

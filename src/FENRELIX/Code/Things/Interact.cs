@@ -9,7 +9,6 @@ using FENRELIX.Code.Combat;
 using FENRELIX.Code.DataStructures;
 using FENRELIX.Code.GUI;
 using FENRELIX.Code.Players;
-using FENRELIX.Code.Render;
 
 
 namespace FENRELIX.Code.Things
@@ -258,7 +257,7 @@ namespace FENRELIX.Code.Things
             ScriptManager.onUsed( Owner );
 
             user.setAnimation( Data.UserAnimation );
-            user.applyForce( Owner.getAngle(), Data.UserVelocity );
+            user.applyForce( Owner.getAngle(), Data.UserVelocity, 0 );
             user.applyUpwardForce( Data.UserUpwardVelocity );
 
             if( ToggleState == false ) // toggled off

@@ -1,0 +1,8 @@
+namespace FENRELIX.Code.DataStructures
+{
+   public enum Allegiance
+   {
+      FRIENDS,
+      ENEMIES,
+   }
+}

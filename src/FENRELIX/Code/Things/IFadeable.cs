@@ -1,0 +1,7 @@
+namespace FENRELIX.Code.Things
+{
+   public interface IFadeable : ITransformable
+   {
+      float Opacity { get; set; }
+   }
+}

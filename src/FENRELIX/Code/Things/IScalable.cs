@@ -1,0 +1,7 @@
+namespace FENRELIX.Code.Things
+{
+   public interface IScalable : ITransformable
+   {
+      float Scale { get; set; }
+   }
+}

@@ -1,0 +1,6 @@
+namespace FENRELIX.Code.Things
+{
+   public interface ITransformable
+   {
+   }
+}

@@ -1,0 +1,8 @@
+namespace FENRELIX.Code.Things
+{
+   public enum LifeStatus
+   {
+      ALIVE,
+      DEAD,
+   }
+}
