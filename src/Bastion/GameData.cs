@@ -30,6 +30,8 @@ namespace FENRELIX
             BACKDROP_FLYER,
             WEAPON,
             ANIMATION,
+            TERRAIN,
+            BUILDER,
         }
 
         public string m_name;

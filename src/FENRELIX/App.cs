@@ -252,7 +252,7 @@ namespace FENRELIX
             m_graphics.SynchronizeWithVerticalRetrace = true;
             IsFixedTimeStep = !m_commandLineNoFixedTimeStep;
 
-            Window.IsBorderlessEXT = m_commandLineNoBorder;
+            Window.IsBorderless = m_commandLineNoBorder;
 
             m_graphics.IsFullScreen = (Boolean)ConfigOptions.FullScreen && !m_commandLineWindowed;
 
@@ -754,7 +754,7 @@ namespace FENRELIX
         {
         }
 
-        protected override void OnExiting(Object sender, System.EventArgs args)
+        protected override void OnExiting(Object sender, ExitingEventArgs args)
         {
             base.OnExiting(sender, args);
         }

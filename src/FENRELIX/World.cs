@@ -7,13 +7,11 @@ using FENRELIX.Code.Combat;
 using FENRELIX.Code.DataStructures;
 using FENRELIX.Code.Things;
 using FENRELIX.Code.GUI;
-using FENRELIX.Code.Things.VisualFxComponents;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Helpers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using FENRELIX.Rendering;
-using Bastion;
 
 using Color = Microsoft.Xna.Framework.Color;
 
@@ -1070,7 +1068,7 @@ namespace FENRELIX
             light.adjustToBrightness( mapData.Brightness );
             light.TerrainVelocity = mapData.TerrainLightVelocity;
 
-            FullscreenBloom fsb = App.getFullscreenBloom();
+            BloomComponent fsb = App.getFullscreenBloom();
             fsb.changeSettings( BloomSettings.getSettings( "Off" ) );
 
             if ( !string.IsNullOrEmpty( mapData.TerrainLightTexture ) && !mapData.TerrainLightTexture.Equals( "None" ) )

@@ -2,14 +2,12 @@ using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using FENRELIX.Code.Templates;
 
 using FENRELIX.Code.Things;
 using FENRELIX.Code.Players;
-using FENRELIX.Code.Util;
 using Microsoft.Xna.Framework.Input;
 using FENRELIX.Code.GUI.Input;
-using FENRELIX.Code.GUI.Input.Controls;
+using static FENRELIX.Code.GUI.Input.Controls;
 
 
 namespace FENRELIX.Code.GUI

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using FENRELIX.Code.Templates;
 using FENRELIX.Code.GUI.Input;
 
 using Microsoft.Xna.Framework.Input;

@@ -2,9 +2,8 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using FENRELIX.Code.Templates;
 using FENRELIX.Code.GUI.Input;
-using FENRELIX.Code.GUI.Input.Controls;
+using static FENRELIX.Code.GUI.Input.Controls;
 
 namespace FENRELIX.Code.GUI
 {

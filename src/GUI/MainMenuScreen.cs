@@ -50,7 +50,7 @@ namespace FENRELIX.Code.GUI
 
 
         // Creates an option button on the screen at the given location
-        protected GUIComponentButton createOptionButton(string text, Vector2 location, Action onActivated)
+        protected GUIComponentButton createOptionButton(string text, Vector2 location, Action onActivated = null)
         {
             GUIComponentButton button = new GUIComponentButton(location);
             setOptionButtonStyle(button);

@@ -1,5 +1,4 @@
 using System;
-using FENRELIX.Code.Saves;
 using Microsoft.Xna.Framework;
 using FENRELIX.Code;
 using FENRELIX.Code.GUI.Input;

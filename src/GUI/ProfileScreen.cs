@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using FENRELIX.Code.GUI.Input;
 using Microsoft.Xna.Framework;
 using FENRELIX.Code.Players;
-using FENRELIX.Code.Saves;
 
 namespace FENRELIX.Code.GUI
 {

@@ -10,10 +10,9 @@ using Microsoft.Xna.Framework.Input;
 
 using FENRELIX.Code.GUI;
 using FENRELIX.Code.GUI.Input;
-using FENRELIX.Code.GUI.Input.Controls;
+using static FENRELIX.Code.GUI.Input.Controls;
 using FENRELIX.Code.Things;
 using FENRELIX.Code.Things.Units.AI;
-using FENRELIX.Code.Things.Units.AI.States;
 using FENRELIX.Code.Combat;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Helpers;

@@ -185,7 +185,7 @@ namespace FENRELIX.Code.Things
         {
             if (m_useFilter == true)
             {
-                Players.Camera.setFilter(Functions.getColor(m_filterColor, fraction * .95f));
+                Camera.setFilter(Functions.getColor(m_filterColor, fraction * .95f));
             }
             if (m_rumbleFraction > 0)
             {

@@ -30,7 +30,7 @@ namespace FENRELIX.Code.Things
             base.markExplored();
             if (World.getFrame() > 2)
             {
-                m_floatAnim = AnimationManager.create(m_floatAnimName, getLocation());
+                m_floatAnim = AnimationManager.create(m_floatAnimName, getLocation(), 0);
                 m_floatAnim.DrawLayer = DrawLayer.SUBTERRAIN;
                 if (!World.IN_EDITOR)
                 {

@@ -213,7 +213,7 @@ namespace FENRELIX
         [Conditional("PERFTIMER")]
         public static void Draw(SpriteBatch spriteBatch)
         {
-            spriteBatch.Begin(Microsoft.Xna.Framework.Graphics.SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
+            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
             
             DrawManager.StringDrawable sd = DrawManager.getStringDrawable();
 

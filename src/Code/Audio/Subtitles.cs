@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using FENRELIX.Code.Explorer;
 using FENRELIX.Code.GUI;
 using FENRELIX.Code.Things;
 using FENRELIX.IO.Csv;
-using FENRELIX.ObjHud;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

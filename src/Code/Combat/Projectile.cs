@@ -6,9 +6,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using FENRELIX.Code.DataStructures;
-using FENRELIX.Code.DataStructures.AgentProperties;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Inputs;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Things;
 
@@ -229,7 +227,7 @@ namespace FENRELIX.Code.Combat
                 if (ownerUnit != null)
                 {
                     var timeLeft = (int)Math.Ceiling(m_fuseEndTime - World.getElapsedTime());
-                    ownerUnit.ThoughtBubble.immediateUnique(m_data.FuseThoughtBubble, timeLeft + "...");
+                    ownerUnit.ThoughtBubble.immediateUnique(m_data.FuseThoughtBubble, timeLeft + "...", 1f, 1f, 0.25f);
                 }
             }
 

@@ -1,11 +1,9 @@
 using FENRELIX.Code.DataStructures;
-using FENRELIX.Code.FSM;
 using FENRELIX.Code.Helpers;
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using Util;
 namespace FENRELIX
 {
     /// <summary>

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using FENRELIX.Code.Combat;
 using FENRELIX.Code.GUI.Input;
-using FENRELIX.Code.Graphics;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Things;
 using System.Globalization;

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using FENRELIX.Code.Renderers;
 using FENRELIX.Code.Combat;
 using FENRELIX.Code.Things;
 using FENRELIX.Code.Players;

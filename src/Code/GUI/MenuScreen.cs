@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using FENRELIX;
-using FENRELIX.Code.Sound;
 using Microsoft.Xna.Framework.Input;
 using FENRELIX.Code.GUI.Input;
 using FENRELIX.Code.GUI;
@@ -217,7 +216,7 @@ namespace FENRELIX.Code.GUI
                     // damage being done.
                     if(animation.Data.ChainTo != null)
                     {
-                        AnimationData chainTo = animation.Data.ChainTo;
+                        string chainTo = animation.Data.ChainTo;
 
                         // * location base-ed on UI; just need to leave
                         // the animation in the same place.
@@ -784,6 +783,10 @@ namespace FENRELIX.Code.GUI
             m_infoText.delayedFadeOut(2.2f, 0.15f);
         }
 
+        protected GUIComponentText createTitleText() { return createTitleText(this); }
+        protected GUIComponentImage createBackgroundImage(string name) { return createBackgroundImage(this, name); }
+        protected GUIComponentButton createCancelButton() { return createCancelButton(this); }
+        protected GUIComponentButton createConfirmButton() { return createConfirmButton(this); }
         public static GUIComponentText createTitleText(MenuScreen screen)
         {
             GUIComponentText text = new GUIComponentText(screen.getTitleLocation());

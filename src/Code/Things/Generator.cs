@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using FENRELIX.Code.GUI;
 using FENRELIX.Code.Helpers;
 using FENRELIX.Code.DataStructures;
-using FENRELIX.Code.Debug;
 using FENRELIX.Code.Players;
 
 namespace FENRELIX.Code.Things
@@ -187,7 +186,7 @@ namespace FENRELIX.Code.Things
             {
                 if ((generator.Interaction != null) && 
                     (generator.Interaction.Data.BuildPlot == true) && 
-                    (generator.Interaction.Data.PlotType == PlotType.GOAL_UPGRADE))
+                    (generator.Interaction.Data.PlotType == InteractData.BuildPlotType.GOAL_UPGRADE))
                 {
                     if (((generator.Interaction.Plant != null) && 
                         (generator.Interaction.Plant.LifeStatus == LifeStatus.ALIVE)) ||

@@ -358,7 +358,7 @@ namespace FENRELIX.Code.Things
             stopTrailing();
             AnimationManager.create(Data.UseFx, getLocation(), 0.0);
             AnimationManager.create(Data.UserFx, user, user.getLocation(), 0.0);
-            if (Data.TypeOfLoot == LootData.LootType.MONEY)
+            if (Data.TypeOfLoot == LootData.LootType.CASH)
             {
                 LootManager.moneyLooted((int)Data.Value);
                 InGameUI.onMoneyPickedUp();
@@ -545,7 +545,7 @@ namespace FENRELIX.Code.Things
         {
             switch (Data.TypeOfLoot)
             {
-                case LootData.LootType.MONEY:
+                case LootData.LootType.CASH:
                     return true;
                 default:
                     return false;

@@ -341,7 +341,7 @@ namespace FENRELIX.Code.Things
                 int numDrops = 1;
                 if (droppedBy != null)
                 {
-                    if (lootData.TypeOfLoot == LootData.LootType.MONEY)
+                    if (lootData.TypeOfLoot == LootData.LootType.CASH)
                     {
                         numDrops = RandomMath.RandomRound(numDrops * droppedBy.m_lifeData.MoneyDropMultiplier);
                     }

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using FENRELIX.Code.DataStructures;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Managers;
 
 namespace FENRELIX.Code.Things
 {

@@ -66,6 +66,8 @@ namespace FENRELIX
             SIZE,
             MATERIAL,
             INVULNERABLE,
+            STUN,
+            TEXT_STUN,
             UNKNOWN
         }
         public EffectType m_type { get; set; }

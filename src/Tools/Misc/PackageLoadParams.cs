@@ -1,4 +1,3 @@
-using FENRELIX.Code.Network;
 
 namespace FENRELIX.Code.GUI
 {

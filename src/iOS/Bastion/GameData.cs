@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework.Graphics;
 namespace FENRELIX
 {
     using FENRELIX.Code;
-    using FENRELIX.Code.Combat.Weapon;
+    using static FENRELIX.Code.Combat.Weapon;
     using FENRELIX.Code.Helpers;
 
     /*

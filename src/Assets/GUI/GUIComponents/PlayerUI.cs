@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using FENRELIX.Code.Players;
-using FENRELIX.Code.Levels;
 using FENRELIX.Code.Things;
 using FENRELIX.Code.GUI.Input;
 using FENRELIX.Code.Combat;

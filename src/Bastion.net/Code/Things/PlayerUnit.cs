@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using FENRELIX.Code.GUI;
 using FENRELIX.Code.GUI.Input;
-using FENRELIX.Code.Things.Modifications;
 using FENRELIX.Code.DataStructures;
 using FENRELIX.Code.Players;
 using FENRELIX.Rendering;
@@ -207,7 +206,7 @@ namespace FENRELIX.Code.Things
 					setLocation( LastFallLocation );
 				}
 
-				forceToValidTerrainTileCenter();
+				forceToValidTerrainTileCenter( 100 );
 			}
 
 			stop();

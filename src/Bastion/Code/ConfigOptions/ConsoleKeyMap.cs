@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Input;
+using KeyModifier = FENRELIX.Debug.KeyModifier;
 #endregion
 
 namespace FENRELIX

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
-using FENRELIX.Code.Graphics;
 
 namespace FENRELIX.Code.GUI
 {

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using FENRELIX.Code;
-using FENRELIX.Code.DragonAPI;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Things;
 using FENRELIX.Code.GUI.Input;
@@ -88,14 +87,14 @@ namespace FENRELIX.Code.GUI
 			addComponent(m_progressText);
 			
 			// Settle with Menu Exit
-			GUIComponentButton cancelButton = MenuScreen.createCancelButton(this);
+			GUIComponentButton cancelButton = createCancelButton(this);
 			cancelButton.setText(GameDataManager.getDisplayName("Exit"));
 			if (ConfigOptions.UseMouse)
 			{
 				cancelButton.shiftLocation(new Vector2(0, -78));
 			}else
 			{
-				m_confirmButton = MenuScreen.createConfirmButton(this);
+				m_confirmButton = createConfirmButton(this);
 				m_confirmButton.clear();
 				m_confirmButton.setUseable(false);
 			}
@@ -145,7 +144,7 @@ namespace FENRELIX.Code.GUI
 					m_questButtons.Add(questButton);
 					m_questButtonsDrawList.Add(questButton);
 					addComponent(questButton);
-					questButton.setScaledLocation(questButton.getLocation(), Flush.CENTER);
+					questButton.setScaledLocation(questButton.getLocation(), GUIComponent.Flush.CENTER);
 					questButton.modifyScale(GUIConstants.getResolutionScale());
 					
 					xCount++;

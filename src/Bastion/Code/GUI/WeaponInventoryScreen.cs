@@ -80,7 +80,7 @@ namespace FENRELIX.Code.GUI
 
             // Add weapons to white box
             List<string> weaponNames = PlayerTechManager.getAllWeaponNames();
-            Dictionary<string, int> unlockedWeaponSet = ProgressManager.getFlagSet(ProgressManager.FlagSet.WEAPONS_UNLOCKED);
+            HashSet<string> unlockedWeaponSet = ProgressManager.getFlagSet(ProgressManager.FlagSet.WEAPONS_UNLOCKED);
             List<string> unsatisfiedWeaponList = new List<string>();
             List<string> satisfiedWeaponList = new List<string>();
             PlayerUnit playerUnit = PlayerManager.getFirstPlayerUnit();

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using FENRELIX.Code.Combat;
 using FENRELIX.Code.GUI;
-using FENRELIX.Code.GUI.Debugging;
 using FENRELIX.Code.GUI.Input;
 using FENRELIX.Code.Things;
 

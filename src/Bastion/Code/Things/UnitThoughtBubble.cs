@@ -168,11 +168,11 @@ namespace FENRELIX.Code.Things
 
             float floatTime = next.FloatTime + next.FadeTime;
             fx.Scale = 0f;
-            fx.addTransform(Code.VisualFx.ScaleTransform.create(fx, next.Scale, 0.15f));
-            fx.addTransform(Code.VisualFx.FloatTransform.create(fx, fx.AttachOffsetZ + 40f, floatTime));
-            var grow = Code.VisualFx.FadeTransform.create(fx, 1f, next.FloatTime);
+            fx.addTransform(ScaleTransform.create(fx, next.Scale, 0.15f));
+            fx.addTransform(FloatTransform.create(fx, fx.AttachOffsetZ + 40f, floatTime));
+            var grow = FadeTransform.create(fx, 1f, next.FloatTime);
             fx.addTransform(grow);
-            var shrink = Code.VisualFx.FadeTransform.create(fx, 0f, next.FadeTime);
+            var shrink = FadeTransform.create(fx, 0f, next.FadeTime);
             grow.chainTo(shrink);
 
             World.getMap().addVisualFx(fx);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Objects.Systems;
 
 namespace FENRELIX.Code.DataStructures
 {

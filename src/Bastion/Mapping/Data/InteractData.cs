@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using System.Reflection;
 using System.Xml;
-using FENRELIX.Code.Collision;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Objects;
-using FENRELIX.Code.Objects.Systems;
 
 namespace FENRELIX.Code.DataStructures
 {
@@ -16,6 +13,9 @@ namespace FENRELIX.Code.DataStructures
             WORLD,
             STRUCTURE,
             STRUCTURE_LAND_POINT,
+            SIMPLE_GARDEN,
+            WEAPON,
+            GOAL_UPGRADE,
         };
 
         public static readonly InteractData LootInteractData;

@@ -1,6 +1,5 @@
 using System;
 using FENRELIX.Code.Things;
-using FENRELIX.Code.Movement;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using FENRELIX.Code.Things;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using FENRELIX.Code.Movement;
 
 namespace FENRELIX.Code.Combat
 {

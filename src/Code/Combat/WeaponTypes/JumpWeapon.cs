@@ -1,5 +1,4 @@
 using FENRELIX.Code.Things;
-using FENRELIX.Code.Movement;
 using Microsoft.Xna.Framework;
 
 namespace FENRELIX.Code.Combat

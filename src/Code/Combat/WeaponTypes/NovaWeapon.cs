@@ -2,7 +2,6 @@ using System;
 using FENRELIX.Code.Things;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using FENRELIX.Code.Movement;
 
 namespace FENRELIX.Code.Combat
 {

@@ -1,8 +1,6 @@
 using FENRELIX.Code.Things;
-using FENRELIX.Code.Things.AI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using FENRELIX.Code.Movement;
 
 namespace FENRELIX.Code.Combat
 {

@@ -1,9 +1,7 @@
 using System;
 using FENRELIX.Code.Things;
-using FENRELIX.Code.Things.AI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using FENRELIX.Code.Movement;
 
 namespace FENRELIX.Code.Combat
 {

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 
 using FENRELIX.Code;
 using FENRELIX.Code.Combat;
-using FENRELIX.Code.Effects;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Things;
-using FENRELIX.Code.Util;
 
 using Microsoft.Xna.Framework;
 

@@ -1,7 +1,5 @@
 using FENRELIX.Code.Combat;
-using FENRELIX.Code.Combat.Weapons.VectorProjectiles;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using System;
 using System.Collections.Generic;
 namespace FENRELIX.Code.Things.Units {

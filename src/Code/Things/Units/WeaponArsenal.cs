@@ -1,9 +1,6 @@
 using System;
 
 using FENRELIX.Code.Combat;
-using FENRELIX.Code.Combat.Weapons;
-using FENRELIX.Code.Participants;
-using FENRELIX.Code.Participants.Overworld;
 using FENRELIX.Code.Players;
 using Microsoft.Xna.Framework;
 using WeaponSlotType = FENRELIX.Code.Combat.Weapon.SlotType;

@@ -11,7 +11,8 @@ namespace FENRELIX
         public enum UpgradeCategory
         {
             NORMAL,
-            SPECIAL
+            SPECIAL,
+            OVERCHARGE
         }
 
         public UpgradeCategory Category { get; protected set; }

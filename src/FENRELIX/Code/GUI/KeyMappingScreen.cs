@@ -3,7 +3,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using FENRELIX.Code.GUI.Input;
-using FENRELIX.Code.GUI.Input.Controls;
+using static FENRELIX.Code.GUI.Input.Controls;
 using FENRELIX.Code.Players;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -626,12 +626,12 @@ namespace FENRELIX.Code.GUI {
         protected override void setupControls() {
             base.setupControls();
 
-            m_xButton = MenuScreen.createButtonX(this);
+            m_xButton = createButtonX(this);
             m_xButton.setText(GameDataManager.getDisplayName("Restore Defaults"));
             m_xButton.OnActivated = restoreDefaults;
             m_xButton.enable();
 
-            m_cancelButton = MenuScreen.createCancelButton(this);
+            m_cancelButton = createCancelButton(this);
             m_cancelButton.setText(GameDataManager.getDisplayName("Shell_Back"));
             m_cancelButton.OnActivated = pressCancel;
             m_cancelButton.setPressSound("MenuBack");
@@ -643,8 +643,8 @@ namespace FENRELIX.Code.GUI {
                 m_cancelButton.setSelectedTexture("GUI\\Shell\\button_backing01", GUIComponentButton.SelectionTextureType.REPLACE, Vector2.Zero);
                 m_cancelButton.setLocation(m_xButton.getLocation().X, m_xButton.getLocation().Y + 75);
             } else {
-                m_yButton = MenuScreen.createButtonY(this);
-                m_confirmButton = MenuScreen.createConfirmButtonOnly(this);
+                m_yButton = createButtonY(this);
+                m_confirmButton = createConfirmButtonOnly(this);
                 m_confirmButton.setText(string.Empty);
                 m_confirmButton.disable();
             }

@@ -177,7 +177,7 @@ namespace FENRELIX.Code.GUI
 			this.addComponent(gUIComponentImage11);
 			if (!(bool)ConfigOptions.KioskMode)
 			{
-				this.m_confirmButton = MenuScreen.createConfirmButtonOnly(this);
+				this.m_confirmButton = createConfirmButtonOnly(this);
 				this.m_confirmButton.setText(GameDataManager.getDisplayName("Exit Game"));
 				this.m_confirmButton.setUseable(false);
 				this.m_confirmButton.OnActivated = new System.Action(this.exitGame);
@@ -186,14 +186,14 @@ namespace FENRELIX.Code.GUI
 			}
 			if (!(bool)ConfigOptions.KioskMode)
 			{
-				this.m_xButton = MenuScreen.createButtonX(this);
+				this.m_xButton = createButtonX(this);
 				this.m_xButton.setText(GameDataManager.getDisplayName("UnlockFullGame"));
 				this.m_xButton.OnActivated = new System.Action(this.buyGame);
 				this.m_xButton.setUseable(false);
 				this.m_xButton.setTextColor(new Color(0, 104, 142));
 				this.m_xButton.scaleOutOverDuration(0f);
 			}
-			this.m_cancelButton = MenuScreen.createCancelButton(this);
+			this.m_cancelButton = createCancelButton(this);
 			this.m_cancelButton.setText(GameDataManager.getDisplayName("Main Menu"));
 			this.m_cancelButton.setUseable(false);
 			this.m_cancelButton.OnActivated = new System.Action(this.mainMenu);
@@ -210,7 +210,7 @@ namespace FENRELIX.Code.GUI
 			}
 			else
 			{
-				this.m_yButton = MenuScreen.createButtonY(this);
+				this.m_yButton = createButtonY(this);
 				this.m_yButton.scaleOutOverDuration(0f);
 			}
 			CursorManager.show();

@@ -134,13 +134,13 @@ namespace FENRELIX.Code.GUI {
 			this.m_weaponIcon.setScale(0.85f);
 			this.m_weaponIcon.setColor(Functions.setOpacity(Color.White, 0.25f));
 			this.addComponent(this.m_weaponIcon);
-			GUIComponentButton backButton = MenuScreen.createCancelButton(this);
+			GUIComponentButton backButton = createCancelButton(this);
 			backButton.setText(GameDataManager.getDisplayName("Shell_Back"));
 			backButton.OnActivated = new Action(this.exit);
-			if (FENRELIX.Code.GUI.ConfigOptions.UseMouse) {
+			if (ConfigOptions.UseMouse) {
 				backButton.shiftLocation(new Vector2(266f, -80f));
 			} else {
-				this.m_confirmButton = MenuScreen.createConfirmButton(this);
+				this.m_confirmButton = createConfirmButton(this);
 				this.m_confirmButton.setText(GameDataManager.getDisplayName("Upgrade"));
 				this.m_confirmButton.setPressSound(null);
 			}
@@ -340,7 +340,7 @@ namespace FENRELIX.Code.GUI {
 					}
 				}
 			}
-			if (!FENRELIX.Code.GUI.ConfigOptions.UseMouse && ScreenManager.isTimePast(this.m_lastSelectionTime + 0.1f)) {
+			if (!ConfigOptions.UseMouse && ScreenManager.isTimePast(this.m_lastSelectionTime + 0.1f)) {
 				if (input.wasDownPressed()) {
 					this.m_currentRow++;
 					AudioManager.PlayCue("ForgeSelectMaterial");

@@ -9,7 +9,6 @@ using FENRELIX;
 using FENRELIX.Code.Combat;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Things;
-using FENRELIX.Code.GUI.GUIDialogs;
 
 namespace FENRELIX.Code.GUI
 { 
@@ -159,7 +158,7 @@ namespace FENRELIX.Code.GUI
 
             PlayerUnit playerUnit = PlayerManager.getFirstPlayerUnit();
             List<string> allWeaponNames = PlayerTechManager.getAllWeaponNames();
-            List<string> knownSeedNames = ProgressManager.getFlagSet(ProgressManager.FlagSet.WEAPONS_UNLOCKED);
+            HashSet<string> knownSeedNames = ProgressManager.getFlagSet(ProgressManager.FlagSet.WEAPONS_UNLOCKED);
             int index = 0;
             int column = 0;
             m_columnLengths.Clear();
@@ -277,7 +276,7 @@ namespace FENRELIX.Code.GUI
             if (debugEnabled && input.isCtrlDown() && input.wasKeyPressed(Microsoft.Xna.Framework.Input.Keys.U))
             {
                 ProgressManager.setCounter(ProgressManager.CounterSet.GENERAL, ProgressManager.MAX_WEAPON_LEVEL, 5);
-                Dictionary<string, GeneratorData>.ValueCollection generators = GameDataManager.getGeneratorData();
+                List<GeneratorData> generators = GameDataManager.getGeneratorData();
                 foreach (GeneratorData generator in generators)
                 {
                     if (generator.m_name == "1_Base_Plant")
@@ -600,7 +599,7 @@ namespace FENRELIX.Code.GUI
             {
                 if (Pulse)
                 {
-                    float scale = FENRELIX.Code.Properties.GUIFlasher.getCurrentValue(1.0f, 1.25f, 0.025f);
+                    float scale = GUIFlasher.getCurrentValue(1.0f, 1.25f, 0.025f);
                     IconHighlight.setScale(scale);
                     Icon.setScale(scale);
                 }

@@ -5,7 +5,6 @@ using FENRELIX.Code.DataStructures;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.GUI;
 using FENRELIX.Code.Combat;
-using FENRELIX.Code.triggerables;
 
 namespace FENRELIX.Code.Things
 {

@@ -389,7 +389,7 @@ namespace FENRELIX.Code.GUI
                 ProgressHelper.getCounterSetSortedByName(ProgressManager.CounterSet.STORE_UPGRADES);
             if (upgradeList != null)
             {
-                PlayerUnit player = PlayerManager.getFirstPlayerUnit();
+                PlayerUnit playerUnit = PlayerManager.getFirstPlayerUnit();
                 foreach (KeyValuePair<string, ProgressManager.Counter> attempt in upgradeList)
                 {
                     string name = attempt.Key;
@@ -405,7 +405,7 @@ namespace FENRELIX.Code.GUI
                     }
 
                     UpgradeData data = null;
-                    foreach (UpgradeData upgradeData in player.getData().Upgrades)
+                    foreach (UpgradeData upgradeData in playerUnit.getData().Upgrades)
                     {
                         if (upgradeData.m_name == name)
                         {

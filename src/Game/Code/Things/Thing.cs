@@ -8,7 +8,6 @@ using FENRELIX.Code.DataStructures;
 using FENRELIX.Code.Helpers;
 using FENRELIX.Code.Players;
 using FENRELIX.Rendering;
-using FENRELIX.Code.Things.Scripted.Actions;
 
 namespace FENRELIX.Code.Things {
   public class Thing : IDisposable, IScalable, ITransformable, ITranslatable, IFadeable, IRotatable, IFloatable {
@@ -53,7 +52,7 @@ namespace FENRELIX.Code.Things {
     protected float       m_rotation = 0;
     protected bool        m_flippedHorizontally = false;
     protected SpriteEffects m_spriteEffects = SpriteEffects.None;
-    protected Area        m_geometry = null;
+    protected Area        m_geometry;
     protected Vector2     m_velocity = Vector2.Zero;
     protected Vector2     m_acceleration = Vector2.Zero;
     protected float       m_grip = 0f;
@@ -656,7 +655,7 @@ namespace FENRELIX.Code.Things {
         m_animation.isCanceled() ||
         m_animation.getName() != animName
       ) {
-        Animation anim = AnimationManager.createCustom( animName, this );
+        Animation anim = AnimationManager.createCustom( animName, this, 0 );
         if (anim != null) {
           if (m_animation != null) {
             m_animation.cancel();

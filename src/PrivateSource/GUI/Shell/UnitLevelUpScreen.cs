@@ -41,7 +41,7 @@ namespace FENRELIX.Code.GUI
             foreach (UpgradeData data in GameDataManager.getWeaponData(
                 GameDataManager.getUnitData(m_unitName).m_weaponNames[0]).getAllUpgrades())
             {
-                if (data.Category != UpgradeCategory.OVERCHARGE)
+                if (data.Category != UpgradeData.UpgradeCategory.OVERCHARGE)
                     continue;
                 int current = 0;
                 if (current == data.m_ranks.Count)

@@ -2,17 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using FENRELIX.Code.Combat;
-using FENRELIX.Code.Controls;
 using FENRELIX.Code.DataStructures;
-using FENRELIX.Code.Gaming;
-using FENRELIX.Code.Gaming.ActionQueues;
 using FENRELIX.Code.GUI;
 using FENRELIX.Code.Helpers;
 using FENRELIX.Code.Players;
-using FENRELIX.Code.Saving;
-using FENRELIX.Code.Things.Biomes;
-using FENRELIX.Code.Things.Maps;
-using FENRELIX.Code.Things.Tiles;
 using FENRELIX.Code.Things.Units;
 using FENRELIX.Code.Things.Units.AI;
 using FENRELIX.Rendering;
@@ -215,7 +208,7 @@ namespace FENRELIX.Code.Things
             // attached animations
             if (m_data.AttachedAnim.Name != null)
             {
-                m_attachedAnim = AnimationManager.create(m_data.AttachedAnim.Name, this);
+                m_attachedAnim = AnimationManager.create(m_data.AttachedAnim.Name, this, 0);
                 m_attachedAnim.DrawLayer = DrawLayer.GROUND;
                 m_attachedAnim.setAttachOffset(m_data.AttachedAnim.OffsetX, m_data.AttachedAnim.OffsetY);
             }
@@ -332,7 +325,7 @@ namespace FENRELIX.Code.Things
 
             if (m_legAnimation == null || m_legAnimation.getName() != animName)
             {
-                Animation newLeg = AnimationManager.createCustom(animName, this);
+                Animation newLeg = AnimationManager.createCustom(animName, this, 0);
 
                 if (newLeg != null)
                 {
@@ -512,7 +505,7 @@ namespace FENRELIX.Code.Things
             {
                 if (ChargeAnimation == null)
                 {
-                    ChargeAnimation = AnimationManager.create(m_data.ChargeFx, this);
+                    ChargeAnimation = AnimationManager.create(m_data.ChargeFx, this, 0);
                     ChargeAnimation.ChargeFractionDelegate = getChargeFraction;
                 }
 
@@ -1041,7 +1034,7 @@ namespace FENRELIX.Code.Things
                         {
                             if (AimAnimation == null)
                             {
-                                AimAnimation = AnimationManager.create(m_data.RandomAimScanGraphic, this);
+                                AimAnimation = AnimationManager.create(m_data.RandomAimScanGraphic, this, 0);
                             }
 
                             Vector2 fireLocation = getFireLocation(weapon);
@@ -1833,7 +1826,7 @@ namespace FENRELIX.Code.Things
             // star vfx
             if (m_stunVFX == null || m_stunVFX.isCanceled())
             {
-                m_stunVFX = AnimationManager.create(m_data.StunFxName, this);
+                m_stunVFX = AnimationManager.create(m_data.StunFxName, this, 0);
 
                 if (m_stunVFX != null)
                 {
@@ -2624,7 +2617,7 @@ namespace FENRELIX.Code.Things
         public void onFriendlyToPlayer()
         {
             FriendlyToPlayer = true;
-            m_friendlyFx = AnimationManager.create(m_data.FriendlyFx, this);
+            m_friendlyFx = AnimationManager.create(m_data.FriendlyFx, this, 0);
 
             // raise the friendly sprite to the top of the unit
             if (m_friendlyFx != null && m_thingData.OverheadOffset != 0)

@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using FENRELIX.Code.GUI.Input;
 using FENRELIX.Code.Combat;
 using FENRELIX.Code.Players;
-using FENRELIX.Code.GUI.Inventory;
-using FENRELIX.Code.Gear;
 
 namespace FENRELIX.Code.GUI
 {
@@ -247,7 +245,7 @@ namespace FENRELIX.Code.GUI
         private void exit()
         {
             ExitScreen();
-            PlayerUnit player = PlayerManager.getFirstPlayerUnit();
+            var player = PlayerManager.getFirstPlayerUnit();
             Weapon current = player.getEquippedWeapon(Weapon.SlotType.SPECIAL);
             if (m_originScreen != null)
             {

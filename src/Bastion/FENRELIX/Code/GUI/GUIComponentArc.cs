@@ -1,5 +1,4 @@
 namespace FENRELIX.Code.GUI {
-    using FENRELIX.Attributes;
     using FENRELIX.Rendering;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Content;

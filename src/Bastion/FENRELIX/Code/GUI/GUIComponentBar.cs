@@ -1,5 +1,4 @@
 namespace FENRELIX.Code.GUI {
-    using FENRELIX.Code.Framework;
     using FENRELIX.Rendering;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;

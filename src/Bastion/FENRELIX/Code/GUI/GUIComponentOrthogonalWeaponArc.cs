@@ -1,6 +1,5 @@
 namespace FENRELIX.Code.GUI {
     using FENRELIX.Code.Combat;
-    using FENRELIX.Code.Framework;
     using FENRELIX.Code.Things;
     using FENRELIX.Rendering;
     using Microsoft.Xna.Framework;

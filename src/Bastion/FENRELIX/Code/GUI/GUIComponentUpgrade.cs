@@ -1,6 +1,5 @@
 namespace FENRELIX.Code.GUI {
     using FENRELIX.Code.Combat;
-    using FENRELIX.Code.GameRunning;
     using FENRELIX.Code.Things;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;

@@ -114,6 +114,7 @@ namespace FENRELIX.Code.GUI
 			}
 
 			m_inGameUI.handleInput(input);
+			Debug.handleInput(input);
 
 			if (m_world != null && (bool)ConfigOptions.DebugKeysEnabled)
 			{
@@ -137,7 +138,7 @@ namespace FENRELIX.Code.GUI
 				return;
 			}
 
-            Rectangle screenArea = FENRELIX.Code.App.getScreenArea();
+            Rectangle screenArea = App.getScreenArea();
 			Unit player = PlayerManager.getFirstPlayerUnit();
 
 			if (player != null)

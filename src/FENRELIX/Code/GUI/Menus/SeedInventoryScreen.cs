@@ -2,7 +2,6 @@ using FENRELIX.Code.DataStructures;
 using FENRELIX.Code.GUI.Input;
 using FENRELIX.Code.Players;
 using FENRELIX.Code.Things;
-using FENRELIX.Code.World;
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;
@@ -337,7 +336,7 @@ namespace FENRELIX.Code.GUI
                 selectComponent(m_seedPane.getSelected());
             }
 
-            World.World.stop();
+            World.stop();
 
             AudioManager.PlayCue("MenuOpenNEW");
 
@@ -426,7 +425,7 @@ namespace FENRELIX.Code.GUI
             {
 
                 string name = selected.getName();
-                if (ProgressHelper.attemptPurchase(GameDataManager.getGeneratorData(name).Cost) == ProgressHelper.AttemptResult.SUCCESS)
+                if (ProgressHelper.attemptPurchase(GameDataManager.getGeneratorData(name).Cost) == ProgressHelper.PurchaseResult.SUCCESS)
                 {
                     plant(name);
                     exit();
@@ -472,7 +471,7 @@ namespace FENRELIX.Code.GUI
         {
             AudioManager.PlayCue("MenuCloseNEW");
             ExitScreen();
-            World.World.resume();
+            World.resume();
         }
 
 

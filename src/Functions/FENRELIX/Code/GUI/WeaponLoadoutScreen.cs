@@ -422,7 +422,7 @@ namespace FENRELIX.Code.GUI
 
         protected override void handleCommands()
         {
-            foreach (FENRELIX.Code.GUI.GUIComponent c in m_components)
+            foreach (GUIComponent c in m_components)
             {
                 ComponentCommand com = c.getCommand();
                 if (com != null && com.Activated)

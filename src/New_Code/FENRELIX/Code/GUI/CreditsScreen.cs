@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using FENRELIX.Code.GUI.Components;
 using FENRELIX.Code.GUI.Input;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

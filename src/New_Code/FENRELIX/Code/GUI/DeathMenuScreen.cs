@@ -1,4 +1,3 @@
-using FENRELIX.Code.GUI.Components;
 using FENRELIX.Code.GUI.Input;
 using FENRELIX.Code.Players;
 using Microsoft.Xna.Framework;

@@ -1,12 +1,6 @@
-using FENRELIX.Code.Characters;
-using FENRELIX.Code.GameStates;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Interactions;
 using FENRELIX.Code.Players;
-using FENRELIX.Code.Scripting;
 using FENRELIX.Code.Things;
-using FENRELIX.Code.Things.TriggeredResults;
-using FENRELIX.Code.Things.TriggeredResults.OnSpawnTriggers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using System;

@@ -1,10 +1,5 @@
-using FENRELIX.Code.Characters;
-using FENRELIX.Code.GameStates;
 using FENRELIX.Code.Helpers;
-using FENRELIX.Code.Interactions;
-using FENRELIX.Code.Scripting;
 using FENRELIX.Code.Things;
-using FENRELIX.Code.Things.TriggeredResults.OnSpawnTriggers;
 using Microsoft.Xna.Framework;
 using System;
 

@@ -246,7 +246,7 @@ namespace FENRELIX.Code.DataStructures
                 // write the elements
                 foreach (PropertyInfo info in this.GetType().GetProperties())
                 {
-                    Type elementType = info.PropertyType;
+                    System.Type elementType = info.PropertyType;
                     if (info.IsDefined(typeof(MapPropertyAttribute), true))
                     {
                         object value = info.GetValue(this, null);

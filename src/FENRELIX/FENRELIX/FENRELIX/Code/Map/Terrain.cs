@@ -492,7 +492,7 @@ namespace FENRELIX
                 updateTransitions();
                 foreach (TerrainTile tile in UpdateSet)
                 {
-                    if (tile.TileState == LifeStatus.DEAD)
+                    if (tile.LifeStatus == LifeStatus.DEAD)
                     {
                         m_removeSet.Add(tile);
                     }
