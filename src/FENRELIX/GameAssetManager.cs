@@ -200,7 +200,7 @@ namespace FENRELIX
          {
             if (m_missingTexture.IsNull)
             {
-               m_missingTexture = createTexture(MISSING_TEXTURE_SIZE, Color.Transparent);
+               m_missingTexture = createTexture(MISSING_TEXTURE_SIZE, new Color(128, 128, 128));
             }
             texture = m_missingTexture;
          }
