@@ -301,6 +301,10 @@ namespace FENRELIX
             Counter.Visible = (bool)ConfigOptions.ShowFPS;
             Components.Add(Counter);
 
+            GameConsole gameConsole = new GameConsole(this);
+            Services.AddService(typeof(IGameConsole), gameConsole);
+            Components.Add(gameConsole);
+
             Time = System.DateTime.UtcNow.ToFileTimeUtc();
 
             AntiAliasCaps = new List<MultiSampleType>();
@@ -471,9 +475,11 @@ namespace FENRELIX
             System.Diagnostics.Stopwatch timer = System.Diagnostics.Stopwatch.StartNew();
 
             IGameConsole console = (IGameConsole)Services.GetService(typeof(IGameConsole));
+            Debug.initLog("Log.txt", console);
             if (console != null)
             {
                 console.SetLogLevelCustomColor(0, Color.Red);
+                Debug.AddConsoleCommands(console);
                 Debug.registerDebugKey(Debug.KeyModifier.None, Keys.OemTilde, () =>
                 {
                     if (!console.IsOpen)
@@ -752,6 +758,13 @@ namespace FENRELIX
 
         private void captureScreenshot(GameTime gameTime)
         {
+            string path = getUserDataPath();
+            Directory.CreateDirectory(path);
+            RenderTarget2D frame = RenderTargetManager.FauxBackBuffer;
+            using (Stream stream = File.Create(Path.Combine(path, string.Format("Screenshot {0:yyyy-MM-dd HH-mm-ss-fff}.png", DateTime.Now))))
+            {
+                frame.SaveAsPng(stream, frame.Width, frame.Height);
+            }
         }
 
         protected override void OnExiting(Object sender, ExitingEventArgs args)
