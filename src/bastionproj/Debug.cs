@@ -993,8 +993,8 @@ namespace FENRELIX
 
             string platformsToRun = bastionContentDirectory + "\\Game\\";
 
-            DirectoryInfo source = new DirectoryInfo( platformsToModify );
-            DirectoryInfo target = new DirectoryInfo( platformsToRun );
+            DirectoryInfo source = new DirectoryInfo( CustomContentManager.ConvertWinPath( platformsToModify ) );
+            DirectoryInfo target = new DirectoryInfo( CustomContentManager.ConvertWinPath( platformsToRun ) );
 
             CopyFilesRecursively( source, target );
 

@@ -526,6 +526,7 @@ namespace FENRELIX
                         break;
                 }
             }
+            reader.Close();
             return projectileDataList;
         }
 

@@ -119,6 +119,7 @@ namespace FENRELIX.Code.DataStructures
         }
       }        
 
+      reader.Close();
       return ret;
     }
   }

@@ -142,6 +142,7 @@ namespace FENRELIX.Code.DataStructures
         }
       }      
 
+      reader.Close();
       return ret;
     }
 

@@ -167,6 +167,7 @@ namespace FENRELIX
             break;
         }
       }
+      reader.Close();
       return dataList;
     }
 

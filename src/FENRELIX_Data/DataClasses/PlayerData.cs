@@ -103,6 +103,7 @@ namespace FENRELIX
             break;
         }
       }
+      reader.Close();
       return dataList;
     }
 

@@ -627,6 +627,7 @@ namespace FENRELIX
                         break;
                 }
             }
+            reader.Close();
             return newData;
         }
 

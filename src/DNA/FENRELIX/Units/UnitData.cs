@@ -413,6 +413,7 @@ namespace FENRELIX
                 }
 			}
 
+			reader.Close();
 			return retVal;
 		}
 

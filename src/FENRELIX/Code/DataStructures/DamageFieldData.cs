@@ -115,6 +115,7 @@ namespace FENRELIX.Code.DataStructures
                data.m_globalEffects.Add(globalEffectData);
             }
          }
+         reader.Close();
          return dataList;
       }
 

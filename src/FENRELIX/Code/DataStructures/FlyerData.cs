@@ -81,6 +81,7 @@ namespace FENRELIX.Code.DataStructures
                }
             }
          }
+         reader.Close();
          return dataList;
       }
    }

@@ -150,6 +150,7 @@ namespace FENRELIX.Code.DataStructures
                }
             }
          }
+         reader.Close();
          return dataList;
       }
 
