@@ -9,6 +9,7 @@ using Xunit;
 
 namespace FENRELIX.Tests
 {
+   [Collection("Graphics")]
    public class DataTests : IDisposable
    {
       private readonly string m_dir = Path.Combine(Path.GetTempPath(), "fenrelix-data-" + Guid.NewGuid().ToString("N"));
