@@ -1,6 +1,6 @@
-// Writes Content/Maps/ProtoIntro01.map (and its .prop) through the game's own MapData/MapThing classes,
-// saved with MapData.save and BinarySaveData, the form MapData.loadBinary reads.
-// Usage: dotnet run --project tools/MapMaker [output.map]
+// Writes Content/Maps/ProtoIntro01.map and ProtoTown03.map (the hub; each with its .prop) through the game's
+// own MapData/MapThing classes, saved with MapData.save and BinarySaveData, the form MapData.loadBinary reads.
+// Usage: dotnet run --project tools/MapMaker [output folder]
 using System.IO;
 using FENRELIX;
 using FENRELIX.Code.DataStructures;
@@ -10,17 +10,76 @@ static class Program
 {
    const int TILE = 256;   // TerrainTiles.xml "IntroGround" drawn at Scale 4 (64 px placeholder)
 
-   static MapThing thing(GameData.Type type, string name, int x, int y, bool requiresGround)
+   static MapThing thing(GameData.Type type, string name, int x, int y, bool requiresGround, string group = "Intro")
    {
-      MapThing mapThing = new MapThing(type, name, new Point(x, y), "Intro");
+      MapThing mapThing = new MapThing(type, name, new Point(x, y), group);
       mapThing.m_requiresSolidGround = requiresGround;
       return mapThing;
    }
 
    static int Main(string[] args)
    {
-      string output = args.Length > 0 ? args[0] : Path.Combine("Content", "Maps", "ProtoIntro01.map");
+      string folder = args.Length > 0 ? args[0] : Path.Combine("Content", "Maps");
+      Directory.CreateDirectory(Path.GetFullPath(folder));
+      MapData introMap = intro(), hubMap = hub();
+      World.IN_EDITOR = true;   // MapData.save reads the Camera; keep its static setup away from the asset loader
+      if (!write(introMap, Path.Combine(folder, "ProtoIntro01.map")) || !write(hubMap, Path.Combine(folder, "ProtoTown03.map")))
+         return 1;
+      return 0;
+   }
 
+   static void ground(MapData map, int columns, int rows, string group)
+   {
+      TerrainLayerData ground = map.m_terrainLayerData[0];
+      for (int row = 0; row < rows; row++)
+      {
+         for (int column = 0; column < columns; column++)
+         {
+            MapThing tile = thing(GameData.Type.TERRAIN_TILE, "IntroGround", column * TILE + TILE / 2, row * TILE + TILE / 2, false, group);
+            tile.Scale = 4f;
+            tile.Color = (row + column) % 2 == 0 ? new Color(120, 150, 90) : new Color(105, 135, 80);
+            tile.Wobble = false;
+            ground.add(tile);
+         }
+      }
+   }
+
+   static bool write(MapData map, string output)
+   {
+      if (!map.save(output, new BinarySaveData(1 << 16, false)))
+      {
+         System.Console.Error.WriteLine("could not write " + output);
+         return false;
+      }
+      System.Console.WriteLine("wrote " + output);
+      return true;
+   }
+
+   // The hub (Map.HUB_MAP_NAME): the buildings whose Interact opens the hub screens (Obstacles/Hub.xml), round the player.
+   static MapData hub()
+   {
+      MapData map = new MapData();
+      map.m_name = "ProtoTown03";
+      map.TitleId = "ProtoTown03";
+      map.UseHintText = false;
+      map.ShowCharacterLoad = false;
+      map.m_size = new Point(7 * TILE, 5 * TILE);
+      ground(map, 7, 5, "Town");
+
+      MapThingGroup group = new MapThingGroup("Town");
+      group.add(thing(GameData.Type.UNIT, "_PlayerUnit", 896, 640, false, "Town"));
+      group.add(thing(GameData.Type.OBSTACLE, "Arsenal", 896, 400, false, "Town"));
+      group.add(thing(GameData.Type.OBSTACLE, "Distillery", 1176, 500, false, "Town"));
+      group.add(thing(GameData.Type.OBSTACLE, "Shrine", 1176, 780, false, "Town"));
+      group.add(thing(GameData.Type.OBSTACLE, "Forge", 896, 880, false, "Town"));
+      group.add(thing(GameData.Type.OBSTACLE, "LostAndFound", 616, 780, false, "Town"));
+      group.add(thing(GameData.Type.OBSTACLE, "Memorial", 616, 500, false, "Town"));
+      map.ThingGroups.Add(group);
+      return map;
+   }
+
+   static MapData intro()
+   {
       MapData map = new MapData();
       map.m_name = "ProtoIntro01";
       map.TitleId = "ProtoIntro01";
@@ -30,18 +89,7 @@ static class Program
       map.m_size = new Point(7 * TILE, 4 * TILE);
 
       // terrain: 7 x 4 walkable tiles, explored from the start
-      TerrainLayerData ground = map.m_terrainLayerData[0];
-      for (int row = 0; row < 4; row++)
-      {
-         for (int column = 0; column < 7; column++)
-         {
-            MapThing tile = thing(GameData.Type.TERRAIN_TILE, "IntroGround", column * TILE + TILE / 2, row * TILE + TILE / 2, false);
-            tile.Scale = 4f;
-            tile.Color = (row + column) % 2 == 0 ? new Color(120, 150, 90) : new Color(105, 135, 80);
-            tile.Wobble = false;
-            ground.add(tile);
-         }
-      }
+      ground(map, 7, 4, "Intro");
 
       MapThingGroup group = new MapThingGroup("Intro");
       group.add(thing(GameData.Type.UNIT, "_PlayerUnit", 256, 512, false));
@@ -52,15 +100,6 @@ static class Program
       group.add(thing(GameData.Type.UNIT, "Windbag", 1400, 520, true));
       group.add(thing(GameData.Type.OBSTACLE, "SkywayExit", 1664, 512, false));
       map.ThingGroups.Add(group);
-
-      Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(output)));
-      World.IN_EDITOR = true;   // MapData.save reads the Camera; keep its static setup away from the asset loader
-      if (!map.save(output, new BinarySaveData(1 << 16, false)))
-      {
-         System.Console.Error.WriteLine("could not write " + output);
-         return 1;
-      }
-      System.Console.WriteLine("wrote " + output);
-      return 0;
+      return map;
    }
 }
