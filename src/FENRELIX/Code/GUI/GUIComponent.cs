@@ -46,6 +46,9 @@ namespace FENRELIX.Code.GUI
 
       // product of the modifyScale factors applied since the last setScale
       private float m_resolutionScale = 1f;
+      // the resolution scale and flush offset setScaledLocation last applied to m_location
+      private float m_locationScale = 1f;
+      private float m_locationOffsetY;
       private float m_scaleSpeed;
       private float m_scaleGoal = 1f;
 
@@ -204,10 +207,16 @@ namespace FENRELIX.Code.GUI
          return location;
       }
 
-      // sets m_location only: subclasses scale their own children after calling this
+      // sets m_location only: subclasses scale their own children after calling this. A location this already
+      // scaled is taken back to the native grid first, so a menu can be scaled again when the resolution changes.
       public virtual void setScaledLocation(float x, float y, Flush flush)
       {
-         m_location = getScaledLocation(x, y, flush);
+         float scale = GUIConstants.getResolutionScale();
+         float nativeX = x / m_locationScale;
+         float nativeY = (y - m_locationOffsetY) / m_locationScale;
+         m_location = getScaledLocation(nativeX, nativeY, flush, scale);
+         m_locationScale = scale;
+         m_locationOffsetY = m_location.Y - nativeY * scale;
       }
 
       public void setScaledLocation(Vector2 location, Flush flush)
@@ -295,6 +304,8 @@ namespace FENRELIX.Code.GUI
       {
          Scale /= m_resolutionScale;
          m_resolutionScale = 1f;
+         m_locationScale = 1f;
+         m_locationOffsetY = 0f;
       }
 
       public void scaleInOverDuration(float duration)
