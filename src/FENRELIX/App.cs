@@ -201,7 +201,7 @@ namespace FENRELIX
 
             try
             {
-                Process.Start(sUrl);
+                Process.Start(new ProcessStartInfo(sUrl) { UseShellExecute = true });
             }
             catch (Exception)
             {
