@@ -644,7 +644,7 @@ namespace FENRELIX.Code.GUI.Input
             {
                 // save the keyboard mapping file
                 ISaveData saveData = new BinarySaveData(CONTROL_SIZE, false);
-                saveData.saveInt(KeyboardScheme.Count);
+                saveData.saveInt(KeyboardScheme.FindAll(b => b != null).Count);
                 foreach (RemappableButton remappableButton in KeyboardScheme)
                 {
                     if (remappableButton != null)
@@ -657,7 +657,7 @@ namespace FENRELIX.Code.GUI.Input
 
                 // save the mouse mapping file
                 saveData = new BinarySaveData(CONTROL_SIZE, false);
-                saveData.saveInt(MouseScheme.Count);
+                saveData.saveInt(MouseScheme.FindAll(b => b != null).Count);
                 foreach (RemappableButton remappableButton in MouseScheme)
                 {
                     if (remappableButton != null)
