@@ -454,6 +454,7 @@ namespace FENRELIX {
 
                 m_counterSets.Add(set, counterSet);
             }
+            counterSet[name] = new Counter(amount) { LastTimeChanged = lastTimeChanged.ToFileTime() };
 
             ScriptManager.checkCounter(set, name);
         }
