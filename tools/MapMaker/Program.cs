@@ -65,6 +65,7 @@ static class Program
       map.ShowCharacterLoad = false;
       map.m_size = new Point(7 * TILE, 5 * TILE);
       ground(map, 7, 5, "Town");
+      map.m_scripts.Add("OnLoad EnableSave");
 
       MapThingGroup group = new MapThingGroup("Town");
       group.add(thing(GameData.Type.UNIT, "_PlayerUnit", 896, 640, false, "Town"));
@@ -86,6 +87,7 @@ static class Program
       map.UseHintText = false;
       map.ShowCharacterLoad = false;
       map.CanReturnToHub = false;   // no hub before the intro is done
+      map.m_scripts.Add("OnLoad EnableSave");   // New Game turns saving off until a map turns it on
       map.m_size = new Point(7 * TILE, 4 * TILE);
 
       // terrain: 7 x 4 walkable tiles, explored from the start
