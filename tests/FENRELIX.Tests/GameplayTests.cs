@@ -1,0 +1,334 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using FENRELIX.Code.GUI;
+using FENRELIX.Code.GUI.Input;
+using FENRELIX.Code.Helpers;
+using FENRELIX.Code.Players;
+using FENRELIX.Code.Things;
+using FENRELIX.Rendering;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace FENRELIX.Tests
+{
+   // Step 12, a new game plays: the shipped map Content/Maps/ProtoIntro01.map (made by tools/MapMaker) and the shipped
+   // Content/Game data, begun through the gameplay screen and World (begin, postLoad, createMapThings, beginWorld) and
+   // played with the keyboard, one frame at a time.
+   [Collection("Graphics")]
+   public class GameplayTests
+   {
+      private const BindingFlags PRIVATE = BindingFlags.Instance | BindingFlags.NonPublic;
+
+      private static readonly MethodInfo s_setKeys = typeof(Keyboard).GetMethod("SetKeys", BindingFlags.Static | BindingFlags.NonPublic);
+
+      // App's constructor opens a second window and device and replaces the asset manager, so no App can stand beside the
+      // fixture's Game. App.SingletonApp is an App whose constructor did not run, given what that constructor makes
+      // (graphics, screen manager, light, flyers, fullscreen bloom, level and weapon content managers) on the fixture's
+      // Game, after the steps of App.Initialize the world needs; App.createGameplayScreen then makes World and the
+      // gameplay screen. Made once, as the game makes it: World adds its managers to a static list.
+      private static App s_app;
+
+      private readonly GraphicsFixture m_graphics;
+      private TimeSpan m_total;
+
+      public GameplayTests(GraphicsFixture graphics)
+      {
+         m_graphics = graphics;
+      }
+
+      private static void set(object app, Type type, string name, object value)
+      {
+         PropertyInfo property = type.GetProperty(name, PRIVATE | BindingFlags.Public);
+         if (property != null)
+         {
+            property.SetValue(app, value);
+            return;
+         }
+         type.GetField(name, PRIVATE).SetValue(app, value);
+      }
+
+      private App makeApp()
+      {
+         Game game = m_graphics.Game;
+         App app = (App)RuntimeHelpers.GetUninitializedObject(typeof(App));
+         GC.SuppressFinalize(app);
+         RenderTargetManager targets = new RenderTargetManager();
+         ScreenManager screens = new ScreenManager(game, targets, m_graphics.Content);
+         screens.Initialize();
+         set(app, typeof(Game), "_services", game.Services);
+         set(app, typeof(App), "m_graphics", game.Services.GetService(typeof(IGraphicsDeviceManager)));
+         set(app, typeof(App), "RenderTargetManager", targets);
+         set(app, typeof(App), "ScreenManager", screens);
+         set(app, typeof(App), "LightComponent", new LightComponent(game, targets));
+         set(app, typeof(App), "BackgroundFlyers", new RainComponent(game));
+         set(app, typeof(App), "ForegroundFlyers", new RainComponent(game));
+         set(app, typeof(App), "m_bloomComponents", new Dictionary<App.BloomLayer, BloomComponent>
+         {
+            { App.BloomLayer.Fullscreen, new BloomComponent(game, GUIConstants.DefaultBloom, targets) }
+         });
+         m_graphics.Assets.setContentManager(new CustomContentManager(game.Services, "Content", ""), CMID.LEVEL);
+         m_graphics.Assets.setContentManager(new CustomContentManager(game.Services, "Content", ""), CMID.WEAPON_LOADOUT);
+         App.SingletonApp = app;
+         DrawManager.Initialize(game.GraphicsDevice);
+         Terrain.Initialize(game.GraphicsDevice);
+         GameDataManager.readGameData();
+         PlayerTechManager.init();
+         App.SaveAnim = new GUIComponentAnimation(Vector2.Zero);
+         app.createGameplayScreen();
+         return app;
+      }
+
+      private static void setActive(Game game, bool active)
+      {
+         object platform = typeof(Game).GetField("Platform", PRIVATE).GetValue(game);
+         platform.GetType().GetProperty("IsActive").SetValue(platform, active);
+      }
+
+      // A fresh profile saved under a temp XDG_DATA_HOME (ProfileManager.Initialize as App.Initialize calls it), the
+      // keyboard scheme with the sword also on K, and the intro map begun: by Story > New Game through the load screen,
+      // or as the death menu's Restart Area begins it (NOLOAD, no load screen to draw), played until the player's unit
+      // has phased in.
+      private void play(bool newGame, Action<ScreenManager> test)
+      {
+         string dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+         string userDir = Path.Combine(Path.GetTempPath(), "fenrelix-gameplay-" + Guid.NewGuid().ToString("N"));
+         Environment.SetEnvironmentVariable("XDG_DATA_HOME", userDir);
+         m_graphics.Run(delegate
+         {
+            bool useMouse = ConfigOptions.UseMouse;
+            setActive(m_graphics.Game, true);
+            try
+            {
+               if (s_app == null)
+               {
+                  s_app = makeApp();
+               }
+               App.SingletonApp = s_app;
+               ScreenManager screens = s_app.ScreenManager;
+               GameDataManager.readGameData();
+               if (CursorManager.getCursor(PlayerIndex.One) == null)
+               {
+                  CursorManager.addCursor(new Cursor(PlayerIndex.One));
+               }
+               ProfileManager.Initialize(m_graphics.Game);
+               ProfileManager.loadProfile(ProfileManager.PROFILE_BASE_NAME + "1");
+               ConfigOptions.UseMouse = false;
+               restoreDefaultControls();
+               Controls.PrimaryAttack.Key = Keys.K;
+               Controls.PrimaryAttack.UseKey = true;
+
+               // the Story menu the player comes through (the first menu made sets up the menus' background)
+               StoryStartScreen story = new StoryStartScreen(screens, null);
+               if (newGame)
+               {
+                  story.startGame();
+               }
+               else
+               {
+                  World.requestBegin(Map.getFullName("ProtoIntro01"), World.BeginRequest.NOLOAD);
+               }
+               Assert.True(until(screens, 300, () => World.isRunning() && UnitManager.getAll().Contains(PlayerManager.getFirstPlayerUnit())));
+               test(screens);
+            }
+            finally
+            {
+               if (World.isInProgress())
+               {
+                  // the game left as Exit to Main Menu leaves it
+                  World.end(false);
+               }
+               s_setKeys.Invoke(null, new object[] { new List<Keys>() });
+               ConfigOptions.UseMouse = useMouse;
+               restoreDefaultControls();
+               m_graphics.Assets.setCurrentContentManager(CMID.BASE);
+               setActive(m_graphics.Game, false);
+               App.SingletonApp = null;
+               Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+               if (Directory.Exists(userDir))
+               {
+                  Directory.Delete(userDir, true);
+               }
+            }
+         });
+      }
+
+      // a new profile keeps the key maps another profile loaded (Controls.loadControls only copies saved ones in)
+      private static void restoreDefaultControls()
+      {
+         foreach (Controls.RemappableButton button in Controls.KeyboardScheme.Concat(Controls.MouseScheme))
+         {
+            button?.restoreDefaults();
+         }
+         Controls.setKeyboardScheme();
+      }
+
+      private static List<GameScreen> getScreens(ScreenManager screens)
+      {
+         return (List<GameScreen>)typeof(ScreenManager).GetField("m_screens", PRIVATE).GetValue(screens);
+      }
+
+      // Frames of 1/30 s as App's loop updates the screens, with the keys held. The load screen's bar fills as it is
+      // drawn, so it (and nothing else: the software renderer is slow) is drawn until the world runs.
+      private void frames(ScreenManager screens, int count, params Keys[] held)
+      {
+         s_setKeys.Invoke(null, new object[] { new List<Keys>(held) });
+         for (int i = 0; i < count; i++)
+         {
+            TimeSpan elapsed = TimeSpan.FromSeconds(1.0 / 30);
+            m_total += elapsed;
+            GameTime time = new GameTime(m_total, elapsed);
+            screens.Update(time);
+            foreach (LoadScreen load in getScreens(screens).OfType<LoadScreen>().ToList())
+            {
+               load.Draw(time);
+            }
+         }
+      }
+
+      private bool until(ScreenManager screens, int maxFrames, Func<bool> done, params Keys[] held)
+      {
+         for (int i = 0; i < maxFrames && !done(); i++)
+         {
+            frames(screens, 1, held);
+         }
+         return done();
+      }
+
+      // D and W together walk straight right in the isometric view, until both Squirts have woken.
+      private void walkUntilSquirtsWake(ScreenManager screens)
+      {
+         Assert.True(until(screens, 150, () => UnitManager.getEnemyUnits().Count == 2, Keys.D, Keys.W));
+      }
+
+      // swings the sword (press, release) until the condition holds
+      private bool fightUntil(ScreenManager screens, Func<bool> done)
+      {
+         for (int i = 0; i < 120 && !done(); i++)
+         {
+            frames(screens, 2, Keys.K);
+            frames(screens, 3);
+         }
+         return done();
+      }
+
+      // Job: Story > New Game loads the intro map (load screen, postLoad, loadWeaponPackage, beginWorld) with its 28 ground
+      // tiles, the player's unit at its start, the crate, the loot and the exit; the player walks on that ground, and the
+      // enemies wait off the map until the player comes within their 600 units, and only those within it wake.
+      [Fact]
+      public void NewGameLoadsTheIntroMapAndEnemiesWakeAsThePlayerNears()
+      {
+         play(true, delegate(ScreenManager screens)
+         {
+            PlayerUnit hero = PlayerManager.getFirstPlayerUnit();
+            List<Thing> intro = World.getActiveMapThingGroup("Intro");
+
+            Assert.Equal("ProtoIntro01", World.getMap().getName());
+            Assert.Equal(28, intro.Count(thing => thing.getName() == "IntroGround"));
+            Assert.Equal(new[] { "Crate {X:560 Y:300}", "Fragment {X:560 Y:760}", "Fragment {X:560 Y:760}",
+               "Fragment {X:560 Y:760}", "SkywayExit {X:1664 Y:512}", "_PlayerUnit {X:256 Y:512}" },
+               intro.Where(thing => thing.getName() != "IntroGround").Select(thing => thing.getName() + " " + thing.getLocation())
+                  .OrderBy(name => name, StringComparer.Ordinal));
+            Assert.Same(hero, intro.Single(thing => thing.getName() == "_PlayerUnit"));
+            Assert.Empty(UnitManager.getEnemyUnits());
+            Assert.True(World.hasInactiveEnemyUnit());
+
+            walkUntilSquirtsWake(screens);
+            Assert.True(hero.getLocation().X > 600 && hero.getLocation().Y == 512);
+            Assert.Equal(new[] { "Squirt", "Squirt" }, UnitManager.getEnemyUnits().Select(unit => unit.getName()));
+            Assert.True(World.hasInactiveEnemyUnit());
+         });
+      }
+
+      // Job: the sword's swing (PlayerUnit.handleUseAndWeaponInput -> fireWeapon -> Projectile -> takeDamage) kills the
+      // Squirts that come at the player; each death scores its 10 XP to the player and drops its Fragment (LivingThing.onDeath
+      // -> Player.scoreKill, LootManager.create), and reaching the first level's 20 XP levels up and counts again from 0.
+      [Fact]
+      public void SwordKillsGrantExperienceAndLootAndLevelUp()
+      {
+         play(false, delegate(ScreenManager screens)
+         {
+            // the Fragments so far: on the ground, or picked up (AutoPickup) as 5 money each
+            Func<int> fragments = () => LootManager.getAll().Count(loot => loot.getName() == "Fragment") + ProgressHelper.getMoney() / 5;
+            walkUntilSquirtsWake(screens);
+            Assert.Equal(3, fragments());
+
+            Assert.True(fightUntil(screens, () => UnitManager.getEnemyUnits().Count < 2));
+            Assert.Equal(10, ProgressHelper.getExperience());
+            Assert.Equal(1, ProgressHelper.getExperienceLevel());
+            Assert.Equal(4, fragments());
+
+            Assert.True(fightUntil(screens, () => UnitManager.getEnemyUnits().Count == 0));
+            Assert.Equal(0, ProgressHelper.getExperience());
+            Assert.Equal(2, ProgressHelper.getExperienceLevel());
+            Assert.Equal(5, fragments());
+            Assert.True(PlayerManager.getFirstPlayerUnit().isAlive());
+         });
+      }
+
+      // Job: when the player's unit dies (PlayerUnit.onDeath -> Player.onUnitDeath), 1.5 s later the revive message shows
+      // and the world pauses; Escape revives, and the revived unit can't be hurt for 3 s. A new game revives without end;
+      // once the hub ProtoTown03 is unlocked each death costs a life, and a death with none left opens the death menu,
+      // whose Restart Area begins the map again with full lives.
+      [Fact]
+      public void PlayerDeathRevivesUntilNoLivesAreLeftThenOpensTheDeathMenu()
+      {
+         play(false, delegate(ScreenManager screens)
+         {
+            Player player = PlayerManager.getPlayer();
+            PlayerUnit hero = player.getUnit();
+            Action die = delegate
+            {
+               hero.takeDamage(hero.getHealth());
+               Assert.False(hero.isAlive());
+               frames(screens, 40);
+               Assert.False(World.isPaused());
+               frames(screens, 10);
+            };
+            Action revive = delegate
+            {
+               Assert.True(World.isPaused());
+               frames(screens, 1, Keys.Escape);
+               frames(screens, 1);
+               Assert.True(hero.isAlive());
+               Assert.False(World.isPaused());
+               hero.takeDamage(hero.getHealth());
+               Assert.True(hero.isAlive());
+               frames(screens, 90);
+            };
+
+            Assert.Equal(2, player.Lives);
+            die();
+            Assert.Equal(GameDataManager.getDisplayName("ReviveUnlimitedLives"), InGameUI.m_infoText.getText());
+            Assert.Equal(2, player.Lives);
+            revive();
+
+            ProgressHelper.unlockMap("ProtoTown03");
+            die();
+            Assert.Equal(1, player.Lives);
+            Assert.EndsWith("(1 " + GameDataManager.getDisplayName("Chance Left") + ")", InGameUI.m_infoText.getText());
+            Assert.Empty(getScreens(screens).OfType<DeathMenuScreen>());
+            revive();
+
+            die();
+            Assert.Equal(0, player.Lives);
+            DeathMenuScreen menu = getScreens(screens).OfType<DeathMenuScreen>().Single();
+            Assert.False(World.isRunning());
+
+            // the keyboard has no Select: the pad's A on the selected Restart Area, pressed as GuiTests presses it
+            frames(screens, 20);
+            InputHandler pressA = new InputHandler(PlayerIndex.One);
+            typeof(InputHandler).GetField("m_gamePad", PRIVATE).SetValue(pressA, new GamePadState(Vector2.Zero, Vector2.Zero, 0f, 0f, Buttons.A));
+            menu.HandleInput(pressA);
+            Assert.True(until(screens, 60, () => World.isRunning() && !getScreens(screens).Contains(menu)));
+            Assert.True(player.getUnit().isAlive());
+            Assert.Equal(new Vector2(256, 512), player.getUnit().getLocation());
+            Assert.Equal(2, player.Lives);
+         });
+      }
+   }
+}
