@@ -230,7 +230,8 @@ namespace FENRELIX.Tests
             Assert.Equal("ProtoIntro01", World.getMap().getName());
             Assert.Equal(28, intro.Count(thing => thing.getName() == "IntroGround"));
             Assert.Equal(new[] { "Crate {X:560 Y:300}", "Fragment {X:560 Y:760}", "Fragment {X:560 Y:760}",
-               "Fragment {X:560 Y:760}", "SkywayExit {X:1664 Y:512}", "_PlayerUnit {X:256 Y:512}" },
+               "Fragment {X:560 Y:760}", "SkywayExit {X:1664 Y:512}", "Spirit_Armor {X:1600 Y:900}",
+               "Spirit_Health {X:340 Y:512}", "SwordPlot {X:420 Y:512}", "_PlayerUnit {X:256 Y:512}" },
                intro.Where(thing => thing.getName() != "IntroGround").Select(thing => thing.getName() + " " + thing.getLocation())
                   .OrderBy(name => name, StringComparer.Ordinal));
             Assert.Same(hero, intro.Single(thing => thing.getName() == "_PlayerUnit"));

@@ -88,6 +88,7 @@ static class Program
       map.ShowCharacterLoad = false;
       map.CanReturnToHub = false;   // no hub before the intro is done
       map.m_scripts.Add("OnLoad EnableSave");   // New Game turns saving off until a map turns it on
+      map.m_scripts.Add("OnLoad UnlockQuest ExperienceLevelQuest");   // a Memorial vigil (QuestManager)
       map.m_size = new Point(7 * TILE, 4 * TILE);
 
       // terrain: 7 x 4 walkable tiles, explored from the start
@@ -97,6 +98,11 @@ static class Program
       group.add(thing(GameData.Type.UNIT, "_PlayerUnit", 256, 512, false));
       group.add(thing(GameData.Type.OBSTACLE, "Crate", 560, 300, false));
       group.add(thing(GameData.Type.LOOT, "IntroFragments", 560, 760, false));
+      // on the way out: a spirit for the Distillery and a weapon plot for the Forge (Loot/UpgradeLoot.xml, Loot/WeaponSeeds.xml)
+      group.add(thing(GameData.Type.LOOT, "IntroSpiritHealth", 340, 512, false));
+      group.add(thing(GameData.Type.LOOT, "IntroSwordPlot", 420, 512, false));
+      // out of the way: left behind, it goes to the Lost and Found when the map is done (Map.sendItemsToStore)
+      group.add(thing(GameData.Type.LOOT, "IntroSpiritArmor", 1600, 900, false));
       group.add(thing(GameData.Type.UNIT, "Squirt", 1000, 380, true));
       group.add(thing(GameData.Type.UNIT, "Squirt", 1050, 660, true));
       group.add(thing(GameData.Type.UNIT, "Windbag", 1400, 520, true));
