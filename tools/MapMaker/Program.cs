@@ -75,6 +75,9 @@ static class Program
       group.add(thing(GameData.Type.OBSTACLE, "Forge", 896, 880, false, "Town"));
       group.add(thing(GameData.Type.OBSTACLE, "LostAndFound", 616, 780, false, "Town"));
       group.add(thing(GameData.Type.OBSTACLE, "Memorial", 616, 500, false, "Town"));
+      // a speaker (Interact with conversations, Conversations.xml) and the skyway (Interact OpenOvermap, MapLayouts.xml)
+      group.add(thing(GameData.Type.OBSTACLE, "Storyteller", 1330, 640, false, "Town"));
+      group.add(thing(GameData.Type.OBSTACLE, "Skyway", 460, 640, false, "Town"));
       map.ThingGroups.Add(group);
       return map;
    }
