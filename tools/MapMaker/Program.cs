@@ -66,6 +66,7 @@ static class Program
       map.m_size = new Point(7 * TILE, 5 * TILE);
       ground(map, 7, 5, "Town");
       map.m_scripts.Add("OnLoad EnableSave");
+      map.m_scripts.Add("OnConversationStart HubEnding PlayEndCredits");   // the story's end: credits, then the NG+ unlock
 
       MapThingGroup group = new MapThingGroup("Town");
       group.add(thing(GameData.Type.UNIT, "_PlayerUnit", 896, 640, false, "Town"));
