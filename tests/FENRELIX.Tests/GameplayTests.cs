@@ -93,7 +93,7 @@ namespace FENRELIX.Tests
       // keyboard scheme with the sword also on K, and the intro map begun: by Story > New Game through the load screen,
       // or as the death menu's Restart Area begins it (NOLOAD, no load screen to draw), played until the player's unit
       // has phased in.
-      private void play(bool newGame, Action<ScreenManager> test)
+      private void play(bool newGame, Action<ScreenManager> test, string map = "ProtoIntro01")
       {
          string dataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
          string userDir = Path.Combine(Path.GetTempPath(), "fenrelix-gameplay-" + Guid.NewGuid().ToString("N"));
@@ -130,7 +130,7 @@ namespace FENRELIX.Tests
                }
                else
                {
-                  World.requestBegin(Map.getFullName("ProtoIntro01"), World.BeginRequest.NOLOAD);
+                  World.requestBegin(Map.getFullName(map), World.BeginRequest.NOLOAD);
                }
                Assert.True(until(screens, 300, () => World.isRunning() && UnitManager.getAll().Contains(PlayerManager.getFirstPlayerUnit())));
                test(screens);
@@ -229,9 +229,9 @@ namespace FENRELIX.Tests
 
             Assert.Equal("ProtoIntro01", World.getMap().getName());
             Assert.Equal(28, intro.Count(thing => thing.getName() == "IntroGround"));
-            Assert.Equal(new[] { "Crate {X:560 Y:300}", "Fragment {X:560 Y:760}", "Fragment {X:560 Y:760}",
+            Assert.Equal(new[] { "Core {X:580 Y:512}", "Crate {X:560 Y:300}", "Fragment {X:560 Y:760}", "Fragment {X:560 Y:760}",
                "Fragment {X:560 Y:760}", "SkywayExit {X:1664 Y:512}", "Spirit_Armor {X:1600 Y:900}",
-               "Spirit_Health {X:340 Y:512}", "SwordPlot {X:420 Y:512}", "_PlayerUnit {X:256 Y:512}" },
+               "Spirit_Health {X:340 Y:512}", "SwordPlot {X:420 Y:512}", "Watchtower {X:500 Y:512}", "_PlayerUnit {X:256 Y:512}" },
                intro.Where(thing => thing.getName() != "IntroGround").Select(thing => thing.getName() + " " + thing.getLocation())
                   .OrderBy(name => name, StringComparer.Ordinal));
             Assert.Same(hero, intro.Single(thing => thing.getName() == "_PlayerUnit"));
@@ -322,14 +322,76 @@ namespace FENRELIX.Tests
 
             // the keyboard has no Select: the pad's A on the selected Restart Area, pressed as GuiTests presses it
             frames(screens, 20);
-            InputHandler pressA = new InputHandler(PlayerIndex.One);
-            typeof(InputHandler).GetField("m_gamePad", PRIVATE).SetValue(pressA, new GamePadState(Vector2.Zero, Vector2.Zero, 0f, 0f, Buttons.A));
-            menu.HandleInput(pressA);
+            pressA(menu);
             Assert.True(until(screens, 60, () => World.isRunning() && !getScreens(screens).Contains(menu)));
             Assert.True(player.getUnit().isAlive());
             Assert.Equal(new Vector2(256, 512), player.getUnit().getLocation());
             Assert.Equal(2, player.Lives);
          });
+      }
+
+      // the pad's A, as the keyboard has no Select (GuiTests presses it the same way)
+      private static void pressA(GameScreen screen)
+      {
+         InputHandler input = new InputHandler(PlayerIndex.One);
+         typeof(InputHandler).GetField("m_gamePad", PRIVATE).SetValue(input, new GamePadState(Vector2.Zero, Vector2.Zero, 0f, 0f, Buttons.A));
+         screen.HandleInput(input);
+      }
+
+      // Job: in the hub, Use on the empty plot opens the Pack on it (Generator.onUsed -> SeedInventoryScreen); choosing the
+      // Watchtower with too little money is refused, with enough it is bought, raised on the landing point (Interact.plant)
+      // and counted at rank 1. The plot is then closed until a core is banked at the monument (Interact.use,
+      // AllowStructureUpgrade); then Use opens StructureUpgrdeScreen, whose choice ranks the structure up once, to its last
+      // rank, after which the plot stays closed.
+      [Fact]
+      public void HubPlotRaisesAStructureAndABankedCoreUpgradesIt()
+      {
+         play(false, delegate(ScreenManager screens)
+         {
+            PlayerUnit hero = PlayerManager.getFirstPlayerUnit();
+            Generator plot = GeneratorManager.getGenerator("StructurePlot");
+            Generator monument = GeneratorManager.getGenerator("GoalStructure");
+            PlayerTechManager.pickupSchematic("Watchtower");
+            ProgressHelper.depositMoney(4);
+
+            Assert.True(plot.isUseableBy(hero));
+            hero.use(plot);
+            SeedInventoryScreen pack = getScreens(screens).OfType<SeedInventoryScreen>().Single();
+            frames(screens, 20);
+            pressA(pack);
+            Assert.False(GeneratorManager.hasGenerator("Watchtower"));
+            Assert.Equal(4, ProgressHelper.getMoney());
+
+            ProgressHelper.depositMoney(1);
+            pressA(pack);
+            Generator tower = GeneratorManager.getGenerator("Watchtower");
+            Assert.Equal(new Vector2(1330, 1130), tower.getLocation());
+            Assert.Equal(0, ProgressHelper.getMoney());
+            Assert.Equal(0, ProgressManager.getCounterValue(ProgressManager.CounterSet.SEEDS, "Watchtower"));
+            Assert.Equal(1, ProgressManager.getCounterValue(ProgressManager.CounterSet.STRUCTURE_RANKS, "Watchtower"));
+            frames(screens, 20);
+            Assert.False(plot.isUseableBy(hero));
+
+            Assert.False(monument.isUseableBy(hero));
+            ProgressHelper.pickUpGoalPiece();
+            Assert.True(monument.isUseableBy(hero));
+            hero.use(monument);
+            Assert.Equal(1, ProgressManager.getCounterValue(ProgressManager.CounterSet.GENERAL, ProgressManager.GOAL_PIECES_BANKED));
+            frames(screens, 240);   // 3 s on, the banked core's orbs fly to the plot (Interact.createOrbEffect)
+            Assert.True(plot.Energized);
+            Assert.True(plot.isUseableBy(hero));
+
+            hero.use(plot);
+            StructureUpgrdeScreen upgrade = getScreens(screens).OfType<StructureUpgrdeScreen>().Single();
+            frames(screens, 20);
+            pressA(upgrade);
+            Assert.Equal(2, ProgressManager.getCounterValue(ProgressManager.CounterSet.STRUCTURE_RANKS, "Watchtower"));
+            Assert.Equal("WatchtowerUpgraded", tower.getAnimationName());
+            frames(screens, 20);
+            ProgressHelper.pickUpGoalPiece();
+            hero.use(monument);
+            Assert.False(plot.isUseableBy(hero));
+         }, "ProtoTown03");
       }
    }
 }

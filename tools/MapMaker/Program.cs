@@ -79,6 +79,10 @@ static class Program
       // a speaker (Interact with conversations, Conversations.xml) and the skyway (Interact OpenOvermap, MapLayouts.xml)
       group.add(thing(GameData.Type.OBSTACLE, "Storyteller", 1330, 640, false, "Town"));
       group.add(thing(GameData.Type.OBSTACLE, "Skyway", 460, 640, false, "Town"));
+      // an empty plot with its landing point (Generators.xml), and the monument where a core is banked
+      group.add(thing(GameData.Type.GENERATOR, "StructurePlot", 1330, 1000, false, "Town"));
+      group.add(thing(GameData.Type.GENERATOR, "StructureLandPoint", 1330, 1130, false, "Town"));
+      group.add(thing(GameData.Type.GENERATOR, "GoalStructure", 460, 1000, false, "Town"));
       map.ThingGroups.Add(group);
       return map;
    }
@@ -105,6 +109,9 @@ static class Program
       // on the way out: a spirit for the Distillery and a weapon plot for the Forge (Loot/UpgradeLoot.xml, Loot/WeaponSeeds.xml)
       group.add(thing(GameData.Type.LOOT, "IntroSpiritHealth", 340, 512, false));
       group.add(thing(GameData.Type.LOOT, "IntroSwordPlot", 420, 512, false));
+      // a structure for the hub's plot (Loot/StructureSeeds.xml) and a core for the monument (Loot/MiscLoot.xml)
+      group.add(thing(GameData.Type.LOOT, "IntroWatchtower", 500, 512, false));
+      group.add(thing(GameData.Type.LOOT, "IntroCore", 580, 512, false));
       // out of the way: left behind, it goes to the Lost and Found when the map is done (Map.sendItemsToStore)
       group.add(thing(GameData.Type.LOOT, "IntroSpiritArmor", 1600, 900, false));
       group.add(thing(GameData.Type.UNIT, "Squirt", 1000, 380, true));
