@@ -393,5 +393,59 @@ namespace FENRELIX.Tests
             Assert.False(plot.isUseableBy(hero));
          }, "ProtoTown03");
       }
+
+      // Job: the Forge's level-up (WeaponLevelUpScreen, as WeaponUpgradeScreen opens it for the sword and its plot): with
+      // one fragment too few the first rank's upgrade is refused and nothing is taken; with its cost it is bought: the
+      // fragments and the plot are taken, and the upgrade is counted and raises the sword's damage.
+      [Fact]
+      public void ForgeBuysASwordUpgradeOnlyWithItsCost()
+      {
+         play(false, delegate(ScreenManager screens)
+         {
+            FENRELIX.Code.Combat.Weapon sword = PlayerManager.getFirstPlayerUnit().getEquippedWeapon(FENRELIX.Code.Combat.Weapon.SlotType.PRIMARY);
+            int damage = sword.getProjectileData().Damage;
+            PlayerTechManager.pickupSchematic("SwordPlot");
+            ProgressHelper.depositMoney(9);
+            WeaponLevelUpScreen forge = new WeaponLevelUpScreen(screens, sword, "SwordPlot", null);
+            screens.AddScreen(forge);
+            frames(screens, 90);   // the first info panel fades out
+            pressA(forge);   // selects the first rank's left upgrade, Sword_Edge (10 fragments)
+            frames(screens, 2);
+            pressA(forge);
+            Assert.Equal(9, ProgressHelper.getMoney());
+            Assert.Equal(1, ProgressManager.getCounterValue(ProgressManager.CounterSet.SEEDS, "SwordPlot"));
+            Assert.Equal(0, ProgressManager.getCounterValue(ProgressManager.CounterSet.UPGRADE_RANKS, "Sword_Edge"));
+
+            ProgressHelper.depositMoney(1);
+            frames(screens, 90);
+            pressA(forge);
+            Assert.Equal(0, ProgressHelper.getMoney());
+            Assert.Equal(0, ProgressManager.getCounterValue(ProgressManager.CounterSet.SEEDS, "SwordPlot"));
+            Assert.Equal(1, ProgressManager.getCounterValue(ProgressManager.CounterSet.UPGRADE_RANKS, "Sword_Edge"));
+            Assert.Equal(damage + 5, sword.getProjectileData().Damage);
+            screens.RemoveScreen(forge);
+         });
+      }
+
+      // Job: the hub's Skyway opens the overmap (Interact OpenOvermap -> MapLayoutScreen) on the hub's node; the pad's stick
+      // (here D) moves the selection along a connection to the intro's node, and A there flies to that map.
+      [Fact]
+      public void OvermapFliesToTheNodeChosenAlongItsConnections()
+      {
+         play(false, delegate(ScreenManager screens)
+         {
+            PlayerUnit hero = PlayerManager.getFirstPlayerUnit();
+            Obstacle skyway = World.getActiveMapThingGroup("Town").OfType<Obstacle>().Single(thing => thing.getName() == "Skyway");
+            hero.use(skyway);
+            Assert.True(until(screens, 30, () => getScreens(screens).OfType<MapLayoutScreen>().Any()));
+            MapLayoutScreen overmap = getScreens(screens).OfType<MapLayoutScreen>().Single();
+            frames(screens, 30);
+            frames(screens, 2, Keys.D);
+            frames(screens, 2);
+            pressA(overmap);
+            Assert.True(until(screens, 300, () => World.isRunning() && World.getMap().getName() == "ProtoIntro01"));
+            Assert.DoesNotContain(overmap, getScreens(screens));
+         }, "ProtoTown03");
+      }
    }
 }
