@@ -391,6 +391,14 @@ namespace FENRELIX.Tests
             ProgressHelper.pickUpGoalPiece();
             hero.use(monument);
             Assert.False(plot.isUseableBy(hero));
+
+            // the hub's plots are kept when the world leaves it (World.State, GeneratorManager.recordPlotSates/postLoad)
+            World.requestBegin(Map.getFullName("ProtoIntro01"), World.BeginRequest.NOLOAD);
+            Assert.True(until(screens, 300, () => World.isRunning() && World.getMap().getName() == "ProtoIntro01"));
+            World.requestBegin(Map.getFullName("ProtoTown03"), World.BeginRequest.NOLOAD);
+            Assert.True(until(screens, 300, () => World.isRunning() && World.getMap().getName() == "ProtoTown03"));
+            Assert.Equal("WatchtowerUpgraded", GeneratorManager.getGenerator("Watchtower").getAnimationName());
+            Assert.Equal(new Vector2(1330, 1130), GeneratorManager.getGenerator("Watchtower").getLocation());
          }, "ProtoTown03");
       }
 
