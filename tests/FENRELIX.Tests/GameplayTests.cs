@@ -240,6 +240,7 @@ namespace FENRELIX.Tests
 
             walkUntilSquirtsWake(screens);
             Assert.True(hero.getLocation().X > 600 && hero.getLocation().Y == 512);
+            Assert.Equal(1, ProgressHelper.getGoalPiecesOnPlayer());   // the core on the way, for the hub's monument
             Assert.Equal(new[] { "Squirt", "Squirt" }, UnitManager.getEnemyUnits().Select(unit => unit.getName()));
             Assert.True(World.hasInactiveEnemyUnit());
          });
