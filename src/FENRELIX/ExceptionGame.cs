@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -17,6 +19,9 @@ namespace FENRELIX
       public ExceptionGame(Exception exception)
       {
          m_exception = exception;
+         // App's disposed device leaves its GL context in a list that the next run loop deletes, when its display is
+         // already closed (a crash in GraphicsDevice.DisposeContexts): this screen ends the process, so let it go as it is.
+         ((List<IntPtr>)typeof(GraphicsDevice).GetField("_disposeContexts", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
          new GraphicsDeviceManager(this);
          Content.RootDirectory = "Content";
          IsMouseVisible = true;
