@@ -16,8 +16,8 @@ using Xunit;
 
 namespace FENRELIX.Tests
 {
-   // Step 12, a new game plays: the shipped map Content/Maps/ProtoIntro01.map (made by tools/MapMaker) and the shipped
-   // Content/Game data, begun through the gameplay screen and World (begin, postLoad, createMapThings, beginWorld) and
+   // Steps 12 and 13, a new game plays and the hub's screens work: the shipped maps Content/Maps/ProtoIntro01.map and
+   // ProtoTown03.map (made by tools/MapMaker) and the shipped Content/Game data, begun through the gameplay screen and World (begin, postLoad, createMapThings, beginWorld) and
    // played with the keyboard, one frame at a time.
    [Collection("Graphics")]
    public class GameplayTests
