@@ -230,7 +230,7 @@ namespace FENRELIX.Tests
             Assert.Equal("ProtoIntro01", World.getMap().getName());
             Assert.Equal(28, intro.Count(thing => thing.getName() == "IntroGround"));
             Assert.Equal(new[] { "Core {X:580 Y:512}", "Crate {X:560 Y:300}", "Fragment {X:560 Y:760}", "Fragment {X:560 Y:760}",
-               "Fragment {X:560 Y:760}", "SkywayExit {X:1664 Y:512}", "Spirit_Armor {X:1600 Y:900}",
+               "Fragment {X:560 Y:760}", "Idol_Damage {X:740 Y:512}", "Idol_Health {X:660 Y:512}", "SkywayExit {X:1664 Y:512}", "Spirit_Armor {X:1600 Y:900}",
                "Spirit_Health {X:340 Y:512}", "SwordPlot {X:420 Y:512}", "Watchtower {X:500 Y:512}", "_PlayerUnit {X:256 Y:512}" },
                intro.Where(thing => thing.getName() != "IntroGround").Select(thing => thing.getName() + " " + thing.getLocation())
                   .OrderBy(name => name, StringComparer.Ordinal));
@@ -248,7 +248,8 @@ namespace FENRELIX.Tests
 
       // Job: the sword's swing (PlayerUnit.handleUseAndWeaponInput -> fireWeapon -> Projectile -> takeDamage) kills the
       // Squirts that come at the player; each death scores its 10 XP to the player and drops its Fragment (LivingThing.onDeath
-      // -> Player.scoreKill, LootManager.create), and reaching the first level's 20 XP levels up and counts again from 0.
+      // -> Player.scoreKill, LootManager.create). The core on the way scores 10 XP too; each reaches the next level's 10 XP,
+      // which levels up and counts again from 0.
       [Fact]
       public void SwordKillsGrantExperienceAndLootAndLevelUp()
       {
@@ -258,15 +259,16 @@ namespace FENRELIX.Tests
             Func<int> fragments = () => LootManager.getAll().Count(loot => loot.getName() == "Fragment") + ProgressHelper.getMoney() / 5;
             walkUntilSquirtsWake(screens);
             Assert.Equal(3, fragments());
+            Assert.Equal(2, ProgressHelper.getExperienceLevel());
 
             Assert.True(fightUntil(screens, () => UnitManager.getEnemyUnits().Count < 2));
-            Assert.Equal(10, ProgressHelper.getExperience());
-            Assert.Equal(1, ProgressHelper.getExperienceLevel());
+            Assert.Equal(0, ProgressHelper.getExperience());
+            Assert.Equal(3, ProgressHelper.getExperienceLevel());
             Assert.Equal(4, fragments());
 
             Assert.True(fightUntil(screens, () => UnitManager.getEnemyUnits().Count == 0));
             Assert.Equal(0, ProgressHelper.getExperience());
-            Assert.Equal(2, ProgressHelper.getExperienceLevel());
+            Assert.Equal(4, ProgressHelper.getExperienceLevel());
             Assert.Equal(5, fragments());
             Assert.True(PlayerManager.getFirstPlayerUnit().isAlive());
          });
@@ -433,6 +435,112 @@ namespace FENRELIX.Tests
             Assert.Equal(1, ProgressManager.getCounterValue(ProgressManager.CounterSet.UPGRADE_RANKS, "Sword_Edge"));
             Assert.Equal(damage + 5, sword.getProjectileData().Damage);
             screens.RemoveScreen(forge);
+         });
+      }
+
+      // Job: the Lost and Found (ItemPurchaseScreen) lists what was left behind on a map, as Map.sendItemsToStore counts
+      // it: here the Watchtower and then the armor spirit. Down chooses the second row; with a fragment too few the spirit
+      // is refused, with its 10 the confirm dialog buys it: it is unlocked for the Distillery and leaves the list.
+      [Fact]
+      public void LostAndFoundSellsTheSecondItemOfItsList()
+      {
+         play(false, delegate(ScreenManager screens)
+         {
+            ProgressManager.changeCounter(ProgressManager.CounterSet.STORE_SEEDS, "Watchtower", 1);
+            ProgressManager.changeCounter(ProgressManager.CounterSet.STORE_UPGRADES, "Spirit_Armor", 1);
+            ProgressHelper.depositMoney(9);
+            ItemPurchaseScreen store = new ItemPurchaseScreen(screens, null);
+            screens.AddScreen(store);
+            frames(screens, 90);   // the first info panel fades out
+            frames(screens, 2, Keys.Down);
+            frames(screens, 2);
+            pressA(store);
+            Assert.Empty(getScreens(screens).OfType<ExitConfirmDialog>());
+
+            ProgressHelper.depositMoney(1);
+            frames(screens, 90);
+            pressA(store);
+            ExitConfirmDialog dialog = getScreens(screens).OfType<ExitConfirmDialog>().Single();
+            frames(screens, 20);
+            pressA(dialog);
+            Assert.Equal(0, ProgressHelper.getMoney());
+            Assert.True(ProgressManager.hasFlag(ProgressManager.FlagSet.UPGRADES_UNLOCKED, "Spirit_Armor"));
+            Assert.Equal(0, ProgressManager.getCounterValue(ProgressManager.CounterSet.STORE_UPGRADES, "Spirit_Armor"));
+            Assert.Equal(1, ProgressManager.getCounterValue(ProgressManager.CounterSet.STORE_SEEDS, "Watchtower"));
+            screens.RemoveScreen(store);
+         }, "ProtoTown03");
+      }
+
+      // Job: the idols on the intro's way out (UPGRADE loot) unlock them at the Shrine (EnemyUpgradeScreen): A turns the
+      // first on, leaving sets its UPGRADE_RANKS to 1 and leaves the other off, and the Shrine opens with it on again.
+      [Fact]
+      public void ShrineIdolPickedUpOnTheWayIsTurnedOnAndStaysOn()
+      {
+         play(false, delegate(ScreenManager screens)
+         {
+            Assert.True(until(screens, 150, () => ProgressManager.hasFlag(ProgressManager.FlagSet.UPGRADES_UNLOCKED, "Idol_Damage"), Keys.D, Keys.W));
+            Assert.True(ProgressManager.hasFlag(ProgressManager.FlagSet.UPGRADES_UNLOCKED, "Idol_Health"));
+            EnemyUpgradeScreen shrine = new EnemyUpgradeScreen(screens, null);
+            screens.AddScreen(shrine);
+            frames(screens, 90);   // the first info panel fades out
+            pressA(shrine);
+            frames(screens, 90);
+            frames(screens, 2, Keys.Escape);
+            frames(screens, 20);
+            Assert.DoesNotContain(shrine, getScreens(screens));
+            Assert.Equal(1, ProgressManager.getCounterValue(ProgressManager.CounterSet.UPGRADE_RANKS, "Idol_Health"));
+            Assert.Equal(0, ProgressManager.getCounterValue(ProgressManager.CounterSet.UPGRADE_RANKS, "Idol_Damage"));
+            Assert.Equal(1, ProgressHelper.getNumEnemyUpgradesActive());
+
+            shrine = new EnemyUpgradeScreen(screens, null);
+            screens.AddScreen(shrine);
+            frames(screens, 2);
+            frames(screens, 2, Keys.Escape);
+            frames(screens, 2);
+            Assert.Equal(1, ProgressManager.getCounterValue(ProgressManager.CounterSet.UPGRADE_RANKS, "Idol_Health"));
+         });
+      }
+
+      // Job: the intro's vigil, Vigil of the Self (ExperienceLevelQuest, unlocked by the intro's script), asks for level 5:
+      // the core on the way and the XP of the intro's three foes level the player up once each (Player.grantExperience),
+      // and the vigil completes (QuestManager.update). At the Memorial (QuestProgressScreen) leaving with it uncashed
+      // raises UncashedQuestConfirmDialog; A on the vigil cashes its 1500 fragments, and then leaving asks nothing.
+      [Fact]
+      public void IntroVigilCompletesAndIsCashedAtTheMemorial()
+      {
+         play(false, delegate(ScreenManager screens)
+         {
+            walkUntilSquirtsWake(screens);
+            foreach (string foe in new[] { "Squirt", "Squirt", "Windbag" })
+            {
+               PlayerManager.getPlayer().grantExperience(GameDataManager.getUnitData(foe).ScoreValue);
+            }
+            frames(screens, 2);
+            Assert.Equal(5, ProgressHelper.getExperienceLevel());
+            Assert.True(ProgressManager.hasFlag(ProgressManager.FlagSet.QUESTS_COMPLETE, "ExperienceLevelQuest"));
+            int money = ProgressHelper.getMoney();
+
+            // the Memorial's greeting is heard on the first visit only; the vigils wait for it to end
+            ProgressManager.setFlag(ProgressManager.FlagSet.AUDIO_CUES_PLAYED, "Menu_53");
+            QuestProgressScreen memorial = new QuestProgressScreen(screens, null);
+            screens.AddScreen(memorial);
+            frames(screens, 90);   // the first info panel fades out
+            frames(screens, 2, Keys.Escape);
+            frames(screens, 2);
+            UncashedQuestConfirmDialog dialog = getScreens(screens).OfType<UncashedQuestConfirmDialog>().Single();
+            frames(screens, 20);
+            frames(screens, 2, Keys.Escape);
+            frames(screens, 20);
+            Assert.DoesNotContain(dialog, getScreens(screens));
+            Assert.Contains(memorial, getScreens(screens));
+
+            pressA(memorial);
+            Assert.Equal(money + 1500, ProgressHelper.getMoney());
+            frames(screens, 90);
+            frames(screens, 2, Keys.Escape);
+            frames(screens, 20);
+            Assert.Empty(getScreens(screens).OfType<UncashedQuestConfirmDialog>());
+            Assert.DoesNotContain(memorial, getScreens(screens));
          });
       }
 

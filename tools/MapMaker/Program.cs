@@ -112,6 +112,9 @@ static class Program
       // a structure for the hub's plot (Loot/StructureSeeds.xml) and a core for the monument (Loot/MiscLoot.xml)
       group.add(thing(GameData.Type.LOOT, "IntroWatchtower", 500, 512, false));
       group.add(thing(GameData.Type.LOOT, "IntroCore", 580, 512, false));
+      // two idols for the Shrine (Loot/UpgradeLoot.xml)
+      group.add(thing(GameData.Type.LOOT, "IntroIdolHealth", 660, 512, false));
+      group.add(thing(GameData.Type.LOOT, "IntroIdolDamage", 740, 512, false));
       // out of the way: left behind, it goes to the Lost and Found when the map is done (Map.sendItemsToStore)
       group.add(thing(GameData.Type.LOOT, "IntroSpiritArmor", 1600, 900, false));
       group.add(thing(GameData.Type.UNIT, "Squirt", 1000, 380, true));

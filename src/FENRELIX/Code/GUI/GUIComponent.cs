@@ -270,7 +270,7 @@ namespace FENRELIX.Code.GUI
 
       public virtual bool contains(Vector2 location)
       {
-         return m_isVisible && getArea().Contains((int)location.X, (int)location.Y);
+         return getArea().Contains((int)location.X, (int)location.Y);
       }
 
       public virtual bool isUnderCursor()

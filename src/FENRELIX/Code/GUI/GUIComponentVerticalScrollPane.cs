@@ -48,27 +48,20 @@ namespace FENRELIX.Code.GUI
          }
       }
 
+      // every row can be chosen: the list items of the screens don't all answer isSelectable
       public void scrollDown()
       {
-         for (int i = m_selectedIndex + 1; i < m_items.Count; i++)
+         if (m_selectedIndex + 1 < m_items.Count)
          {
-            if (m_items[i].isSelectable())
-            {
-               select(i);
-               return;
-            }
+            select(m_selectedIndex + 1);
          }
       }
 
       public void scrollUp()
       {
-         for (int i = m_selectedIndex - 1; i >= 0; i--)
+         if (m_selectedIndex > 0)
          {
-            if (m_items[i].isSelectable())
-            {
-               select(i);
-               return;
-            }
+            select(m_selectedIndex - 1);
          }
       }
 
