@@ -544,6 +544,28 @@ namespace FENRELIX.Tests
          });
       }
 
+      // Job: F11 during play (GameplayScreen.HandleInput, with the debug keys on) stops the camera following the player,
+      // who walks on while the camera stays; a second F11 follows again. One press toggles once.
+      [Fact]
+      public void F11FreezesTheCameraAndASecondF11FollowsAgain()
+      {
+         play(false, delegate(ScreenManager screens)
+         {
+            frames(screens, 1, Keys.F11);
+            frames(screens, 1);
+            Assert.False(Camera.TrackPlayers);
+            Vector2 camera = Camera.getLocation();
+            Vector2 hero = PlayerManager.getFirstPlayerUnit().getLocation();
+            frames(screens, 20, Keys.D, Keys.W);
+            Assert.True(PlayerManager.getFirstPlayerUnit().getLocation().X > hero.X + 100);
+            Assert.Equal(camera, Camera.getLocation());
+
+            frames(screens, 1, Keys.F11);
+            frames(screens, 1);
+            Assert.True(Camera.TrackPlayers);
+         });
+      }
+
       // Job: the hub's Skyway opens the overmap (Interact OpenOvermap -> MapLayoutScreen) on the hub's node; the pad's stick
       // (here D) moves the selection along a connection to the intro's node, and A there flies to that map.
       [Fact]

@@ -148,6 +148,47 @@ namespace FENRELIX.Tests
          Assert.Single(done);
       }
 
+      // Job: with the Subtitles option on, a narration cue played through AudioManager shows its line from the shipped
+      // Content/Subtitles/en/Subtitles.csv (wired as App wires it), and the line goes once AudioManager releases the cue's
+      // channel; with the option off the same cue shows nothing.
+      [Fact]
+      public void NarrationShowsItsSubtitleOnlyWithSubtitlesOnUntilItsChannelIsReleased()
+      {
+         AudioManager.Initialize(m_graphics.Game, "Settings.xgs", "Waves.xwb", "Stream.xwb", "Sounds.xsb");
+         AudioManager audio = m_graphics.Game.Components.OfType<AudioManager>().Last();
+         AudioManager.ShowSubtitle = Subtitles.displaySubtitle;
+         AudioManager.HideSubtitle = (string s) => { Subtitles.hideSubtitle(); };
+         Subtitles.load(System.IO.Path.Combine(GameDataManager.ContentDirectory, "Subtitles", "en", "Subtitles.csv"));
+         FieldInfo shown = typeof(Subtitles).GetField("m_subtitle", BindingFlags.Static | BindingFlags.NonPublic);
+         bool subtitles = ConfigOptions.Subtitles;
+         // the line is laid out in its font, on the graphics thread
+         m_graphics.Run(delegate
+         {
+            try
+            {
+               ConfigOptions.Subtitles = false;
+               AudioManager.StopCue(AudioManager.PlayCue("0-0NarrationRedux45"));
+               audio.Update(new GameTime());
+               Assert.Null(shown.GetValue(null));
+
+               ConfigOptions.Subtitles = true;
+               int id = AudioManager.PlayCue("0-0NarrationRedux45");
+               TextAnimation line = (TextAnimation)shown.GetValue(null);
+               Assert.StartsWith("Every survivor", line.Text.getText());
+               audio.Update(new GameTime());
+               Assert.Same(line, shown.GetValue(null));
+               AudioManager.StopCue(id);
+               audio.Update(new GameTime());
+               Assert.Null(shown.GetValue(null));
+            }
+            finally
+            {
+               ConfigOptions.Subtitles = subtitles;
+               Subtitles.reset();
+            }
+         });
+      }
+
       // Rule: a cue with an instance limit (FlameHit: one at a time) won't start again until AudioManager has
       // released its playing channel.
       [Fact]

@@ -88,7 +88,6 @@ namespace FENRELIX
             m_vignetteTransition = new TransitionHelper(1f, 1f, 0f);
             m_vignetteTransition.useWorldTime();
 
-            Debug.registerDebugKey(Debug.KeyModifier.None, Keys.F11, toggleTrackPlayers);
 
             if (!FENRELIX.World.IN_EDITOR)
             {
