@@ -1,11 +1,11 @@
 namespace FENRELIX
 {
-   public enum AnimationType
-   {
-      BOOK,
-      SLIDE,
-      CONSTANT,
-      CONSTANT_NOUPDATE,
-      RANDOM,
-   }
+    public enum AnimationType
+    {
+        BOOK,
+        SLIDE,
+        CONSTANT,
+        CONSTANT_NOUPDATE,
+        RANDOM,
+    }
 }

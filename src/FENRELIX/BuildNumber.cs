@@ -1,10 +1,10 @@
 namespace FENRELIX
 {
-   public static class BuildNumber
-   {
-      public static string GetBuildString()
-      {
-         return "v" + typeof(BuildNumber).Assembly.GetName().Version.ToString();
-      }
-   }
+    public static class BuildNumber
+    {
+        public static string GetBuildString()
+        {
+            return "v" + typeof(BuildNumber).Assembly.GetName().Version.ToString();
+        }
+    }
 }

@@ -2,11 +2,11 @@ using Microsoft.Xna.Framework;
 
 namespace FENRELIX
 {
-   public static class ColorExtensions
-   {
-      public static Color setOpacity(this Color color, float opacity)
-      {
-         return Functions.setOpacity(color, opacity);
-      }
-   }
+    public static class ColorExtensions
+    {
+        public static Color setOpacity(this Color color, float opacity)
+        {
+            return Functions.setOpacity(color, opacity);
+        }
+    }
 }

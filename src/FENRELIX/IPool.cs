@@ -1,8 +1,8 @@
 namespace FENRELIX
 {
-   public interface IPool
-   {
-      void Init();
-      void Clear();
-   }
+    public interface IPool
+    {
+        void Init();
+        void Clear();
+    }
 }

@@ -1,7 +1,7 @@
 namespace FENRELIX
 {
-   public enum RefractMode
-   {
-      DEFAULT
-   }
+    public enum RefractMode
+    {
+        DEFAULT
+    }
 }

@@ -1,10 +1,10 @@
 namespace FENRELIX
 {
-   public enum ScreenState
-   {
-      TransitionOn,
-      Active,
-      TransitionOff,
-      Hidden,
-   }
+    public enum ScreenState
+    {
+        TransitionOn,
+        Active,
+        TransitionOff,
+        Hidden,
+    }
 }

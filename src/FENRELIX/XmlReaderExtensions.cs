@@ -2,11 +2,11 @@ using System.Xml;
 
 namespace FENRELIX
 {
-   public static class XmlReaderExtensions
-   {
-      public static string ReadContentAsCleanString(this XmlReader reader)
-      {
-         return reader.ReadContentAsString().Trim();
-      }
-   }
+    public static class XmlReaderExtensions
+    {
+        public static string ReadContentAsCleanString(this XmlReader reader)
+        {
+            return reader.ReadContentAsString().Trim();
+        }
+    }
 }

@@ -2,10 +2,10 @@
 // device shows no prompts, so there are no prompt strings to reset.
 namespace EasyStorage
 {
-   public static class EasyStorageSettings
-   {
-      public static void ResetSaveDeviceStrings()
-      {
-      }
-   }
+    public static class EasyStorageSettings
+    {
+        public static void ResetSaveDeviceStrings()
+        {
+        }
+    }
 }

@@ -3,5 +3,5 @@ using System.IO;
 
 namespace EasyStorage
 {
-   public delegate void FileAction(Stream stream);
+    public delegate void FileAction(Stream stream);
 }

@@ -3,5 +3,5 @@ using Microsoft.Xna.Framework;
 
 namespace FENRELIX
 {
-   public delegate void ConsoleCommandHandler(IGameConsole console, GameTime gameTime, string[] args);
+    public delegate void ConsoleCommandHandler(IGameConsole console, GameTime gameTime, string[] args);
 }

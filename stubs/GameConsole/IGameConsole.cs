@@ -4,12 +4,12 @@ using Microsoft.Xna.Framework.Input;
 
 namespace FENRELIX
 {
-   public interface IGameConsole
-   {
-      bool IsOpen { get; }
-      void Open(Keys closeKey);
-      void Log(string message, ConsoleMessageLevel level);
-      void SetLogLevelCustomColor(uint level, Color color);
-      void BindCommandHandler(string command, ConsoleCommandHandler handler);
-   }
+    public interface IGameConsole
+    {
+        bool IsOpen { get; }
+        void Open(Keys closeKey);
+        void Log(string message, ConsoleMessageLevel level);
+        void SetLogLevelCustomColor(uint level, Color color);
+        void BindCommandHandler(string command, ConsoleCommandHandler handler);
+    }
 }

@@ -3,7 +3,7 @@ using System;
 
 namespace Microsoft.Xna.Framework.Net
 {
-   public class LeaderboardDownloadException : Exception
-   {
-   }
+    public class LeaderboardDownloadException : Exception
+    {
+    }
 }

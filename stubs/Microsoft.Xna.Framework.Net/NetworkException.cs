@@ -3,7 +3,7 @@ using System;
 
 namespace Microsoft.Xna.Framework.Net
 {
-   public class NetworkException : Exception
-   {
-   }
+    public class NetworkException : Exception
+    {
+    }
 }

@@ -3,7 +3,7 @@ using System;
 
 namespace Valvanix.MonoGame.Audio
 {
-   public class NoAudioHardwareException : Exception
-   {
-   }
+    public class NoAudioHardwareException : Exception
+    {
+    }
 }

@@ -4,19 +4,19 @@ using System;
 
 namespace Valvanix.MonoGame.Audio
 {
-   public class SoundBank : IDisposable
-   {
-      public SoundBank(AudioEngine audioEngine, string soundBankFile)
-      {
-      }
+    public class SoundBank : IDisposable
+    {
+        public SoundBank(AudioEngine audioEngine, string soundBankFile)
+        {
+        }
 
-      public Cue GetCue(string name)
-      {
-         return new Cue(name);
-      }
+        public Cue GetCue(string name)
+        {
+            return new Cue(name);
+        }
 
-      public void Dispose()
-      {
-      }
-   }
+        public void Dispose()
+        {
+        }
+    }
 }

@@ -3,18 +3,18 @@ using System;
 
 namespace Valvanix.MonoGame.Audio
 {
-   public class WaveBank : IDisposable
-   {
-      public WaveBank(AudioEngine audioEngine, string waveBankFile)
-      {
-      }
+    public class WaveBank : IDisposable
+    {
+        public WaveBank(AudioEngine audioEngine, string waveBankFile)
+        {
+        }
 
-      public WaveBank(AudioEngine audioEngine, string streamingWaveBankFile, int offset, short packetSize)
-      {
-      }
+        public WaveBank(AudioEngine audioEngine, string streamingWaveBankFile, int offset, short packetSize)
+        {
+        }
 
-      public void Dispose()
-      {
-      }
-   }
+        public void Dispose()
+        {
+        }
+    }
 }

@@ -3,10 +3,10 @@ using System;
 
 namespace Microsoft.Xna.Framework.Storage
 {
-   public class StorageContainer : IDisposable
-   {
-      public void Dispose()
-      {
-      }
-   }
+    public class StorageContainer : IDisposable
+    {
+        public void Dispose()
+        {
+        }
+    }
 }

@@ -1,8 +1,8 @@
 namespace FENRELIX.Code.DataStructures
 {
-   public enum Allegiance
-   {
-      FRIENDS,
-      ENEMIES,
-   }
+    public enum Allegiance
+    {
+        FRIENDS,
+        ENEMIES,
+    }
 }

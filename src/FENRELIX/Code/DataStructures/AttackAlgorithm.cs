@@ -1,9 +1,9 @@
 namespace FENRELIX.Code.DataStructures
 {
-   public enum AttackAlgorithm
-   {
-      ON_SIGHT,
-      RANDOM,
-      INTERVAL
-   }
+    public enum AttackAlgorithm
+    {
+        ON_SIGHT,
+        RANDOM,
+        INTERVAL
+    }
 }

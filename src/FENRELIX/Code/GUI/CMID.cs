@@ -1,10 +1,10 @@
 namespace FENRELIX.Code.GUI
 {
-   public enum CMID
-   {
-      BASE,
-      LEVEL,
-      WEAPON_LOADOUT,
-      DEV,
-   }
+    public enum CMID
+    {
+        BASE,
+        LEVEL,
+        WEAPON_LOADOUT,
+        DEV,
+    }
 }

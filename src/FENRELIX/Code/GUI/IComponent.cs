@@ -2,9 +2,9 @@ using Microsoft.Xna.Framework;
 
 namespace FENRELIX.Code.GUI
 {
-   public interface IComponent
-   {
-      void setLocation(Vector2 location);
-      void Update(float ticksPerSecond);
-   }
+    public interface IComponent
+    {
+        void setLocation(Vector2 location);
+        void Update(float ticksPerSecond);
+    }
 }

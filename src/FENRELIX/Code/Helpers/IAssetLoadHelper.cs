@@ -1,8 +1,8 @@
 namespace FENRELIX.Code.Helpers
 {
-   public interface IAssetLoadHelper
-   {
-      bool isAssetLoaded(string assetName);
-      bool canLoad();
-   }
+    public interface IAssetLoadHelper
+    {
+        bool isAssetLoaded(string assetName);
+        bool canLoad();
+    }
 }

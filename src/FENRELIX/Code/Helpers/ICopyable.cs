@@ -1,7 +1,7 @@
 namespace FENRELIX.Code.Helpers
 {
-   public interface ICopyable<T>
-   {
-      void Copy(T original);
-   }
+    public interface ICopyable<T>
+    {
+        void Copy(T original);
+    }
 }

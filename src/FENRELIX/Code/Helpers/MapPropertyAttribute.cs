@@ -2,8 +2,8 @@ using System;
 
 namespace FENRELIX.Code.Helpers
 {
-   [AttributeUsage(AttributeTargets.Property)]
-   public class MapPropertyAttribute : Attribute
-   {
-   }
+    [AttributeUsage(AttributeTargets.Property)]
+    public class MapPropertyAttribute : Attribute
+    {
+    }
 }

@@ -3,23 +3,23 @@ using System.Collections.Generic;
 
 namespace FENRELIX.Code.Helpers
 {
-   public class PooledSet<T> : HashSet<T>, IDisposable
-   {
-      private static Pool<PooledSet<T>> s_pool = new Pool<PooledSet<T>>((Pool<PooledSet<T>> p) => { return new PooledSet<T>(); });
+    public class PooledSet<T> : HashSet<T>, IDisposable
+    {
+        private static Pool<PooledSet<T>> s_pool = new Pool<PooledSet<T>>((Pool<PooledSet<T>> p) => { return new PooledSet<T>(); });
 
-      private PooledSet()
-      {
-      }
+        private PooledSet()
+        {
+        }
 
-      public static PooledSet<T> create()
-      {
-         return s_pool.Fetch();
-      }
+        public static PooledSet<T> create()
+        {
+            return s_pool.Fetch();
+        }
 
-      public void Dispose()
-      {
-         Clear();
-         s_pool.Release(this);
-      }
-   }
+        public void Dispose()
+        {
+            Clear();
+            s_pool.Release(this);
+        }
+    }
 }

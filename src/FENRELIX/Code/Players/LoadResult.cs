@@ -1,11 +1,11 @@
 namespace FENRELIX.Code.Players
 {
-   public enum LoadResult
-   {
-      SUCCESS,
-      NOFILE,
-      NOLOAD,
-      NOSAVE,
-      CORRUPT,
-   }
+    public enum LoadResult
+    {
+        SUCCESS,
+        NOFILE,
+        NOLOAD,
+        NOSAVE,
+        CORRUPT,
+    }
 }

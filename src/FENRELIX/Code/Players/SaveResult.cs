@@ -1,9 +1,9 @@
 namespace FENRELIX.Code.Players
 {
-   public enum SaveResult
-   {
-      SUCCESS,
-      NOSAVE,
-      ERROR,
-   }
+    public enum SaveResult
+    {
+        SUCCESS,
+        NOSAVE,
+        ERROR,
+    }
 }

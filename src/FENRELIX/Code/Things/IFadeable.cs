@@ -1,7 +1,7 @@
 namespace FENRELIX.Code.Things
 {
-   public interface IFadeable : ITransformable
-   {
-      float Opacity { get; set; }
-   }
+    public interface IFadeable : ITransformable
+    {
+        float Opacity { get; set; }
+    }
 }

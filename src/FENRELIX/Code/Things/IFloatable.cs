@@ -1,7 +1,7 @@
 namespace FENRELIX.Code.Things
 {
-   public interface IFloatable : ITransformable
-   {
-      float AttachOffsetZ { get; set; }
-   }
+    public interface IFloatable : ITransformable
+    {
+        float AttachOffsetZ { get; set; }
+    }
 }

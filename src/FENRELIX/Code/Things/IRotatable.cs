@@ -1,7 +1,7 @@
 namespace FENRELIX.Code.Things
 {
-   public interface IRotatable : ITransformable
-   {
-      double Angle { get; set; }
-   }
+    public interface IRotatable : ITransformable
+    {
+        double Angle { get; set; }
+    }
 }

@@ -1,6 +1,6 @@
 namespace FENRELIX.Code.Things
 {
-   public interface ITransformable
-   {
-   }
+    public interface ITransformable
+    {
+    }
 }

@@ -2,8 +2,8 @@ using Microsoft.Xna.Framework;
 
 namespace FENRELIX.Code.Things
 {
-   public interface ITranslatable : ITransformable
-   {
-      Vector2 Location { get; set; }
-   }
+    public interface ITranslatable : ITransformable
+    {
+        Vector2 Location { get; set; }
+    }
 }

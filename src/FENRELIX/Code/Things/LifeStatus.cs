@@ -1,8 +1,8 @@
 namespace FENRELIX.Code.Things
 {
-   public enum LifeStatus
-   {
-      ALIVE,
-      DEAD,
-   }
+    public enum LifeStatus
+    {
+        ALIVE,
+        DEAD,
+    }
 }

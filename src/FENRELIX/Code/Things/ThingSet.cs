@@ -1,11 +1,11 @@
 namespace FENRELIX.Code.Things
 {
-   public enum ThingSet
-   {
-      UNITS,
-      BASES,
-      OBSTACLES,
-      BLOCKING_UNITS,
-      BLOCKING_OBSTACLES
-   }
+    public enum ThingSet
+    {
+        UNITS,
+        BASES,
+        OBSTACLES,
+        BLOCKING_UNITS,
+        BLOCKING_OBSTACLES
+    }
 }

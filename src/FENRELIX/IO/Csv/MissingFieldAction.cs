@@ -1,8 +1,8 @@
 namespace FENRELIX.IO.Csv
 {
-   public enum MissingFieldAction
-   {
-      ParseError,
-      ReplaceByNull,
-   }
+    public enum MissingFieldAction
+    {
+        ParseError,
+        ReplaceByNull,
+    }
 }
