@@ -545,7 +545,7 @@ namespace FENRELIX.Tests
         }
 
         // Job: F11 during play (GameplayScreen.HandleInput, with the debug keys on) stops the camera following the player,
-        // who walks on while the camera stays; a second F11 follows again. One press toggles once.
+        // who walks on while the camera stays, shaken or not; a second F11 follows again. One press toggles once.
         [Fact]
         public void F11FreezesTheCameraAndASecondF11FollowsAgain()
         {
@@ -559,6 +559,11 @@ namespace FENRELIX.Tests
                 frames(screens, 20, Keys.D, Keys.W);
                 Assert.True(PlayerManager.getFirstPlayerUnit().getLocation().X > hero.X + 100);
                 Assert.Equal(camera, Camera.getLocation());
+
+                // a shake while frozen jitters around the frozen point and leaves the camera there
+                Camera.shake(600, 30, 0.1f);
+                frames(screens, 10);
+                Assert.True(Vector2.Distance(camera, Camera.getLocation()) < 0.01f);
 
                 frames(screens, 1, Keys.F11);
                 frames(screens, 1);

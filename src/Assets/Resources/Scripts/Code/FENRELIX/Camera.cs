@@ -36,6 +36,7 @@ namespace FENRELIX
         private static Thing m_tetheredTo = null;
 
         private static Vector2 m_shakeOffset = Vector2.Zero;
+        private static Vector2 m_appliedShakeOffset = Vector2.Zero;
         private static bool m_shaking = false;
         private static float m_shakeSpeed = 0f;
         private static float m_shakeDistance = 0f;
@@ -128,6 +129,7 @@ namespace FENRELIX
         public static void resetLocation()
         {
             m_location = Vector2.Zero;
+            m_appliedShakeOffset = Vector2.Zero;
             m_moveStartLocation = Vector2.Zero;
             m_moveGoalLocation = Vector2.Zero;
             m_moveDuration = 0;
@@ -144,6 +146,7 @@ namespace FENRELIX
         public static void moveTo(Vector2 location)
         {
             m_location = location;
+            m_appliedShakeOffset = Vector2.Zero;
             updateArea();
         }
 
@@ -215,6 +218,9 @@ namespace FENRELIX
 
             float zoomMod = 1f;
 
+            m_location -= m_appliedShakeOffset;
+            m_appliedShakeOffset = Vector2.Zero;
+
             if (m_moveDuration > 0 || m_tetheredTo != null)
             {
                 float moveFraction = getMoveFraction();
@@ -283,6 +289,7 @@ namespace FENRELIX
             }
             
             m_location = m_location + m_shakeOffset;
+            m_appliedShakeOffset = m_shakeOffset;
             updateArea();
 
             if (m_impactTextureFadeSpeed > 0f)
