@@ -252,6 +252,8 @@ namespace FENRELIX.Code.Things
 
                 // This if the jump to is in the exclusive range (0 to NumSlides)
                 m_currentSlideIndex = m_data.Slides[m_currentSlideIndex].JumpTo - 1;
+                m_currentSlideStartFrame = getGameFrame();
+                slideStart();
                 return;
             }
 
