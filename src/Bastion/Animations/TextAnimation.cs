@@ -10,6 +10,7 @@ namespace FENRELIX.Code.Things
         public IComponentText Text { get; private set; }
         private float m_floatSpeed = 20; // pixels per second
         private float m_fadeOutDuration = 0;
+        private bool m_fadeOutStarted = false;
         private Pool<TextAnimation> m_pool;
 
         public TextAnimation(Pool<TextAnimation> pool, IComponentText text) : base()
@@ -54,6 +55,7 @@ namespace FENRELIX.Code.Things
             base.defaults();
             m_floatSpeed = 20;
             m_fadeOutDuration = 0;
+            m_fadeOutStarted = false;
         }
 
         public override LifeStatus update(float ticksPerSecond)
@@ -67,8 +69,9 @@ namespace FENRELIX.Code.Things
              ((IComponent)Text).setLocation(Functions.convertWorldToScreenLocation(ref m_location));
             }
 
-            if (m_fadeOutDuration > 0 && isTimePast(m_duration) == true)
+            if (m_fadeOutStarted == false && m_fadeOutDuration > 0 && isTimePast(m_duration) == true)
             {
+                m_fadeOutStarted = true;
                 fadeOutOverDuration(m_fadeOutDuration);
             }
             ((IComponent)Text).Update(ticksPerSecond);
@@ -145,6 +148,7 @@ namespace FENRELIX.Code.Things
         {
             base.restart();
             setStartTimes();
+            m_fadeOutStarted = false;
         }
     }
 }
