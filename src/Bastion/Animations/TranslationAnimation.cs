@@ -89,6 +89,7 @@ namespace FENRELIX.Code.Things
         {
             m_endThing = endThing;
             m_angle = Functions.getAngle(m_location, m_endThing.getLocation());
+            m_totalDistanceSqrd = Functions.distanceSqrd(m_startLocation, m_endThing.getLocation());
         }
 
         public void setSpeed(float speed)
@@ -139,7 +140,7 @@ namespace FENRELIX.Code.Things
                 if (fraction >= 1)
                 {
                     // Ensure that we have no floating point errors
-                    m_location = m_endLocation;
+                    m_location = getEndLocation();
                     return LifeStatus.DEAD;
                 }
             }
