@@ -686,7 +686,10 @@ namespace FENRELIX.Code.Players
         {
             float penaltyPerDamage          = 0.15f;
             float scorePenalty              = amount * penaltyPerDamage;
-            ScoreTimeRemaining             -= scorePenalty;
+            if (ScoreTimeRemaining >= 0)
+            {
+                ScoreTimeRemaining          = Math.Max(0, ScoreTimeRemaining - scorePenalty);
+            }
         }
 
         private void onExperienceGranted(int amount, Vector2 location)
