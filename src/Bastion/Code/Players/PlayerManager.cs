@@ -148,7 +148,7 @@ namespace FENRELIX.Code.Players
                 return null;
             }
             
-            return m_players[(int)playerIndex];
+            return m_players.FirstOrDefault(p => p.Index == playerIndex);
         }
 
         public static PlayerUnit        getFirstPlayerUnit()
@@ -175,7 +175,10 @@ namespace FENRELIX.Code.Players
                 }
             }
             
-            result                      = Vector2.Divide(result, count);
+            if (count > 0)
+            {
+                result                  = Vector2.Divide(result, count);
+            }
 
             return result;
         }
