@@ -136,7 +136,7 @@ namespace FENRELIX.Code.Things
                 using (PooledSet<Unit> units = GridManager.getUnits(area))
                 {
                     foreach (Unit u in units)
-                        if (area.Intersects(u.getArea()) || u.shouldDraw())
+                        if (area.Intersects(u.getArea()) && u.shouldDraw())
                             drawLists[(int)u.DrawLayer].Add(u);
                 }
 
