@@ -19,7 +19,12 @@ namespace FENRELIX.Code.Things.Units.AI
 
         public override void update(Unit unit)
         {
-            var target = unit.AI.getTargetAI().getTarget().getTargetThing();
+            var targetAI = unit.AI.getTargetAI();
+            if (targetAI == null)
+            {
+                return;
+            }
+            var target = targetAI.getTarget().getTargetThing();
             if (target == null || !target.isAlive())
             {
                 return;
