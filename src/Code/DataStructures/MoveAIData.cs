@@ -89,6 +89,7 @@ namespace FENRELIX.Code.DataStructures
     {
       if (reader.Name.Equals("MoveAI"))
       {        
+        bool isEmpty = reader.IsEmptyElement;
         while (reader.MoveToNextAttribute())
         {          
           if (reader.Name.Equals("RetreatFromProjectile"))          
@@ -98,6 +99,8 @@ namespace FENRELIX.Code.DataStructures
           else
             GameDataManager.setPropertyByName(moveAIData, reader);
         }        
+        if (isEmpty)
+          return;
       }
 
       while (reader.Read())

@@ -168,6 +168,7 @@ namespace FENRELIX.Code.DataStructures
         {
             if (reader.Name.Equals("Life"))
             {
+                bool isEmpty = reader.IsEmptyElement;
                 while (reader.MoveToNextAttribute())
                 {
                     if (reader.Name.Equals("ArmorCoverage"))
@@ -184,6 +185,8 @@ namespace FENRELIX.Code.DataStructures
                         GameDataManager.setPropertyByName(lifeData, reader);
                     }
                 }
+                if (isEmpty)
+                    return;
             }
             while (reader.Read())
             {
