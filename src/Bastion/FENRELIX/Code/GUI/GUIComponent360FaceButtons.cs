@@ -50,10 +50,10 @@ namespace FENRELIX.Code.GUI {
         }
 
         public override void setLocation( Vector2 location ) {
-            m_aButton.setLocation( location.X, location.Y - 40 );
+            m_aButton.setLocation( location.X, location.Y + 40 );
             m_bButton.setLocation( location.X + 40, location.Y );
             m_xButton.setLocation( location.X - 40, location.Y );
-            m_yButton.setLocation( location.X, location.Y + 40 );
+            m_yButton.setLocation( location.X, location.Y - 40 );
             m_orText.setLocation( location );
             base.setLocation( location );
         }
