@@ -14,7 +14,6 @@ namespace FENRELIX.Code.GUI {
 
         public GUIComponentOrthogonalWeaponArc( Vector2 location )
             : base( location ) {
-            m_location = Functions.convertWorldToScreenLocation( ref m_location );
             calcLineLocations( INFINITE_LINE_LENGTH );
         }
 
@@ -22,7 +21,7 @@ namespace FENRELIX.Code.GUI {
         public void calcLineLocations( float length ) {
             m_lines.Clear();
 
-            Vector2 loc = Functions.convertWorldToScreenLocation( ref m_location );
+            Vector2 loc = m_location;
             Vector2 p1 = new Vector2( loc.X - 192, loc.Y - 192 );
             Vector2 p2 = p1 + new Vector2( 0, -length );
             GUIComponentLine line1 = new GUIComponentLine( p1, p2 );
