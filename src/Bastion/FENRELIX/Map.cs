@@ -562,9 +562,9 @@ namespace FENRELIX
 
         public float getTimeTillNextLevel()
         {
-            if (m_waveFinishedTime >= World.getElapsedTime())
+            if (m_waveFinishedTime + Data.m_levelTime >= World.getElapsedTime())
             {
-                return (m_waveFinishedTime - World.getElapsedTime());
+                return (m_waveFinishedTime + Data.m_levelTime - World.getElapsedTime());
             }
             else
             {
