@@ -250,7 +250,7 @@ namespace FENRELIX.Code.DataStructures
                     if (info.IsDefined(typeof(MapPropertyAttribute), true))
                     {
                         object value = info.GetValue(this, null);
-                        writer.WriteElementString(info.Name, value == null ? null : elementType.Equals(typeof(bool)) ? value.ToString().ToLower() : value.ToString());
+                        writer.WriteElementString(info.Name, value == null ? null : elementType.Equals(typeof(bool)) ? value.ToString().ToLower() : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
                     }
                 }
 
