@@ -179,7 +179,7 @@ namespace FENRELIX.Code.Things
                 return LifeStatus.DEAD;
             }
 
-            if (World.isTimePast(m_nextDamagePulse))
+            if (FiredBy != null && World.isTimePast(m_nextDamagePulse))
             {
                 m_nextDamagePulse = World.getElapsedTime() + m_data.DamageInterval;
 
@@ -203,7 +203,7 @@ namespace FENRELIX.Code.Things
                     }
                 }
             }
-            if (World.isTimePast(m_nextEffectPulse))
+            if (FiredBy != null && World.isTimePast(m_nextEffectPulse))
             {
                 m_nextEffectPulse = World.getElapsedTime() + m_data.EffectInterval;
 
