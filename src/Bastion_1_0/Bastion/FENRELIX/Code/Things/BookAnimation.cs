@@ -319,7 +319,8 @@ namespace FENRELIX.Code.Things
                 }
             }
 
-            int numInc = (int)(Math.Abs(angleDiff) / Math.Abs(angleInc));
+            double arcLength = Math.Abs(angleDiff) < Math.PI ? Math.Abs(angleDiff) : Math.PI * 2 - Math.Abs(angleDiff);
+            int numInc = (int)(arcLength / Math.Abs(angleInc));
             TextureHandle lastTexture = TextureHandle.NULL;
 
             for (double i = startAngle; numInc>0; numInc--)
