@@ -381,11 +381,11 @@ namespace FENRELIX
 
                 location.X += (handle.Width * BackdropScale);
 
-                if (col % MapData.BackdropColumns == 1)
+                if (col % MapData.BackdropColumns == MapData.BackdropColumns - 1)
                 {
                     location.X = BackdropStartLocation.X;
 
-                    if (row % MapData.BackdropRows == 1)
+                    if (row % MapData.BackdropRows == MapData.BackdropRows - 1)
                     {
                         location.Y = BackdropStartLocation.Y;
                     }
