@@ -238,7 +238,7 @@ namespace FENRELIX.Code.Combat
             }
             else
             {
-                return 1f / (cooldown * (m_data.ClipSize - 1) + m_data.ChargeTime + m_data.ReloadTime) * m_data.NumProjectiles;
+                return 1f / (cooldown * (m_data.ClipSize - 1) + m_data.ChargeTime + m_data.ReloadTime) * m_data.NumProjectiles * m_data.ClipSize;
             }
         }
 
@@ -250,7 +250,7 @@ namespace FENRELIX.Code.Combat
             }
             else
             {
-                return 1f / (data.Cooldown * (data.ClipSize - 1) + data.ChargeTime + data.ReloadTime) * data.NumProjectiles;
+                return 1f / (data.Cooldown * (data.ClipSize - 1) + data.ChargeTime + data.ReloadTime) * data.NumProjectiles * data.ClipSize;
             }
         }
 
