@@ -622,6 +622,7 @@ namespace FENRELIX
         protected void ProjectileDataShallowCopy(ProjectileData original)
         {
             this.m_thingData = original.m_thingData;
+            this.m_size = original.m_size;
             this.Graphic = original.Graphic;
             this.PerfectChargeGraphic = original.PerfectChargeGraphic;
             this.DetonateGraphic = original.DetonateGraphic;
