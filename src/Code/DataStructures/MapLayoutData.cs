@@ -89,6 +89,7 @@ namespace FENRELIX.Code.DataStructures
             else if (reader.Name.Equals("MapNode"))
             {
               node = new MapNodeData();
+              bool isEmptyNode = reader.IsEmptyElement;
               while (reader.MoveToNextAttribute())
               {                
                 if (reader.Name.Equals("Name"))                                    
@@ -104,6 +105,8 @@ namespace FENRELIX.Code.DataStructures
                 else
                   GameDataManager.setPropertyByName(node, reader);
               }                
+              if (isEmptyNode)
+                data.m_mapNodes.Add(node);
             }
             else if (reader.Name.Equals("Connection"))
             {
