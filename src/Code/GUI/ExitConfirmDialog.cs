@@ -22,8 +22,8 @@ namespace FENRELIX.Code.GUI
 
         public Action OnOptionButton
         {
-            get { return m_optionButton.OnActivated; }
-            set { m_optionButton.OnActivated += value; }
+            get { return m_optionButton != null ? m_optionButton.OnActivated : null; }
+            set { if (m_optionButton != null) m_optionButton.OnActivated += value; }
         }
 
         public Action ExitAction { get; private set; }
@@ -73,6 +73,10 @@ namespace FENRELIX.Code.GUI
 
         public void setOptionText(string text)
         {
+            if (m_optionButton == null)
+            {
+                return;
+            }
             m_optionButton.setText(text);
             m_optionButton.enable();
         }
