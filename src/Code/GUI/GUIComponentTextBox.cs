@@ -234,6 +234,10 @@ namespace FENRELIX.Code.GUI
       else
       {
         end = m_stringBuilder.IndexOf(' ', start);
+        if (end < 0)
+        {
+          end = m_stringBuilder.Length;
+        }
         for (int i=start;i<end;++i)
         {
           var c = m_stringBuilder[i];
@@ -256,7 +260,7 @@ namespace FENRELIX.Code.GUI
       }
       else
       {
-        start = end + 1;
+        start = (end < m_stringBuilder.Length && m_stringBuilder[end] != ' ') ? end : end + 1;
       }
       
       return true;
