@@ -786,6 +786,11 @@ namespace FENRELIX
 
         public static void displayMessage (Message.Type type, string text, Color color, Message.Priority priority, TextureHandle iconTexture, float scale)
         {
+            if (text == null && type != Message.Type.TEXT)
+            {
+                text = new Message (type, color).getText ();
+            }
+
             if (m_message != null)
             {
                 if (priority == Message.Priority.CRITICAL &&
