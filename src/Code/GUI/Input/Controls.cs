@@ -585,6 +585,7 @@ namespace FENRELIX.Code.GUI.Input
             Use = getButton(schemeButtons, "Use");
             Inventory = getButton(schemeButtons, "HowToPlay_Back");
             Pause = getButton(schemeButtons, "HowToPlay_Start");
+            Revive = getButton(schemeButtons, "Revive");
             CycleLeft = getButton(schemeButtons, "CycleTargetForward");
             CycleRight = getButton(schemeButtons, "CycleTargetBack");
             Select = getButton(schemeButtons, "Select");
