@@ -26,6 +26,7 @@ namespace FENRELIX.Code.GUI
 
 		public UISystem( Vector2 location )
 		{
+			UserVisible = true;
 			setLocation( location );
 		}
 
@@ -91,13 +92,24 @@ namespace FENRELIX.Code.GUI
 		{
 			if ( input.wasButtonPressed( Buttons.A ) )
 			{
-				notifyComponentsOfClick( input.getCursorLocation(), input.getPlayerIndex() );
+				notifyOwnComponentsOfClick( input.getCursorLocation(), input.getPlayerIndex() );
 			}
 			foreach ( UISystem subsystem  in m_subsystems )
 			{
 				subsystem.handleInput( input );
 			}
 			return false;
+		}
+
+		private void notifyOwnComponentsOfClick( Vector2 clickLocation, PlayerIndex playerIndex )
+		{
+			foreach ( GUIComponent component in m_components )
+			{
+				if ( component.contains( clickLocation ) )
+				{
+					component.onClicked( playerIndex );
+				}
+			}
 		}
 
 		protected virtual void handleCommands()
