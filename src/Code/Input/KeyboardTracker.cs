@@ -38,6 +38,10 @@ namespace FENRELIX.Code.Input
 
         public KeyboardTracker()
         {
+            int size = 0;
+            foreach (Keys key in Enum.GetValues(typeof(Keys)))
+                size = Math.Max(size, (int)key + 1);
+            this.keyStates = new KeyState[size];
         }
 
         public void Update(GameTime gameTime)
@@ -52,6 +56,7 @@ namespace FENRELIX.Code.Input
             {
                 newKeyStates[(int)pressed[num]] = KeyState.Down;
             }
+            this.keyStates = newKeyStates;
             this.repeatSignal = 0;
         }
         public static char TranslateChar(Keys key, bool shift, bool capsLock, bool numLock)
