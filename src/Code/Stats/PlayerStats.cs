@@ -7,6 +7,7 @@ namespace FENRELIX.Code.Stats {
 			public VictimRecord(string name) {
 				m_name = name;
 				m_kills = 1;
+				m_currentGameKills = 1;
 			}
 
 			public void trackKill() {
@@ -126,20 +127,6 @@ namespace FENRELIX.Code.Stats {
 		}
 
 		public override void load(ILoadData loadData) {
-			m_lifetimeKills = loadData.loadInt();
-			m_lifetimeDamage = loadData.loadInt();
-			m_recordScore = loadData.loadInt();
-			m_recordKillsInAGame = loadData.loadInt();
-			m_recordDamageInAGame = loadData.loadInt();
-			m_recordKillStreak = loadData.loadInt();
-			
-			
-			int size = loadData.loadInt();
-			for(int i = 0; i < size; i ++) {
-				VictimRecord record = new VictimRecord(loadData);
-				m_unitKills.Add(record);
-			}
-
 			// Reset all counters
 			m_lifetimeKills = 0;
 			m_lifetimeDamage = 0;
@@ -155,6 +142,20 @@ namespace FENRELIX.Code.Stats {
 			m_scorePreviousGame = 0;
 			m_killsPreviousGame = 0;
 			m_damagePreviousGame = 0;
+
+			m_lifetimeKills = loadData.loadInt();
+			m_lifetimeDamage = loadData.loadInt();
+			m_recordScore = loadData.loadInt();
+			m_recordKillsInAGame = loadData.loadInt();
+			m_recordDamageInAGame = loadData.loadInt();
+			m_recordKillStreak = loadData.loadInt();
+			
+			
+			int size = loadData.loadInt();
+			for(int i = 0; i < size; i ++) {
+				VictimRecord record = new VictimRecord(loadData);
+				m_unitKills.Add(record);
+			}
 		}
 
 		public int getLifetimeKills() { return m_lifetimeKills; }
