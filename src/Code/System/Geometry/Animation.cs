@@ -129,6 +129,11 @@ namespace FENRELIX.Code.Things {
         // audio
         private int m_soundId;
 
+        // reset targets
+        private Thing m_resetAttachTo = null;
+        private double m_resetAngle = 0;
+        private Vector2 m_initLocation;
+
         // cleanup
         public bool IsDisposed { get; private set; }
 
@@ -206,6 +211,8 @@ namespace FENRELIX.Code.Things {
         {
             defaults();
             m_texture = texture;
+            m_location = location;
+            m_duration = duration;
             m_angle = angle;
             m_numFrames = 1;
             m_frameWidth = m_texture.Texture.Width;
@@ -217,8 +224,10 @@ namespace FENRELIX.Code.Things {
         {
             defaults();
             m_texture = AssetManager.getTexture("Animations\\" + name);
+            m_location = location;
             m_angle = angle;
             AnimationData data = GameDataManager.getAnimationData(name);
+            m_data = data;
 
             // multi-part animation
             if (data != null)
@@ -235,6 +244,7 @@ namespace FENRELIX.Code.Things {
                 m_frameHeight = m_texture.Height;
             }
             init();
+            m_duration = duration;
         }
 
         protected virtual void defaults()
@@ -304,6 +314,7 @@ namespace FENRELIX.Code.Things {
 
         protected void init()
         {
+            m_initLocation = m_location;
             setStartTimes();
             m_texture = getTexture();
             PlaySpeed = 1f;
@@ -951,8 +962,10 @@ namespace FENRELIX.Code.Things {
 
         public virtual void reset()
         {
-            m_attachedTo = null;
-            m_angle = 0;
+            m_attachedTo = m_resetAttachTo;
+            m_angle = m_resetAngle;
+            m_color = Color.White;
+            m_spriteEffects = SpriteEffects.None;
             m_done = false;
             m_numFrames = 1;
             m_currentFrame = 0;
@@ -963,14 +976,17 @@ namespace FENRELIX.Code.Things {
             m_advanceToFrame = 1;
             m_clutter = false;
             m_frame = 1;
+            m_location = m_initLocation;
             init();
         }
 
         public void reset(Thing attachTo, double angle)
         {
+            m_resetAttachTo = attachTo;
+            m_resetAngle = angle;
             reset();
-            m_attachedTo = attachTo;
-            m_angle = angle;
+            m_resetAttachTo = null;
+            m_resetAngle = 0;
         }
 
         public virtual void onWorldStart()
