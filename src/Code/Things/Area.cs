@@ -82,7 +82,7 @@ namespace FENRELIX.Code.Things
 		public Rectangle getPolygonBoundBox()
 		{
 			Rectangle boundBox = Rectangle.Empty;
-			if (0 == m_polygon.Points.Count)
+			if (null == m_polygon || 0 == m_polygon.Points.Count)
 			{
 				return boundBox;
 			}
