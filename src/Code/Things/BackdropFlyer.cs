@@ -66,7 +66,7 @@ namespace FENRELIX.Code.Things
 			m_drawable.Location = drawLocation;
 			m_drawable.Origin = m_origin;
 			m_drawable.Color = m_color;
-			m_drawable.Scale = scale;
+			m_drawable.Scale = scale * m_scale;
 			m_drawable.Rotation = getDrawAngle();
 			m_drawable.SpriteEffect = m_spriteEffects;
 			m_drawable.Flasher = m_flasher;
