@@ -85,7 +85,8 @@ namespace FENRELIX.Code.Things
             m_startSpeed = startSpeed;
             m_endSpeed = endSpeed;
             m_dir = m_endLocation - m_startLocation;
-            m_dir.Normalize();
+            if (m_dir != Vector2.Zero)
+                m_dir.Normalize();
             m_totalDistanceSqrd = (float)Functions.distanceSqrd(m_startLocation, m_endLocation);
             CameraWrap = false;
         }
@@ -112,7 +113,8 @@ namespace FENRELIX.Code.Things
             ITranslatable target = m_target as ITranslatable;
             m_startLocation = target.Location;
             m_dir = m_endLocation - m_startLocation;
-            m_dir.Normalize();
+            if (m_dir != Vector2.Zero)
+                m_dir.Normalize();
             m_totalDistanceSqrd = (float)Functions.distanceSqrd(m_startLocation, m_endLocation);
         }
         
