@@ -105,6 +105,7 @@ namespace FENRELIX.Code.Things
 			if (fadeInTime == 0)
 			{
 				FadeOpacity = 1;
+				FadeSpeed = 0;
 			}
 			else
 			{
