@@ -65,7 +65,7 @@ namespace FENRELIX.Code.Things
         public void load(ILoadData loadData)
         {
             BuildTicksRemaining = loadData.loadInt();
-            LastDateTimeUsed = DateTime.FromFileTimeUtc(loadData.loadLong());
+            LastDateTimeUsed = DateTime.FromFileTime(loadData.loadLong());
         }
 
         private bool isPlant() 

@@ -143,7 +143,7 @@ namespace FENRELIX.Code.Things
             {
                 int key = loadData.loadInt();
                 long dateValue = loadData.loadLong();
-                m_lastDateTimeUsed[key] = DateTime.FromFileTimeUtc(dateValue);
+                m_lastDateTimeUsed[key] = DateTime.FromFileTime(dateValue);
             }
         }
 
