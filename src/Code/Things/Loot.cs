@@ -211,13 +211,16 @@ namespace FENRELIX.Code.Things
 
         private void stopTrailing()
         {
-            m_trailing = false;
             m_trailDistance = 0.0f;
             if (m_target != null)
             {
-                m_target.NumLootTrailing--;
+                if (m_trailing)
+                {
+                    m_target.NumLootTrailing--;
+                }
                 m_target = null;
             }
+            m_trailing = false;
         }
 
         protected override void setLocation(Vector2 destination)
