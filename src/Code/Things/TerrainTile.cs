@@ -89,6 +89,7 @@ namespace FENRELIX.Code.Things
 
             Data = GameDataManager.getTerrainTileData(m_name);
             if (Data != null) { m_thingData = Data.m_thingData; }
+            bool exploreOnCreate = false;
             if (m_mapThing != null)
             {
                 m_color = Functions.multiplyColors(m_color, Layer.Data.Color);
@@ -96,7 +97,7 @@ namespace FENRELIX.Code.Things
                 if (m_mapThing.m_active && !World.IN_EDITOR)
                 {
                     if (!m_mapThing.m_requiresSolidGround || World.getExploredTiles().Contains(mapThing.getID())) //IF we've found this tile before in game, we shouldn't have to see it again just to know it's safe
-                    { markExplored(); }
+                    { exploreOnCreate = true; }
                 }
             }
 
@@ -125,6 +126,8 @@ namespace FENRELIX.Code.Things
             {
                 Terrain.NumTilesInBounds++;
             }
+
+            if (exploreOnCreate) { markExplored(); }
         }
 
         public override bool shouldRotateGeometry() { return true; }
@@ -205,7 +208,7 @@ namespace FENRELIX.Code.Things
 
             m_rectangle.Offset((int)shiftAmount.X, (int)shiftAmount.Y);
 
-            m_area = Functions.getRectangle(getLocation(), m_texture);
+            m_area.Offset((int)shiftAmount.X, (int)shiftAmount.Y);
 
             if (World.IN_EDITOR)
             { return; }
