@@ -211,12 +211,12 @@ namespace FENRELIX.Code.Things.Units {
         }
         public IEffect getEffect(String name) {
             foreach (IEffect effect in m_effects) {
-                if (effect.getName() == name) {
+                if (effect.getName() == name && !m_toDelete.Contains(effect)) {
                     return effect;
                 }
             }
             foreach (IEffect effect in m_toAdd) {
-                if (effect.getName() == name) {
+                if (effect.getName() == name && !m_toDelete.Contains(effect)) {
                     return effect;
                 }
             }
