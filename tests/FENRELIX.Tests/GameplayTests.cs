@@ -544,6 +544,27 @@ namespace FENRELIX.Tests
             });
         }
 
+        // Job: Continue: progress saved during play (ProgressManager.save, with the player unit's weapons and their slots) is
+        // loaded back with the profile as the title screen loads it (ProfileManager.loadProfile), and Story starts again
+        // (StoryStartScreen.startGame); the new player unit is handed the saved sword and bow (Player ->
+        // PlayerTechManager.handOverSavedWeapons), each in its own slot.
+        [Fact]
+        public void ContinueHandsTheSavedSwordAndBowBackToTheirSlots()
+        {
+            play(false, delegate(ScreenManager screens)
+            {
+                ProgressManager.AllowSave = true;
+                Assert.Equal(SaveResult.SUCCESS, ProgressManager.save(ProgressHelper.getSaveGameFileName(ProfileManager.ActiveProfile)));
+                World.end(false);
+                Assert.Equal(LoadResult.SUCCESS, ProfileManager.loadProfile(ProfileManager.PROFILE_BASE_NAME + "1"));
+                new StoryStartScreen(screens, null).startGame();
+                Assert.True(until(screens, 300, () => World.isRunning() && UnitManager.getAll().Contains(PlayerManager.getFirstPlayerUnit())));
+                PlayerUnit hero = PlayerManager.getFirstPlayerUnit();
+                Assert.Equal("PlayerSword", hero.getEquippedWeapon(FENRELIX.Code.Combat.Weapon.SlotType.PRIMARY).getName());
+                Assert.Equal("PlayerBow", hero.getEquippedWeapon(FENRELIX.Code.Combat.Weapon.SlotType.SECONDARY).getName());
+            });
+        }
+
         // Job: F11 during play (GameplayScreen.HandleInput, with the debug keys on) stops the camera following the player,
         // who walks on while the camera stays, shaken or not; a second F11 follows again. One press toggles once.
         [Fact]

@@ -153,7 +153,7 @@ namespace FENRELIX.Code.Things.Units {
             newWeapon.getData().SlotType = slot;
             Weapon old = getWeapon(newWeapon.getName());   //Old weapon once loaded from data
             if (old != null) {                              //which should have been setup earlier
-                m_weapons.Remove(old);
+                removeWeapon(old);
                 old.Dispose();
             }
             m_weapons.Add(newWeapon);
@@ -369,8 +369,8 @@ namespace FENRELIX.Code.Things.Units {
         }
         public String fireCollisionWeapon(Weapon.SlotType slot) {
             Weapon startingWeapon = getEquippedWeapon(slot); 
-            if(startingWeapon.getData().CollisionWeapon!=null)
-                return getWeapon(startingWeapon.getData().CollisionWeapon).pullTrigger(m_owner.getLocation());
+            if(startingWeapon != null && startingWeapon.getData().CollisionWeapon!=null)
+                return getWeapon(startingWeapon.getData().CollisionWeapon)?.pullTrigger(m_owner.getLocation());
             return null;
         }
         public bool isWeaponAllowed(String name) {
@@ -423,7 +423,7 @@ namespace FENRELIX.Code.Things.Units {
             if (index < 0 || index >= m_owner.getData().m_weaponNames.Count) return;
             Weapon w = getWeapon(m_owner.getData().m_weaponNames[index]);
             equipWeapon(w);
-            w.setAngle(m_owner.getAngle());
+            w?.setAngle(m_owner.getAngle());
         }
 
         private void weaponsPreAttackUpdate(float ticksPerSecond) {
