@@ -54,7 +54,6 @@ namespace FENRELIX.Code.Things.Units.AI
             {
                 // See if target has moved enough to repath
                 double distanceDelta = Functions.distanceSqrd(m_previousTargetLocation, targetLocation);
-                m_previousTargetLocation = targetLocation;
                 double deltaThreshold = Math.Pow(300, 2);
                 if (distanceDelta < deltaThreshold)
                 {
