@@ -76,7 +76,10 @@ namespace FENRELIX.Code.Things.Units.AI
                 if (closestUnit != null)
                 {
                     Vector2 tmp = myPosition - closestUnit.getLocation();
-                    tmp.Normalize();
+                    if (tmp != Vector2.Zero)
+                    {
+                        tmp.Normalize();
+                    }
                     float magnitude = (float)(Functions.sqr(m_data.CrowdingDistance) / (closestDistanceSquared + 0.0001f));
                     
                     Vector2 multiplyResult;
@@ -92,7 +95,10 @@ namespace FENRELIX.Code.Things.Units.AI
                 // Cohesion
                 Vector2 multiplyResult2;
                 var delta = averageToFollowLocation - myPosition;
-                delta.Normalize();
+                if (delta != Vector2.Zero)
+                {
+                    delta.Normalize();
+                }
                 Vector2.Multiply(ref delta, m_moveDistance * 1, out multiplyResult2);
 
                 seperation += multiplyResult2;
