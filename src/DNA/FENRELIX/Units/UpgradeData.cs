@@ -228,7 +228,7 @@ namespace FENRELIX
                         case ValueChangeType.ABSOLUTE:
                             return MathHelper.ToRadians(valueAsFloat(change));
                         case ValueChangeType.MULTIPLY:
-                            return value * MathHelper.ToRadians(valueAsFloat(change));
+                            return value * valueAsFloat(change);
                         case ValueChangeType.ADD:
                             return value + MathHelper.ToRadians(valueAsFloat(change));
                     }
