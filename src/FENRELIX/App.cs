@@ -338,10 +338,20 @@ namespace FENRELIX
             m_fullViewport.Height = height;
             m_fullViewport.X = 0;
             m_fullViewport.Y = 0;
-            m_viewport.Width = width;
-            m_viewport.Height = width * 1080 / 1920;
-            m_viewport.X = 0;
-            m_viewport.Y = (height - m_viewport.Height) / 2;
+            if (width * 1080 > height * 1920)
+            {
+                m_viewport.Width = height * 1920 / 1080;
+                m_viewport.Height = height;
+                m_viewport.X = (width - m_viewport.Width) / 2;
+                m_viewport.Y = 0;
+            }
+            else
+            {
+                m_viewport.Width = width;
+                m_viewport.Height = width * 1080 / 1920;
+                m_viewport.X = 0;
+                m_viewport.Y = (height - m_viewport.Height) / 2;
+            }
         }
 
         public void requestResize(int width, int height)
