@@ -65,7 +65,7 @@ namespace FENRELIX.Code.Combat
             
             if(m_cooldownRemaining > 0)
             {
-                m_cooldownRemaining--;
+                m_cooldownRemaining -= elapsedSeconds;
                 return false;
             }
 
