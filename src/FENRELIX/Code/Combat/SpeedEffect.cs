@@ -93,7 +93,7 @@ namespace FENRELIX.Code.Combat
                     }
                 }
 
-                if(m_data.Stacks && m_numStacks < m_data.m_maxStacks)
+                else if(m_data.Stacks && m_numStacks < m_data.m_maxStacks)
                 {
                     Unit.modifySpeed(m_data.Modifier);
                     m_numStacks++;
