@@ -129,6 +129,10 @@ namespace FENRELIX.Code.DataStructures
                 m_activateOnEnterIDs.Add(id);
             }
 
+            m_targetHelpers = new List<Point>(original.m_targetHelpers);
+            m_rectangles = new List<Rectangle>(original.m_rectangles);
+            m_gridSquares = new List<GridSquare>();
+
             m_groupNames = new List<string>();
 
             foreach (string groupName in original.getGroupNames())
