@@ -129,7 +129,9 @@ namespace FENRELIX.Code.GUI
                 FadeInDelay -= ticksPerSecond;
                 if (FadeInDelay <= 0f)
                 {
+                    float pendingFadeOutDelay = FadeOutDelay;
                     fadeInOverDuration(FadeInDuration);
+                    FadeOutDelay = pendingFadeOutDelay;
                 }
             }
             if (FadeOutDelay > 0f)
