@@ -289,6 +289,7 @@ namespace FENRELIX.Code.GUI
 				{
 					this.m_yButton.scaleInOverDuration((float)MenuScreen.SCALE_IN_DURATION);
 				}
+				this.m_inputEnabled = true;
 			}
 		}
 
