@@ -354,9 +354,10 @@ namespace FENRELIX.Code.Things
         {
             Owner.setDefaultAnimation();
             m_conversationComplete = true;
+            bool dissolveSpeaker = m_currentConversation.DissolveSpeakerOnComplete;
             checkNextConversation();
             GeneratorManager.checkForNewConversations();
-            if( m_currentConversation.DissolveSpeakerOnComplete == true )
+            if( dissolveSpeaker == true )
             {
                 Owner.destroy();
 
