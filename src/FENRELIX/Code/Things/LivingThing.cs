@@ -258,7 +258,8 @@ namespace FENRELIX.Code.Things
             if (m_invulerableUntilTime > 0 && World.isTimePast(
                 m_invulerableUntilTime))
             {
-                m_invulnerable = m_lifeData.Invulnerable;
+                m_invulnerable = m_lifeData.Invulnerable ||
+                    (m_mapThing != null && m_mapThing.Invulnerable);
                 m_invulerableUntilTime = -1;
             }
 
