@@ -127,6 +127,8 @@ namespace FENRELIX
                   data.m_name = copiedName;
                   data.DisplayInEditor = copiedDisplayInEditor;
                   data.Organization = copiedOrganization;
+                  data.PresetMoveAngle = MathHelper.ToDegrees( data.PresetMoveAngle );
+                  data.m_thingData = new ThingData( data.m_thingData );
                   if (data.m_thingData.Interaction != null)
                   {
                     data.m_thingData.Interaction.Conversations.Clear();

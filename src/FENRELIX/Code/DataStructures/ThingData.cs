@@ -28,6 +28,7 @@ namespace FENRELIX.Code.DataStructures
                 info.SetValue(this, info.GetValue(original));
             }
             m_points = new List<Point>(original.m_points);
+            if (original.Interaction != null) { Interaction = new InteractData(original.Interaction); }
         }
 
         public List<Point> m_points { get; private set; }
