@@ -44,6 +44,7 @@ namespace FENRELIX
             else if ( reader.Name.Equals( "PlayerUnit" ) )
             {
               unitData = new PlayerOwnedUnitData();
+              bool isEmptyUnit = reader.IsEmptyElement;
               while ( reader.MoveToNextAttribute() )
               {
                 if ( reader.Name.Equals( "Name" ) )
@@ -54,6 +55,10 @@ namespace FENRELIX
                 {
                   unitData.m_starting = reader.ReadContentAsBoolean();
                 }
+              }
+              if ( isEmptyUnit )
+              {
+                data.m_playerUnits.Add( unitData );
               }
             }
             else if ( reader.Name.Equals( "StartingUpgrade" ) )
