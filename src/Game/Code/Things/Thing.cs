@@ -952,7 +952,7 @@ namespace FENRELIX.Code.Things {
       checkBottomlessPit();
       if (InBottomlessPit) { return; }
 
-      m_zLocation = m_thingData.OffsetZ;
+      m_zLocation = m_thingData != null ? m_thingData.OffsetZ : 0f;
       m_upwardVelocity = 0;
 
       if (BounceMultiplier > 0.0001f) {
@@ -1413,6 +1413,7 @@ namespace FENRELIX.Code.Things {
       if (closestTile != null) {
         Vector2 tileLocation = closestTile.getGeometry().getPolygon().Center;
         setLocation( tileLocation );
+        return true;
       }
       return false;
     }
