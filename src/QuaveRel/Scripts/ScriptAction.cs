@@ -492,7 +492,6 @@ namespace FENRELIX
                         propertyInfo.SetValue(this,
                             Enum.Parse(propertyInfo.PropertyType, value, true),
                             null);   //no index //ignore case == true
-                        m_valid = true;
                     }
                     catch (Exception)
                     {
@@ -1019,6 +1018,10 @@ namespace FENRELIX
                                 {
                                     averageLocation += t.getLocation();
                                 }
+                                if (sourceThings.Count == 0)
+                                {
+                                    break;
+                                }
                                 averageLocation /= sourceThings.Count;
                                 getTargetThings(destThings);
                                 foreach (Thing t in destThings)
@@ -1053,6 +1056,10 @@ namespace FENRELIX
                     runActionOnTargets(this.m_action);
                     break;
                 case Action.Move:
+                    if (PostToTargetSet == null)
+                    {
+                        break;
+                    }
                     using (var sourceThings = PooledSet<Thing>.create())
                     using (var destThings = PooledSet<Thing>.create())
                     {
@@ -1061,6 +1068,10 @@ namespace FENRELIX
                         foreach (Thing t in sourceThings)
                         {
                             sourceCentre += t.getLocation();
+                        }
+                        if (sourceThings.Count == 0)
+                        {
+                            break;
                         }
                         sourceCentre /= (float)sourceThings.Count;
 
@@ -1280,7 +1291,7 @@ namespace FENRELIX
                                 }
                             }
                         }
-                        if (target == null)
+                        if (target == null && TargetIDs.Count > 0)
                         {
                             target = UnitManager.getActive(TargetIDs[0]);
                         }
@@ -1300,13 +1311,17 @@ namespace FENRELIX
                     break;
                 case Action.FireWeaponFromUnit:
                     {
-                        Unit unit = UnitManager.getActive(TargetIDs[0]);
+                        Unit unit = TargetIDs.Count > 0 ? UnitManager.getActive(TargetIDs[0]) : null;
                         if (unit == null)
                         {
                             break;
                         }
                         string weaponName = TargetNames[0];
-                        unit.getWeapon(weaponName).pullTrigger();
+                        Weapon unitWeapon = unit.getWeapon(weaponName);
+                        if (unitWeapon != null)
+                        {
+                            unitWeapon.pullTrigger();
+                        }
                     }
                     break;
                 case Action.AllowWeapon:
@@ -1704,7 +1719,7 @@ namespace FENRELIX
         {
             List<int> ids = new List<int>();
             ids.AddList(TargetIDs);
-            if (UseTriggeredBy)
+            if (UseTriggeredBy && m_lastTriggeredBy != null)
             {
                 ids.Add(m_lastTriggeredBy.getID());
             }
