@@ -51,13 +51,14 @@ namespace FENRELIX.Code.Combat
 
             if (m_data.Stacks)
             {
+                m_numStacks++;
                 Unit.addArmor(-m_data.Modifier);
             }
         }
 
         protected override void clear()
         {
-            Unit.addArmor(m_data.Modifier);
+            Unit.addArmor(m_data.Modifier * (m_numStacks + 1));
 
             base.clear();
         }
