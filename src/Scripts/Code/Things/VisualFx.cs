@@ -293,7 +293,7 @@ namespace FENRELIX.Code.Things
                 TextureHandle texture = AssetManager.getThingTexture(mapThing, out location, out origin);
                 setTexture(texture);
             }
-            else
+            else if (gameData != null)
             {
                 bool normalSetup = true;
                 if (OFFSET_HACKS.Contains(gameData.m_name))
