@@ -323,8 +323,8 @@ namespace FENRELIX.Code.GUI
             if (canContinue())
             {
                 ExitConfirmDialog dlg = new ExitConfirmDialog(ScreenManager,
-                    GameDataManager.getDisplayName("StartNewGamePlus"));
-                dlg.Title = GameDataManager.getDisplayName("New Game Plus");
+                    GameDataManager.getDisplayName("StartNewGame"));
+                dlg.Title = GameDataManager.getDisplayName("CasualMode");
                 dlg.setConfirmText(GameDataManager.getDisplayName("Continue"));
                 dlg.OnConfirmButton += () =>
                 {
