@@ -871,7 +871,7 @@ namespace FENRELIX
             {
                 if (textType == DebugText.Default || textType == DebugText.PerfTimer)
                 {
-                    displayLiveMessage( str );
+                    displayLiveMessage( "{0}", str );
                 }
             }
         }
