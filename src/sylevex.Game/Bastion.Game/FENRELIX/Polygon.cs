@@ -168,7 +168,7 @@ namespace FENRELIX
                 }
             }
 
-            if (result.WillIntersect)
+            if (result.WillIntersect && minDist < float.PositiveInfinity)
             {
                 result.MinimumTranslationVector = translationAxis * minDist;
             }
@@ -289,7 +289,7 @@ namespace FENRELIX
                 }
             }
 
-            if (result.WillIntersect)
+            if (result.WillIntersect && minDist < float.PositiveInfinity)
             {
                 result.MinimumTranslationVector = translationAxis * minDist;
             }
