@@ -592,8 +592,8 @@ namespace FENRELIX.Tests
             });
         }
 
-        // Job: the hub's Skyway opens the overmap (Interact OpenOvermap -> MapLayoutScreen) on the hub's node; the pad's stick
-        // (here D) moves the selection along a connection to the intro's node, and A there flies to that map.
+        // Job: the hub's Skyway, walked up to, opens the overmap (Interact OpenOvermap -> MapLayoutScreen) on the hub's node;
+        // the pad's stick (here D) moves the selection along a connection to the intro's node, and A there flies to that map.
         [Fact]
         public void OvermapFliesToTheNodeChosenAlongItsConnections()
         {
@@ -601,6 +601,12 @@ namespace FENRELIX.Tests
             {
                 PlayerUnit hero = PlayerManager.getFirstPlayerUnit();
                 Obstacle skyway = World.getActiveMapThingGroup("Town").OfType<Obstacle>().Single(thing => thing.getName() == "Skyway");
+
+                // walking up to it shows its use icon, at full size while the player stands there
+                PlayerUI ui = InGameUI.getPlayerUI(PlayerIndex.One);
+                Assert.True(until(screens, 150, () => ui.UseableThing == skyway, Keys.A, Keys.S));
+                frames(screens, 10);
+                Assert.True(((GUIComponent)typeof(PlayerUI).GetField("m_useIcon", PRIVATE).GetValue(ui)).ScaleModifier > 0.9f);
                 hero.use(skyway);
                 Assert.True(until(screens, 30, () => getScreens(screens).OfType<MapLayoutScreen>().Any()));
                 MapLayoutScreen overmap = getScreens(screens).OfType<MapLayoutScreen>().Single();

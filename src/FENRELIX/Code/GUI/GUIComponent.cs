@@ -312,7 +312,7 @@ namespace FENRELIX.Code.GUI
 
         public void scaleInOverDuration(float duration)
         {
-            scaleInOverDuration(0f, duration);
+            scaleInOverDuration(ScaleModifier, duration);
         }
 
         // grows (or shrinks) ScaleModifier from startModifier to 1
