@@ -388,6 +388,7 @@ namespace FENRELIX
                         if (reader.Name.Equals("Projectile"))
                         {
                             projectileData = new ProjectileData();
+                            bool isEmptyProjectile = reader.IsEmptyElement;
                             while (reader.MoveToNextAttribute())
                             {
                                 if (reader.Name.Equals("Name"))
@@ -449,6 +450,12 @@ namespace FENRELIX
                                 {
                                     GameDataManager.setPropertyByName(projectileData, reader);
                                 }
+                            }
+                            if (isEmptyProjectile)
+                            {
+                                cleanupData(projectileData);
+                                projectileDataList.Add(projectileData);
+                                projectileData = null;
                             }
                         }
                         else if (reader.Name.Equals("Thing"))

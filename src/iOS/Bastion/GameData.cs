@@ -492,6 +492,7 @@ namespace FENRELIX
                         if (reader.Name.Equals("Weapon"))
                         {
                             tempData = new WeaponData();
+                            bool isEmptyWeapon = reader.IsEmptyElement;
                             while (reader.MoveToNextAttribute())
                             {
                                 if (reader.Name.Equals("Name"))
@@ -559,6 +560,12 @@ namespace FENRELIX
                                 {
                                     GameDataManager.setPropertyByName(tempData, reader);
                                 }
+                            }
+                            if (isEmptyWeapon)
+                            {
+                                tempData.postRead();
+                                newData.Add(tempData);
+                                tempData = null;
                             }
                         }
                         else if (reader.Name.Equals("Effect"))
