@@ -58,32 +58,32 @@ namespace FENRELIX {
         }
 
         protected Vector2 getOrigin() {
-            Vector2 zero = Vector2.Zero;
+            Vector2 origin = Vector2.Zero;
             switch (this.m_justification) {
                 case Justification.LEFT:
                     break;
 
                 case Justification.CENTER:
-                    zero.X = ((float)this.NormalTexture.Width) / 2f;
+                    origin.X = ((float)this.NormalTexture.Width) / 2f;
                     break;
 
                 case Justification.RIGHT:
-                    zero.X = (float)this.NormalTexture.Width;
+                    origin.X = (float)this.NormalTexture.Width;
                     break;
             }
             switch (this.m_verticalJustification) {
                 case VerticalJustification.TOP:
-                    return zero;
+                    return origin;
 
                 case VerticalJustification.CENTER:
-                    zero.Y = ((float)this.NormalTexture.Height) / 2f;
+                    origin.Y = ((float)this.NormalTexture.Height) / 2f;
                     break;
 
                 case VerticalJustification.BOTTOM:
-                    zero.Y = (float)this.NormalTexture.Height;
+                    origin.Y = (float)this.NormalTexture.Height;
                     break;
             }
-            return zero;
+            return origin;
         }
 
         protected void doDraw(SpriteBatch spriteBatch, Vector2 drawLocation, Color color, TextureHandle texture) {
@@ -93,22 +93,22 @@ namespace FENRELIX {
                     color = Functions.setOpacity(color, ((color.A / 255f) * this.FadeOpacity));
                 }
                 if (this.m_drawOutline) {
-                    Vector2 vector2 = Vector2.Zero;
+                    Vector2 outlineOffset = Vector2.Zero;
                     for (int i = 0; i < 4; i++) {
                         if (i == 0) {
-                            vector2.X = 3f;
-                            vector2.Y = 3f;
+                            outlineOffset.X = 3f;
+                            outlineOffset.Y = 3f;
                         } else if (i == 1) {
-                            vector2.X = 3f;
-                            vector2.Y = -3f;
+                            outlineOffset.X = 3f;
+                            outlineOffset.Y = -3f;
                         } else if (i == 2) {
-                            vector2.X = -3f;
-                            vector2.Y = 3f;
+                            outlineOffset.X = -3f;
+                            outlineOffset.Y = 3f;
                         } else if (i == 3) {
-                            vector2.X = -3f;
-                            vector2.Y = -3f;
+                            outlineOffset.X = -3f;
+                            outlineOffset.Y = -3f;
                         }
-                        Vector2 position = drawLocation + vector2;
+                        Vector2 position = drawLocation + outlineOffset;
                         spriteBatch.Draw(texture, position, null, this.m_outlineColor, -this.Angle, origin, this.Scale, SpriteEffects.None, 0f);
                     }
                 }

@@ -50,18 +50,18 @@ namespace FENRELIX {
             }
             double angle = Functions.getAngle(pointA, pointB);
             double length = Functions.distance(pointA, pointB);
-            bool flag = true;
-            int num3 = 0;
-            Vector2 vector3 = Functions.shift(Vector2.Zero, angle, this.m_width);
+            bool dashOn = true;
+            int stepIndex = 0;
+            Vector2 step = Functions.shift(Vector2.Zero, angle, this.m_width);
             Vector2 location = pointA;
             Rectangle destinationRectangle = new Rectangle((int)location.X, (int)location.Y, this.m_width, this.m_width);
             Vector2 origin = Functions.getOrigin(destinationRectangle);
-            double num6 = Functions.sqr(length);
-            while ((Functions.distanceSqrd(pointA, location) < num6) && !this.isOffCamera(location)) {
-                if ((this.m_dashLength > 0) && (num3 % this.m_dashLength) == 0) {
-                    flag = !flag;
+            double lengthSqrd = Functions.sqr(length);
+            while ((Functions.distanceSqrd(pointA, location) < lengthSqrd) && !this.isOffCamera(location)) {
+                if ((this.m_dashLength > 0) && (stepIndex % this.m_dashLength) == 0) {
+                    dashOn = !dashOn;
                 }
-                if (flag) {
+                if (dashOn) {
                     if (this.m_texture.IsNull) {
                         destinationRectangle.X = (int)location.X;
                         destinationRectangle.Y = (int)location.Y;
@@ -70,8 +70,8 @@ namespace FENRELIX {
                         spriteBatch.Draw(this.m_texture, location, null, this.m_color, (float)-angle, Functions.getCenter(this.m_texture), 1f, SpriteEffects.None, 1f);
                     }
                 }
-                location = Vector2.Add(location, vector3);
-                num3++;
+                location = Vector2.Add(location, step);
+                stepIndex++;
             }
         }
 

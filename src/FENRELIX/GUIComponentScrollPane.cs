@@ -27,19 +27,19 @@ namespace FENRELIX {
         }
 
         public override Rectangle getArea() {
-            float num = GUIConstants.SCREEN_WIDTH / 1920f;
+            float scale = GUIConstants.SCREEN_WIDTH / 1920f;
             Rectangle area = this.m_area;
             float x = area.X;
             float y = area.Y;
-            x *= num;
-            y *= num;
-            float num3 = GUIConstants.SCREEN_HEIGHT - (num * 1080f);
-            num3 *= 0.5f;
-            y += num3;
+            x *= scale;
+            y *= scale;
+            float spareHeight = GUIConstants.SCREEN_HEIGHT - (scale * 1080f);
+            spareHeight *= 0.5f;
+            y += spareHeight;
             area.X = (int)(x + 0.5f);
             area.Y = (int)(y + 0.5f);
-            area.Width = (int)(area.Width * num);
-            area.Height = (int)(area.Height * num);
+            area.Width = (int)(area.Width * scale);
+            area.Height = (int)(area.Height * scale);
             return area;
         }
 

@@ -68,23 +68,23 @@ namespace FENRELIX {
                 color = Functions.setOpacity(color, this.FadeOpacity);
             }
             Vector2 origin = new Vector2(0f, 0f);
-            Vector2 vector3 = this.m_font.MeasureString(text);
+            Vector2 textSize = this.m_font.MeasureString(text);
             switch (this.m_justification) {
                 case Justification.CENTER:
-                    origin.X = vector3.X * 0.5f;
+                    origin.X = textSize.X * 0.5f;
                     break;
 
                 case Justification.RIGHT:
-                    origin.X = vector3.X;
+                    origin.X = textSize.X;
                     break;
 
                 case Justification.LEFT:
                     break;
             }
             if (this.m_verticalJustification == VerticalJustification.CENTER) {
-                origin.Y = (vector3.Y * (Localization.IsCJK ? 0.7f : 0.5f));
+                origin.Y = (textSize.Y * (Localization.IsCJK ? 0.7f : 0.5f));
             } else if (this.m_verticalJustification == VerticalJustification.BOTTOM) {
-                origin.Y = vector3.Y;
+                origin.Y = textSize.Y;
             }
             DrawManager.StringDrawable item = DrawManager.getStringDrawable();
             item.Location = drawLocation;
@@ -107,8 +107,8 @@ namespace FENRELIX {
                         char c = this.m_stringBuilder[i];
                         item.Text.Length = 0;
                         item.Text.Append(c);
-                        float num4 = i * this.CharacterFadeInterval;
-                        float opacity = (elapsedTime - num4) / this.CharacterFadeTime;
+                        float charFadeStart = i * this.CharacterFadeInterval;
+                        float opacity = (elapsedTime - charFadeStart) / this.CharacterFadeTime;
                         opacity = Functions.clamp(opacity, 0f, 1f);
                         opacity *= this.FadeOpacity;
                         item.OutlineColor = Functions.setOpacity(item.OutlineColor, opacity);
@@ -122,9 +122,9 @@ namespace FENRELIX {
 
         public override Rectangle getArea() {
             Rectangle rectangle = new Rectangle();
-            Vector2 vector = this.m_font.MeasureString(this.m_stringBuilder) * this.Scale;
-            rectangle.Width = (int)vector.X;
-            rectangle.Height = (int)vector.Y;
+            Vector2 size = this.m_font.MeasureString(this.m_stringBuilder) * this.Scale;
+            rectangle.Width = (int)size.X;
+            rectangle.Height = (int)size.Y;
             if (this.m_justification == Justification.CENTER) {
                 rectangle.X = (int)(this.m_location.X - (rectangle.Width / 2f));
                 rectangle.Y = (int)(this.m_location.Y - (rectangle.Height / 2f));
@@ -201,15 +201,15 @@ namespace FENRELIX {
             if (number < 0x3e8) {
                 this.m_stringBuilder.Concat(number);
             } else {
-                int num = (int)(Math.Log10((double)number) / 3.0);
-                for (int i = num; i > 0; i--) {
-                    int num3 = (int)Math.Pow(1000.0, (double)i);
-                    if (i == num) {
-                        this.m_stringBuilder.Concat(number / num3);
+                int groupCount = (int)(Math.Log10((double)number) / 3.0);
+                for (int i = groupCount; i > 0; i--) {
+                    int groupDivisor = (int)Math.Pow(1000.0, (double)i);
+                    if (i == groupCount) {
+                        this.m_stringBuilder.Concat(number / groupDivisor);
                     } else {
-                        this.m_stringBuilder.Concat(number / num3, 3);
+                        this.m_stringBuilder.Concat(number / groupDivisor, 3);
                     }
-                    number %= num3;
+                    number %= groupDivisor;
                     this.m_stringBuilder.Append(',');
                 }
                 this.m_stringBuilder.Concat(number, 3);

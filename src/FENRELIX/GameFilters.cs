@@ -60,31 +60,31 @@ namespace FENRELIX {
         }
         public static Unit getClosestAllyWithLoS(Unit unit) {
             double minDistance = double.MaxValue;
-            Unit closestEnemy = null;
+            Unit closestAlly = null;
 
-            foreach (Unit enemy in UnitManager.getFriendlyUnits(unit)) {
-                double distance = Functions.distanceSqrd(enemy.getLocation(), unit.getLocation());
-                if (!enemy.Equals(unit) && distance < minDistance && unit.hasLineOfSight(enemy)) {
+            foreach (Unit ally in UnitManager.getFriendlyUnits(unit)) {
+                double distance = Functions.distanceSqrd(ally.getLocation(), unit.getLocation());
+                if (!ally.Equals(unit) && distance < minDistance && unit.hasLineOfSight(ally)) {
                     minDistance = distance;
-                    closestEnemy = enemy;
+                    closestAlly = ally;
                 }
             }
 
-            return closestEnemy;
+            return closestAlly;
         }
         public static Unit getClosestUnit(Vector2 location) {
             double minDistance = double.MaxValue;
-            Unit closestEnemy = null;
+            Unit closestUnit = null;
 
-            foreach (Unit enemy in UnitManager.getAll()) {
-                double distance = Functions.distanceSqrd(enemy.getLocation(), location);
+            foreach (Unit unit in UnitManager.getAll()) {
+                double distance = Functions.distanceSqrd(unit.getLocation(), location);
                 if (distance < minDistance) {
                     minDistance = distance;
-                    closestEnemy = enemy;
+                    closestUnit = unit;
                 }
             }
 
-            return closestEnemy;
+            return closestUnit;
         }
         public static Unit getClosestEnemy(Unit unit) {
             ThingFilter tf = ThingFilter.create();
@@ -160,17 +160,17 @@ namespace FENRELIX {
         }
         public static Unit getClosestPlayerUnit(Thing thing) {
             double minDistance = double.MaxValue;
-            Unit closestEnemy = null;
+            Unit closestPlayerUnit = null;
 
-            foreach (Unit enemy in UnitManager.getPlayerUnits()) {
-                double distance = Functions.distanceSqrd(enemy, thing);
+            foreach (Unit playerUnit in UnitManager.getPlayerUnits()) {
+                double distance = Functions.distanceSqrd(playerUnit, thing);
                 if (distance < minDistance) {
                     minDistance = distance;
-                    closestEnemy = enemy;
+                    closestPlayerUnit = playerUnit;
                 }
             }
 
-            return closestEnemy;
+            return closestPlayerUnit;
         }
         public static Projectile getClosestProjectile(Vector2 location) {
             double minDistance = double.MaxValue;
@@ -191,11 +191,11 @@ namespace FENRELIX {
             double minDistance = double.MaxValue;
             Obstacle closestObstacle = null;
 
-            foreach (Obstacle projectile in ObstacleManager.get(ObstacleManager.ObstacleSet.UPDATE)) {
-                double distance = Functions.distanceSqrd(projectile.getLocation(), location);
+            foreach (Obstacle obstacle in ObstacleManager.get(ObstacleManager.ObstacleSet.UPDATE)) {
+                double distance = Functions.distanceSqrd(obstacle.getLocation(), location);
                 if (distance < minDistance) {
                     minDistance = distance;
-                    closestObstacle = projectile;
+                    closestObstacle = obstacle;
                 }
             }
 
@@ -204,17 +204,17 @@ namespace FENRELIX {
 
         public static SpawnPoint getClosestSpawnPoint(Vector2 location) {
             double minDistance = double.MaxValue;
-            SpawnPoint closestObstacle = null;
+            SpawnPoint closestSpawnPoint = null;
 
-            foreach (SpawnPoint projectile in SpawnPointManager.getAll()) {
-                double distance = Functions.distanceSqrd(projectile.getLocation(), location);
+            foreach (SpawnPoint spawnPoint in SpawnPointManager.getAll()) {
+                double distance = Functions.distanceSqrd(spawnPoint.getLocation(), location);
                 if (distance < minDistance) {
                     minDistance = distance;
-                    closestObstacle = projectile;
+                    closestSpawnPoint = spawnPoint;
                 }
             }
 
-            return closestObstacle;
+            return closestSpawnPoint;
         }
     }
 }

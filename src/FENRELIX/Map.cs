@@ -86,21 +86,21 @@ namespace FENRELIX
             }
 
             // Collect all items on the map that we could have snagged. Unused (before store events) items will be sent to store.
-            foreach (KeyValuePair<int, MapThing> mapThing in inactiveMapThings)
+            foreach (KeyValuePair<int, MapThing> inactiveItem in inactiveMapThings)
             {
-                MapThing thing = mapThing.Value;
+                MapThing mapThing = inactiveItem.Value;
                 
                 // There is no thing yet at this point, only a map thing, so the loot table is looked up by name.
-                if (thing.DataType == GameData.Type.LOOT)
+                if (mapThing.DataType == GameData.Type.LOOT)
                 {
-                    LootTableData loot = GameDataManager.getLootTableData(thing.getName());
+                    LootTableData loot = GameDataManager.getLootTableData(mapThing.getName());
                     foreach (LootData lootDrop in loot.m_loot)
                     {
                         if (lootDrop.TypeOfLoot == LootData.LootType.WEAPON ||
                             lootDrop.TypeOfLoot == LootData.LootType.SCHEMATIC ||
                             lootDrop.TypeOfLoot == LootData.LootType.UPGRADE)
                         {
-                            m_potentialStoreItems.Add(thing);
+                            m_potentialStoreItems.Add(mapThing);
                             break;
                         }
                     }

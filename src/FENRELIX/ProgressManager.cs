@@ -518,10 +518,10 @@ namespace FENRELIX {
         public static int getCounterSetTotalSize(CounterSet setName)
         {
             int count = 0;
-            Dictionary<string, Counter> recipeSet = getCounterSet(setName);
-            if(recipeSet != null)
+            Dictionary<string, Counter> counterSet = getCounterSet(setName);
+            if(counterSet != null)
             {
-                foreach (KeyValuePair<string, Counter> pair in recipeSet)
+                foreach (KeyValuePair<string, Counter> pair in counterSet)
                 {
                     int amount = pair.Value.Value;
 

@@ -271,9 +271,9 @@ public class KillEnemyTypesQuest : Quest
                 }
                 else
                 {
-                    foreach (String primaryAttribute in ALLOWED_ENEMIES)
+                    foreach (String allowedEnemy in ALLOWED_ENEMIES)
                     {
-                        if (enemyType == primaryAttribute)
+                        if (enemyType == allowedEnemy)
                         {
                             count++;
                             break;

@@ -123,14 +123,14 @@ namespace FENRELIX
             //clear progress counters
             ProgressManager.clearCounterSet(ProgressManager.CounterSet.LOCAL_SCRIPTS);
 
-            var weaponData = GameDataManager.getUnitData("1_PlayerTargeter");
+            var holderData = GameDataManager.getUnitData("1_PlayerTargeter");
             if(WeaponHolder != null)
             {
                 UnitManager.unregisterUnit(WeaponHolder);
                 WeaponHolder.Dispose();
             }
             WeaponHolder = new Unit();
-            WeaponHolder.init(weaponData, Vector2.Zero, UnitManager.getNextId(), World.getMap());
+            WeaponHolder.init(holderData, Vector2.Zero, UnitManager.getNextId(), World.getMap());
             UnitManager.registerUnit(WeaponHolder);
         }
 
@@ -212,10 +212,10 @@ namespace FENRELIX
 
         public static void onHit(LivingThing thing, Weapon source)
         {
-            List<Script> flashScripts;
-            if (m_scripts.TryGetValue(Script.Trigger.OnHit, out flashScripts))
+            List<Script> hitScripts;
+            if (m_scripts.TryGetValue(Script.Trigger.OnHit, out hitScripts))
             {
-                foreach (Script script in flashScripts)
+                foreach (Script script in hitScripts)
                 {
                     script.onHit(thing, source);
                 }
@@ -224,10 +224,10 @@ namespace FENRELIX
 
         public static void onDamaged(LivingThing thing)
         {
-            List<Script> flashScripts;
-            if (m_scripts.TryGetValue(Script.Trigger.OnDamaged, out flashScripts))
+            List<Script> damagedScripts;
+            if (m_scripts.TryGetValue(Script.Trigger.OnDamaged, out damagedScripts))
             {
-                foreach (Script script in flashScripts)
+                foreach (Script script in damagedScripts)
                 {
                     script.onDamaged(thing);
                 }
@@ -449,10 +449,10 @@ namespace FENRELIX
 
         public static void onOutOfAmmo(String name)
         {
-            List<Script> perfectScripts;
-            if (m_scripts.TryGetValue(Script.Trigger.OnOutOfAmmo, out perfectScripts))
+            List<Script> outOfAmmoScripts;
+            if (m_scripts.TryGetValue(Script.Trigger.OnOutOfAmmo, out outOfAmmoScripts))
             {
-                foreach (Script script in perfectScripts)
+                foreach (Script script in outOfAmmoScripts)
                 {
                     script.onOutOfAmmo(name);
                 }

@@ -612,17 +612,17 @@ namespace FENRELIX
             }
             s_eventsToDelete.Clear();
 
-            using ( PooledList<Thing> thingsToKeepUpdatingOpacity = PooledList<Thing>.create() )
+            using ( PooledList<Thing> thingsDoneUpdatingOpacity = PooledList<Thing>.create() )
             {
                 foreach ( Thing thing in s_updateOpacity )
                 {
                     // updateOpacity returns true when the opacity isn't updating anymore 
                     if ( thing.updateOpacity() )
                     {
-                        thingsToKeepUpdatingOpacity.Add( thing );
+                        thingsDoneUpdatingOpacity.Add( thing );
                     }
                 }
-                foreach ( Thing thing in thingsToKeepUpdatingOpacity )
+                foreach ( Thing thing in thingsDoneUpdatingOpacity )
                 {
                     s_updateOpacity.Remove( thing );
                 }

@@ -108,14 +108,14 @@ namespace FENRELIX.Code.Combat
 
                                         if ( m_numJumps > 0 )
                                         {
-                                            Unit previousThing = jump();
+                                            Unit nextThing = jump();
 
                                             addAnimation( lastThing, unit );
                                             currentBeamLocation = m_location;
 
                                             lastThing = unit;
 
-                                            if ( previousThing == null )
+                                            if ( nextThing == null )
                                             {
                                                 return;
                                             }

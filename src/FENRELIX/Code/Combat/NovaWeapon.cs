@@ -38,7 +38,7 @@ namespace FENRELIX.Code.Combat
             baseFire(m_owner, spawnLocation);
 
             Vector2 targetlocation = m_owner.getLocation();
-            double aF = ((Math.PI * 2) / m_data.NumProjectiles);
+            double angleStep = ((Math.PI * 2) / m_data.NumProjectiles);
             double angle = 0f;
 
             for (int i = 0; i < m_data.NumProjectiles; ++i)
@@ -63,7 +63,7 @@ namespace FENRELIX.Code.Combat
                     float speed = 1f + (getFractionCharged() * (m_data.ChargeSpeedMultiplier - 1f));
                     projectile.modifySpeed(speed);
                 }
-                angle += aF;
+                angle += angleStep;
             }
 
             return FireResult.Normal;

@@ -23,9 +23,9 @@ namespace FENRELIX.Code.DataStructures
 
         #region Public Methods
 
-		public void addSpawn(SpawnData name)
+		public void addSpawn(SpawnData spawn)
 		{
-			m_spawns.Add(name);
+			m_spawns.Add(spawn);
 		}
 
         /// <summary>

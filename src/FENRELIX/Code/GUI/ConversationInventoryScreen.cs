@@ -29,10 +29,10 @@ namespace FENRELIX.Code.GUI {
 
 			createBackgroundImage( "Screen_Pack" ).shiftLocation( new Vector2( -50, 20 ) );
 
-			Vector2 unitVector = m_location;
+			Vector2 location = m_location;
 
 			// Title text.
-			unitVector.Y = GUIConstants.NATIVE_TITLE_SAFE_AREA.Top + 147;
+			location.Y = GUIConstants.NATIVE_TITLE_SAFE_AREA.Top + 147;
 			m_titleText = createTitleText();
 			m_titleText.setLocation( new Vector2( 730, 162 ) );
 			m_titleText.setText( GameDataManager.getDisplayName( "Discuss" ) );
@@ -47,14 +47,14 @@ namespace FENRELIX.Code.GUI {
 			m_upArrow.WobbleSpeed = 0.03f;
 			addComponent( m_upArrow );
 
-			unitVector.Y += 40;
-			unitVector.Y += 95;
-			float offsetY = unitVector.Y;
+			location.Y += 40;
+			location.Y += 95;
+			float offsetY = location.Y;
 
 			// List of all items that can be selected.
-			unitVector.X = m_location.X + -480;
-			Rectangle listBounds = new Rectangle( (int)unitVector.X - 265, (int)unitVector.Y - 55, 880, 600 );
-			m_conversationPane = new GUIComponentVerticalScrollPane( unitVector, 100, 600, listBounds );
+			location.X = m_location.X + -480;
+			Rectangle listBounds = new Rectangle( (int)location.X - 265, (int)location.Y - 55, 880, 600 );
+			m_conversationPane = new GUIComponentVerticalScrollPane( location, 100, 600, listBounds );
 			m_conversationPane.ScrollSound = "MenuSelect";
 			addComponent( m_conversationPane );
 
@@ -78,7 +78,7 @@ namespace FENRELIX.Code.GUI {
 
 			foreach( string convo in available ) {
 				ConversationData convoData = GameDataManager.getConversationData( convo );
-				ConversationComponent component = new ConversationComponent( convo, convoData.IconGraphic, unitVector );
+				ConversationComponent component = new ConversationComponent( convo, convoData.IconGraphic, location );
 				m_conversationPane.addItem( component );
 			}
 
@@ -94,8 +94,8 @@ namespace FENRELIX.Code.GUI {
 			addComponent( m_downArrow );
 
 			// Description and counter.
-			unitVector.X = (m_location.X + 50);
-			unitVector.Y = offsetY;
+			location.X = (m_location.X + 50);
+			location.Y = offsetY;
 
 			m_nameText = new GUIComponentText( new Vector2(1405, 200));
 			m_nameText.setFont( Fonts.MEDIUM_LETTERS );
@@ -106,7 +106,7 @@ namespace FENRELIX.Code.GUI {
 			}
 			addComponent( m_nameText );
 
-			unitVector.Y += 50;
+			location.Y += 50;
 
 			m_description = new GUIComponentTextBox(new Vector2(1190, 275));
 			m_description.setSize( 432, 450 );

@@ -149,8 +149,8 @@ namespace FENRELIX.Code.GUI
 
         private void setupItemButtons()
         {
-            int col = 0;
-            int row = 0;
+            int itemNumber = 0;
+            int column = 0;
 
             m_columnLengths.Clear();
             m_columnLengths.Add(0);
@@ -198,19 +198,19 @@ namespace FENRELIX.Code.GUI
                     component.onBottomRow();
                 }
 
-                ++col;
-                ++m_columnLengths[row];
-                if (col % 5 == 0)
+                ++itemNumber;
+                ++m_columnLengths[column];
+                if (itemNumber % 5 == 0)
                 {
                     location.Y += 362;
                     location.X = startingX;
-                    row = 0;
+                    column = 0;
                 }
                 else
                 {
                     location.X += 239;
-                    row += 1;
-                    if (col <= 5)
+                    column += 1;
+                    if (itemNumber <= 5)
                     {
                         m_columnLengths.Add(0);
                     }
@@ -460,26 +460,26 @@ namespace FENRELIX.Code.GUI
 
         private void updateMultipliers()
         {
-            float xpMultiplier = (calcMoneyMultiplier() - 1) * 100;
-            if (xpMultiplier <= 0)
+            float moneyBonusPercent = (calcMoneyMultiplier() - 1) * 100;
+            if (moneyBonusPercent <= 0)
             {
                 m_moneyMultiplier.setText(GameDataManager.getDisplayName("NoBonus"));
             }
             else
             {
-                m_moneyMultiplier.setText(Math.Round(xpMultiplier) + "%");
+                m_moneyMultiplier.setText(Math.Round(moneyBonusPercent) + "%");
             }
 
             m_moneyImage.setLocation(m_moneyMultiplier.getLocation() - new Vector2(m_moneyMultiplier.getArea().Width / 2f, 0));
 
-            float moneyMultiplier = (calcXpMultiplier() - 1) * 100;
-            if (moneyMultiplier <= 0)
+            float xpBonusPercent = (calcXpMultiplier() - 1) * 100;
+            if (xpBonusPercent <= 0)
             {
                 m_xpMultiplier.setText("XP: " + GameDataManager.getDisplayName("NoBonus"));
             }
             else
             {
-                m_xpMultiplier.setText("XP: +" + Math.Round(moneyMultiplier) + "%");
+                m_xpMultiplier.setText("XP: +" + Math.Round(xpBonusPercent) + "%");
             }
         }
 

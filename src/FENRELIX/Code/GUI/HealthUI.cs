@@ -195,8 +195,8 @@ namespace FENRELIX.Code.GUI
 			// Setting the text XP and Levelup indicators
 			int xp = ProgressHelper.getExperience();
 			m_currentXp = xp;
-			int nextLetter = player.getNextLevelExperience();
-			float xpPercent = (float)xp / (float)nextLetter;
+			int nextLevelXp = player.getNextLevelExperience();
+			float xpPercent = (float)xp / (float)nextLevelXp;
 			
 			m_xpBar.setWidthFraction( xpPercent );
 			if ( m_xpValueText != null )
@@ -206,7 +206,7 @@ namespace FENRELIX.Code.GUI
 				m_xpValueText.addText("  (");
 				m_xpValueText.addNumber(ProgressHelper.getExperience() );
 				m_xpValueText.addText(" / ");
-				m_xpValueText.addNumber( nextLetter );
+				m_xpValueText.addNumber( nextLevelXp );
 				m_xpValueText.addText(")");
 			}
 

@@ -104,8 +104,8 @@ namespace FENRELIX.Code.GUI
                 textId = "HowToPlayChapter8";
             }
 
-            HowToPlayChapterScreen pression = new HowToPlayChapterScreen(ScreenManager, title, textId);
-            ScreenManager.AddScreen(pression);
+            HowToPlayChapterScreen chapterScreen = new HowToPlayChapterScreen(ScreenManager, title, textId);
+            ScreenManager.AddScreen(chapterScreen);
         }
     }
 }

@@ -270,8 +270,8 @@ namespace FENRELIX.Code.GUI
             m_gamepadLocation = MenuScreen.GamepadLocation.BOTTOM_RIGHT;
             
             MenuScreen.createBackgroundImage(this, "lost_and_found_bg");
-            Microsoft.Xna.Framework.Vector2 logoLocation = m_location;
-            logoLocation.Y = GUIConstants.NATIVE_TITLE_SAFE_AREA.Top + 147;
+            Microsoft.Xna.Framework.Vector2 location = m_location;
+            location.Y = GUIConstants.NATIVE_TITLE_SAFE_AREA.Top + 147;
 
             m_titleText = MenuScreen.createTitleText(this);
             m_titleText.setLocation(new Microsoft.Xna.Framework.Vector2(730, 162));
@@ -287,16 +287,16 @@ namespace FENRELIX.Code.GUI
             m_upArrow.WobbleSpeed = 0.03f;
             addComponent(m_upArrow);
 
-            logoLocation.Y += 40;
-            logoLocation.Y += 110;
+            location.Y += 40;
+            location.Y += 110;
             
-            float infoY = logoLocation.Y;
+            float infoY = location.Y;
 
-            logoLocation.X = m_location.X - 480;
+            location.X = m_location.X - 480;
 
-            Microsoft.Xna.Framework.Rectangle scrollBounds = new Microsoft.Xna.Framework.Rectangle((int)logoLocation.X -
-                265, (int)logoLocation.Y - 55, 880, 600);
-            m_weaponPane = new GUIComponentVerticalScrollPane(logoLocation,
+            Microsoft.Xna.Framework.Rectangle scrollBounds = new Microsoft.Xna.Framework.Rectangle((int)location.X -
+                265, (int)location.Y - 55, 880, 600);
+            m_weaponPane = new GUIComponentVerticalScrollPane(location,
                 100, 600, scrollBounds, null);
             addComponent(m_weaponPane);
 
@@ -304,10 +304,10 @@ namespace FENRELIX.Code.GUI
                 ProgressHelper.getCounterSetSortedByName(ProgressManager.CounterSet.STORE_WEAPONS);
             if (weaponList != null)
             {
-                foreach (KeyValuePair<string, ProgressManager.Counter> attempt in weaponList)
+                foreach (KeyValuePair<string, ProgressManager.Counter> entry in weaponList)
                 {
-                    string name = attempt.Key;
-                    int count = attempt.Value.Value;
+                    string name = entry.Key;
+                    int count = entry.Value.Value;
                     if (count == 0)
                     {
                         continue;
@@ -323,7 +323,7 @@ namespace FENRELIX.Code.GUI
                     }
 
                     ItemComponent item = new ItemComponent(name, ItemType.WEAPON, count,
-                        weapon.Icon, weapon.Cost, logoLocation);
+                        weapon.Icon, weapon.Cost, location);
                     item.TypeId = "SpecialWeaponType";
                     if (weapon.EquipPrereq != null)
                     {
@@ -344,10 +344,10 @@ namespace FENRELIX.Code.GUI
                 ProgressHelper.getCounterSetSortedByName(ProgressManager.CounterSet.STORE_SEEDS);
             if (seedList != null)
             {
-                foreach (KeyValuePair<string, ProgressManager.Counter> attempt in seedList)
+                foreach (KeyValuePair<string, ProgressManager.Counter> entry in seedList)
                 {
-                    string name = attempt.Key;
-                    int count = attempt.Value.Value;
+                    string name = entry.Key;
+                    int count = entry.Value.Value;
                     if (count == 0)
                     {
                         continue;
@@ -360,7 +360,7 @@ namespace FENRELIX.Code.GUI
                     }
                     
                     ItemComponent item = new ItemComponent(name, ItemType.SEED, count,
-                        generator.IconName, generator.Cost, logoLocation);
+                        generator.IconName, generator.Cost, location);
                     if (ProgressHelper.CONVERSATION_ITEMS.Contains(name))
                     {
                         item.TypeId = "ConversationItemType";
@@ -390,10 +390,10 @@ namespace FENRELIX.Code.GUI
             if (upgradeList != null)
             {
                 PlayerUnit playerUnit = PlayerManager.getFirstPlayerUnit();
-                foreach (KeyValuePair<string, ProgressManager.Counter> attempt in upgradeList)
+                foreach (KeyValuePair<string, ProgressManager.Counter> entry in upgradeList)
                 {
-                    string name = attempt.Key;
-                    int count = attempt.Value.Value;
+                    string name = entry.Key;
+                    int count = entry.Value.Value;
                     if (count == 0)
                     {
                         continue;
@@ -419,7 +419,7 @@ namespace FENRELIX.Code.GUI
                     }
 
                     ItemComponent item = new ItemComponent(name, ItemType.UPGRADE, count,
-                        data.Graphic, data.m_ranks[0].m_cost, logoLocation);
+                        data.Graphic, data.m_ranks[0].m_cost, location);
                     item.TypeId = "PlayerUpgradeType";
                     item.StatSource = data;
 
@@ -436,10 +436,10 @@ namespace FENRELIX.Code.GUI
             if (upgradeList != null)
             {
                 UnitData chaserData = GameDataManager.getUnitData("1_BaseAttacker");
-                foreach (KeyValuePair<string, ProgressManager.Counter> attempt in upgradeList)
+                foreach (KeyValuePair<string, ProgressManager.Counter> entry in upgradeList)
                 {
-                    string name = attempt.Key;
-                    int count = attempt.Value.Value;
+                    string name = entry.Key;
+                    int count = entry.Value.Value;
                     if (count == 0)
                     {
                         continue;
@@ -465,7 +465,7 @@ namespace FENRELIX.Code.GUI
                     }
 
                     ItemComponent item = new ItemComponent(name, ItemType.UPGRADE, count,
-                        data.Graphic, data.m_ranks[0].m_cost, logoLocation);
+                        data.Graphic, data.m_ranks[0].m_cost, location);
                     item.TypeId = "EnemyUpgradeType";
                     item.StatSource = data;
 
@@ -501,8 +501,8 @@ namespace FENRELIX.Code.GUI
             characterImage.setVerticalJustification(VerticalJustification.BOTTOM);
             addComponent(characterImage);
 
-            logoLocation.X = m_location.X + 50;
-            logoLocation.Y = infoY;
+            location.X = m_location.X + 50;
+            location.Y = infoY;
 
             m_nameText = new GUIComponentText(
                 new Microsoft.Xna.Framework.Vector2(1400, 200));

@@ -129,8 +129,8 @@ namespace FENRELIX.Code.GUI
 			m_questButtonsDrawList.Clear();
 			
 			Vector2 location = new Vector2(200f, 200f);
-			int xCount = 0;
-			int yCount = 0;
+			int itemNumber = 0;
+			int column = 0;
 			m_columnLengths.Clear();
 			m_columnLengths.Add(0);
 			float xStart = location.X;
@@ -147,19 +147,19 @@ namespace FENRELIX.Code.GUI
 					questButton.setScaledLocation(questButton.getLocation(), GUIComponent.Flush.CENTER);
 					questButton.modifyScale(GUIConstants.getResolutionScale());
 					
-					xCount++;
-					m_columnLengths[yCount]++;
+					itemNumber++;
+					m_columnLengths[column]++;
 					
-					if (xCount % 6 == 0)
+					if (itemNumber % 6 == 0)
 					{
 						location.Y += 200f;
 						location.X = xStart;
-						yCount = 0;
+						column = 0;
 					}else
 					{
 						location.X += 193f;
-						yCount++;
-						if (xCount <= 6)
+						column++;
+						if (itemNumber <= 6)
 						{
 							m_columnLengths.Add(0);
 						}

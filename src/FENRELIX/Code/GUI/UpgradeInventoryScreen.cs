@@ -144,9 +144,9 @@ namespace FENRELIX.Code.GUI
                 cancelButton.shiftLocation(new Vector2(-162, -6));
             else
             {
-                GUIComponentButton create = createConfirmButton(this);
-                create.setText(GameDataManager.getDisplayName("Select"));
-                create.setPressSound(null);
+                GUIComponentButton confirmButton = createConfirmButton(this);
+                confirmButton.setText(GameDataManager.getDisplayName("Select"));
+                confirmButton.setPressSound(null);
             }
             scaleForResolution();
 

@@ -366,23 +366,23 @@ namespace FENRELIX.Code.GUI {
 			else if ( m_confirmButton != null ) {
 				m_confirmButton.enable();
 			}
-			string upArcName = upgradeButton.Name;
-			if ( upArcName == null ) {
+			string upgradeName = upgradeButton.Name;
+			if ( upgradeName == null ) {
 				showEmptyInfo();
 				return;
 			}
 			PlayerUnit unit = PlayerManager.getPlayer().getUnit();
 			UpgradeData data = null;
 			foreach ( UpgradeData upgrade in unit.getData().Upgrades ) {
-				if ( upgrade.m_name == upArcName ) {
+				if ( upgrade.m_name == upgradeName ) {
 					data = upgrade; break;
 				}
 			}
 
-			m_selectionName.setText( GameDataManager.getDisplayName( upArcName ) );
+			m_selectionName.setText( GameDataManager.getDisplayName( upgradeName ) );
 			m_selectionImage.setTexture( data.Graphic );
 			m_selectionDescription.setStatSource( data );
-			m_selectionDescription.setText( GameDataManager.getDescription( upArcName ) );
+			m_selectionDescription.setText( GameDataManager.getDescription( upgradeName ) );
 			Vector2 dimensions = m_location;
 			dimensions.X = 0.83333333333333f * m_size.X - 40;
 			dimensions.Y = GUIConstants.NATIVE_TITLE_SAFE_AREA.Y + 300;

@@ -56,7 +56,7 @@ namespace FENRELIX.Code.GUI {
 					}
 				}
 			}
-			Vector2 vector = new Vector2(316f, 334f);
+			Vector2 rowLocation = new Vector2(316f, 334f);
 			int maxLevel = ProgressManager.getCounterValue(ProgressManager.CounterSet.GENERAL, ProgressManager.MAX_WEAPON_LEVEL);
 			if (maxLevel < 3) {
 				ProgressManager.setCounter(ProgressManager.CounterSet.GENERAL, ProgressManager.MAX_WEAPON_LEVEL, 3);
@@ -73,18 +73,18 @@ namespace FENRELIX.Code.GUI {
 							break;
 						}
 					}
-					WeaponLevelUpScreen.UpgadeOptionComponent leftOption = new WeaponLevelUpScreen.UpgadeOptionComponent(leftUpgrade, leftUpgrade.Graphic, vector + new Vector2(0f, 0f));
+					WeaponLevelUpScreen.UpgadeOptionComponent leftOption = new WeaponLevelUpScreen.UpgadeOptionComponent(leftUpgrade, leftUpgrade.Graphic, rowLocation + new Vector2(0f, 0f));
 					leftOption.Cost = cost;
 					this.m_leftOptions[i] = leftOption;
 					this.addComponent(leftOption);
 				}
-				GUIComponentImage costImage = new GUIComponentImage(vector + new Vector2(181f, 0f));
+				GUIComponentImage costImage = new GUIComponentImage(rowLocation + new Vector2(181f, 0f));
 				costImage.setTexture("GUI\\Icons\\Icon_Fragment");
 				costImage.setJustification(Justification.RIGHT);
 				costImage.setVerticalJustification(VerticalJustification.CENTER);
 				this.m_costImage.Add(costImage);
 				this.addComponent(costImage);
-				GUIComponentText costText = new GUIComponentText(vector + new Vector2(189f, 0f));
+				GUIComponentText costText = new GUIComponentText(rowLocation + new Vector2(189f, 0f));
 				costText.addNumber(cost);
 				costText.setJustification(Justification.LEFT);
 				costText.centerVertically();
@@ -101,12 +101,12 @@ namespace FENRELIX.Code.GUI {
 							break;
 						}
 					}
-					WeaponLevelUpScreen.UpgadeOptionComponent rightOption = new WeaponLevelUpScreen.UpgadeOptionComponent(rightUpgrade, rightUpgrade.Graphic, vector + new Vector2(450f, 0f));
+					WeaponLevelUpScreen.UpgadeOptionComponent rightOption = new WeaponLevelUpScreen.UpgadeOptionComponent(rightUpgrade, rightUpgrade.Graphic, rowLocation + new Vector2(450f, 0f));
 					rightOption.Cost = cost;
 					this.m_rightOptions[i] = rightOption;
 					this.addComponent(rightOption);
 				}
-				vector.Y += 120f;
+				rowLocation.Y += 120f;
 			}
 			this.setOptionStates();
 			this.m_columnLengths.Clear();
@@ -157,8 +157,8 @@ namespace FENRELIX.Code.GUI {
 			int nextRank = this.m_weapon.getNumUpgradesWithOwnerLevel() + 1;
 			WeaponLevelUpScreen.UpgadeOptionComponent leftOption = null;
 			WeaponLevelUpScreen.UpgadeOptionComponent rightOption = null;
-			int counterValue = ProgressManager.getCounterValue(ProgressManager.CounterSet.GENERAL, ProgressManager.MAX_WEAPON_LEVEL);
-			for (int i = 0; i < counterValue; i++) {
+			int maxLevel = ProgressManager.getCounterValue(ProgressManager.CounterSet.GENERAL, ProgressManager.MAX_WEAPON_LEVEL);
+			for (int i = 0; i < maxLevel; i++) {
 				leftOption = this.m_leftOptions[i];
 				rightOption = this.m_rightOptions[i];
 				leftOption.reset();
@@ -281,8 +281,8 @@ namespace FENRELIX.Code.GUI {
 			}
 		}
 		private int getIndex(WeaponLevelUpScreen.UpgadeOptionComponent component) {
-			int counterValue = ProgressManager.getCounterValue(ProgressManager.CounterSet.GENERAL, ProgressManager.MAX_WEAPON_LEVEL);
-			for (int i = 0; i < counterValue; i++) {
+			int maxLevel = ProgressManager.getCounterValue(ProgressManager.CounterSet.GENERAL, ProgressManager.MAX_WEAPON_LEVEL);
+			for (int i = 0; i < maxLevel; i++) {
 				if (this.m_leftOptions[i] == component) {
 					return i;
 				}
@@ -358,8 +358,8 @@ namespace FENRELIX.Code.GUI {
 					AudioManager.PlayCue("ForgeSelectMaterial");
 					this.m_lastSelectionTime = ScreenManager.getElapsedTime();
 				}
-				int counterValue = ProgressManager.getCounterValue(ProgressManager.CounterSet.GENERAL, ProgressManager.MAX_WEAPON_LEVEL);
-				int maxRow = counterValue - 1;
+				int maxLevel = ProgressManager.getCounterValue(ProgressManager.CounterSet.GENERAL, ProgressManager.MAX_WEAPON_LEVEL);
+				int maxRow = maxLevel - 1;
 				this.m_currentColumn = Functions.wrap(this.m_currentColumn, 0, this.m_columnLengths.Count - 1);
 				this.m_currentRow = Functions.wrap(this.m_currentRow, 0, maxRow);
 				if (this.m_currentColumn == 0) {

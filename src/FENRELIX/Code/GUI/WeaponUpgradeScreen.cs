@@ -101,11 +101,11 @@ namespace FENRELIX.Code.GUI
         public override void onChildExited()
         {
             WeaponComponent[,] gridComponents = m_weaponButtons;
-            int num = gridComponents.GetUpperBound(0);
-            int num2 = gridComponents.GetUpperBound(1);
-            for (int i = gridComponents.GetLowerBound(0); i <= num; i++)
+            int lastRow = gridComponents.GetUpperBound(0);
+            int lastColumn = gridComponents.GetUpperBound(1);
+            for (int i = gridComponents.GetLowerBound(0); i <= lastRow; i++)
             {
-                for (int j = gridComponents.GetLowerBound(1); j <= num2; j++)
+                for (int j = gridComponents.GetLowerBound(1); j <= lastColumn; j++)
                 {
                     WeaponComponent gridComponent = gridComponents[i, j];
 
@@ -138,11 +138,11 @@ namespace FENRELIX.Code.GUI
         {
             Vector2 curLocation = new Vector2(448, 281);
             WeaponComponent[,] gridComponents = m_weaponButtons;
-            int num = gridComponents.GetUpperBound(0);
-            int num2 = gridComponents.GetUpperBound(1);
-            for (int i = gridComponents.GetLowerBound(0); i <= num; i++)
+            int lastRow = gridComponents.GetUpperBound(0);
+            int lastColumn = gridComponents.GetUpperBound(1);
+            for (int i = gridComponents.GetLowerBound(0); i <= lastRow; i++)
             {
-                for (int j = gridComponents.GetLowerBound(1); j <= num2; j++)
+                for (int j = gridComponents.GetLowerBound(1); j <= lastColumn; j++)
                 {
                     WeaponUpgradeScreen.WeaponComponent gridComponent = gridComponents[i, j];
                     m_components.Remove(gridComponent);
@@ -438,13 +438,13 @@ namespace FENRELIX.Code.GUI
 
             int i = 0;
             WeaponComponent[,] gridComponents = m_weaponButtons;
-            int num = gridComponents.GetUpperBound(0);
-            int num2 = gridComponents.GetUpperBound(1);
-            for (int num3 = gridComponents.GetLowerBound(0); num3 <= num; num3++)
+            int lastRow = gridComponents.GetUpperBound(0);
+            int lastColumn = gridComponents.GetUpperBound(1);
+            for (int row = gridComponents.GetLowerBound(0); row <= lastRow; row++)
             {
-                for (int j = gridComponents.GetLowerBound(1); j <= num2; j++)
+                for (int j = gridComponents.GetLowerBound(1); j <= lastColumn; j++)
                 {
-                    WeaponComponent gridComponent = gridComponents[num3, j];
+                    WeaponComponent gridComponent = gridComponents[row, j];
                     if (gridComponent == null)
                     {
                         continue;

@@ -11,7 +11,7 @@ namespace FENRELIX.Code.Stats {
 		public virtual void endGame() { }
 
 		public virtual void save(ISaveData saveData) { }
-		public virtual void load(ILoadData saveData) { }
+		public virtual void load(ILoadData loadData) { }
 
 		public string getName() { return m_name; }
 	}

@@ -60,8 +60,8 @@ namespace FENRELIX.Code.Things
                 if( plant == null )
                     return false;
 
-                GeneratorData r = plant.getGeneratorData();
-                if( r.RankGraphics.Count > 0 && ProgressManager.getCounterValue( ProgressManager.CounterSet.STRUCTURE_RANKS, plant.getName() ) >= r.RankGraphics.Count )
+                GeneratorData plantData = plant.getGeneratorData();
+                if( plantData.RankGraphics.Count > 0 && ProgressManager.getCounterValue( ProgressManager.CounterSet.STRUCTURE_RANKS, plant.getName() ) >= plantData.RankGraphics.Count )
                     return false;
 
                 return true;

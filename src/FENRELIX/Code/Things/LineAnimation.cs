@@ -139,9 +139,9 @@ namespace FENRELIX.Code.Things
                 Vector2 renderScreenLocation = Functions.convertWorldToScreenLocation(ref curLocation);
                 if (m_numFrames > 1)
                 {
-                    Vector2 m_spriteOrigin = new Vector2(m_frameWidth / 2f,
+                    Vector2 spriteOrigin = new Vector2(m_frameWidth / 2f,
                        m_frameHeight / 2f);
-                    spriteBatch.Draw(m_texture, renderScreenLocation, sourceRect, Color.White, -(float)angle, m_spriteOrigin, m_scale, SpriteEffects.None, 0);
+                    spriteBatch.Draw(m_texture, renderScreenLocation, sourceRect, Color.White, -(float)angle, spriteOrigin, m_scale, SpriteEffects.None, 0);
                     if (shouldCheckInBounds == true)
                     {
                         break;

@@ -703,18 +703,18 @@ namespace FENRELIX.Code.Things
 
                 if (m_lifeData.DamageShakeDistance > 0)
                 {
-                    OffsetHelper or = OffsetHelper.create(
+                    OffsetHelper shake = OffsetHelper.create(
                         m_lifeData.DamageShakeDistance * critRate,
                         m_lifeData.DamageShakeSpeed * critRate);
-                    or.setHorizontal();
-                    or.setDuration(m_lifeData.DamageShakeDuration);
+                    shake.setHorizontal();
+                    shake.setDuration(m_lifeData.DamageShakeDuration);
                     if (m_animation != null)
                     {
-                        m_animation.setShakeOffset(or);
+                        m_animation.setShakeOffset(shake);
                     }
                     else
                     {
-                        ShakeOffset = or;
+                        ShakeOffset = shake;
                         World.addPersistentGameEvent(updateShake, isNotShaking);
                     }
                 }

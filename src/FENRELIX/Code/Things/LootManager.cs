@@ -244,7 +244,7 @@ namespace FENRELIX.Code.Things
         /// </summary>
         private static float getDynamicFraction()
         {
-            int missing = 0;
+            int available = 0;
             int total = 0;
             PlayerUnit player = PlayerManager.getFirstPlayerUnit();
             if (player == null)
@@ -252,8 +252,8 @@ namespace FENRELIX.Code.Things
                 return 0;
             }
             
-            missing = player.getHealth();
-            if (missing == 0)
+            available = player.getHealth();
+            if (available == 0)
             {
                 return 0;
             }
@@ -273,10 +273,10 @@ namespace FENRELIX.Code.Things
                     }
                 }
                 numFoundHealthTonics = Math.Min(numFoundHealthTonics, numHealthTonics);
-                missing += numFoundHealthTonics * valuePerHealthTonic;
+                available += numFoundHealthTonics * valuePerHealthTonic;
                 total += numHealthTonics * valuePerHealthTonic;
             }
-            float fraction = (float)missing / total;
+            float fraction = (float)available / total;
             return 1.0f - fraction;
         }
 

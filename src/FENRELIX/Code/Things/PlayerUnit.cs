@@ -487,11 +487,11 @@ namespace FENRELIX.Code.Things
 			{
 				Vector2 rightInput = input.getRightStickLocation();
 				rightInput = Functions.rotateInput( rightInput );
-				Weapon defPrimary = m_weaponArsenal.getDefaultWeapon( Weapon.SlotType.DEFENSE );
+				Weapon defenseWeapon = m_weaponArsenal.getDefaultWeapon( Weapon.SlotType.DEFENSE );
 				if( ConfigOptions.UseMouse == false &&
 					rightInput.LengthSquared() > MIN_RIGHT_STICK_LENGTH_SQRD &&
-					defPrimary != null &&
-					isWeaponAllowed( defPrimary.getName() ) )
+					defenseWeapon != null &&
+					isWeaponAllowed( defenseWeapon.getName() ) )
 				{
 					double ropeDirection = Functions.getAngle( Vector2.Zero, rightInput );
 
