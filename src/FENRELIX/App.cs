@@ -187,8 +187,7 @@ namespace FENRELIX
         {
             string urlAssociation = @"http\shell\open\command";
             var browserPathKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(urlAssociation, false);
-            string p = (string)browserPathKey.GetValue(null, null);
-            return StringToPath(p);
+            return StringToPath((string)browserPathKey.GetValue(null, null));
         }
 
         public static void OpenUrl(string sUrl)
@@ -562,8 +561,7 @@ namespace FENRELIX
 
             TutorialManager.postInit();
 
-            GameScreen ss = LoadScreen.splashScreen(ScreenManager);
-            ScreenManager.AddScreen(ss);
+            ScreenManager.AddScreen(LoadScreen.splashScreen(ScreenManager));
 
             SaveAnim = new GUIComponentAnimation(Vector2.Zero);
             var location = new Vector2(200.4f, 950.4f);

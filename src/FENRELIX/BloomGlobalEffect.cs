@@ -74,7 +74,7 @@ namespace FENRELIX
         /// </summary>
         public override void start()
         {
-            m_bloom.lerpSettings(m_targetSettings, (m_data as IGlobalEffectData).FadeIn);
+            m_bloom.lerpSettings(m_targetSettings, m_data.FadeIn);
             m_fadingOut = false;
         }
 

@@ -290,12 +290,12 @@ namespace FENRELIX
 
         public static Rectangle getRectangle(Vector2 center, TextureHandle texture)
         {
-            return getRectangle(center, new Point((int)texture.Width, (int)texture.Height));
+            return getRectangle(center, new Point(texture.Width, texture.Height));
         }
 
         public static Rectangle getRectangle(Point center, TextureHandle texture)
         {
-            return getRectangle(getVector2(center), new Point((int)texture.Width, (int)texture.Height));
+            return getRectangle(getVector2(center), new Point(texture.Width, texture.Height));
         }
 
         public static Rectangle getRectangle(Vector2 center, float width, float height, float scale)

@@ -367,8 +367,7 @@ namespace FENRELIX
             {
                 if (!FENRELIX.Code.Players.ProgressHelper.isHardcoreMode() || !FENRELIX.Code.Players.ProgressHelper.isMapCompleted(this.Data.m_name))
                 {
-                    string nodeName = getName();
-                    ProgressManager.setFlag(ProgressManager.FlagSet.MAPS_COMPLETE, nodeName);
+                    ProgressManager.setFlag(ProgressManager.FlagSet.MAPS_COMPLETE, getName());
                     // Map is beaten. Send unused items back to the store.
                     this.sendItemsToStore();
                 }

@@ -372,10 +372,8 @@ namespace FENRELIX
 
                 if (m_backdropTilesTransition.Count > 0)
                 {
-                    TextureHandle transHandle = m_backdropTilesTransition[col];
-                    d.Texture = transHandle;
-                    float timeTint = TimeOfDay.getCurrentValue();
-                    d.Color = Functions.setOpacity(MapData.BackdropColor, timeTint);
+                    d.Texture = m_backdropTilesTransition[col];
+                    d.Color = Functions.setOpacity(MapData.BackdropColor, TimeOfDay.getCurrentValue());
                     DrawManager.Draw(spriteBatch, ref d);
                 }
 

@@ -195,7 +195,7 @@ namespace FENRELIX
             // small circular buffer with prime order splits to map polygon pairs to cache
 
             int totalEdgeCount = (topCount + bottomCount);
-            uint hash = unchecked((uint)(((uint)polygonA.GetHashCode()) * HASH_PRIME + (uint)polygonB.GetHashCode())) % NUM_CACHE_BUCKETS;
+            uint hash = unchecked(((uint)polygonA.GetHashCode()) * HASH_PRIME + (uint)polygonB.GetHashCode()) % NUM_CACHE_BUCKETS;
             int firstEdge = edgeCache[hash];
             for (int i = 0; i < totalEdgeCount; i++)
             {

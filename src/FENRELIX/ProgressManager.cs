@@ -523,9 +523,7 @@ namespace FENRELIX {
             {
                 foreach (KeyValuePair<string, Counter> pair in counterSet)
                 {
-                    int amount = pair.Value.Value;
-
-                    count += amount;
+                    count += pair.Value.Value;
                 }
             }
             return count;
@@ -925,8 +923,7 @@ namespace FENRELIX {
             var savedFlagsExemptions = new List<HashSet<string>>();
             foreach (FlagSet exempty in flagExemptions)
             {
-                HashSet<string> set = getFlagSet(exempty);
-                savedFlagsExemptions.Add(set);
+                savedFlagsExemptions.Add(getFlagSet(exempty));
             }
             
             m_counterSets = m_snapshotCounterSets;

@@ -424,8 +424,7 @@ public class BeatOnslaughtWithIdolsQuest : Quest
 
     public override int getCurrentValue()
     {
-        int maxIdolsWhenOnslaughtComplete = ProgressManager.getCounterValue( ProgressManager.CounterSet.GENERAL, ProgressManager.MAX_IDOLS_WHEN_SPAWNS_COMPLETED );
-        return maxIdolsWhenOnslaughtComplete;
+        return ProgressManager.getCounterValue( ProgressManager.CounterSet.GENERAL, ProgressManager.MAX_IDOLS_WHEN_SPAWNS_COMPLETED );
     }
 }
 
@@ -454,9 +453,7 @@ public class WeaponUpgradeQuest : Quest
             // All possible slot levels for this upgrade
             foreach (UpgradeData data in allUpgrades)
             {
-                String upgradeName = data.m_name;
-                int counter = ProgressManager.getCounterValue( ProgressManager.CounterSet.UPGRADE_RANKS, upgradeName );
-                numUpgrades += counter;
+                numUpgrades += ProgressManager.getCounterValue( ProgressManager.CounterSet.UPGRADE_RANKS, data.m_name );
             }
 
             if (numUpgrades > maxUpgrades)
@@ -502,7 +499,7 @@ public class HammerSkillQuest : Quest
 
         if (damageAmount > 70)
         {
-            m_currentValue = (int)GoalValue;
+            m_currentValue = GoalValue;
         }
     }
 }
@@ -578,7 +575,7 @@ public class RepeaterSkillQuest : Quest
 
         if (projectile.LastShot && victim.getMaxHealth() > 20)
         {
-            m_currentValue = (int)GoalValue;
+            m_currentValue = GoalValue;
         }
     }
 }
@@ -619,7 +616,7 @@ public class ShieldSkillQuest : Quest
         {
             if (owningUnit.getHealthFraction() < 0.2f)
             {
-                m_currentValue = (int)GoalValue;
+                m_currentValue = GoalValue;
             }
         }
     }
@@ -781,7 +778,7 @@ public class SpearSkillQuest : Quest
 
         if (victim == m_victim)
         {
-            m_currentValue = (int)GoalValue;
+            m_currentValue = GoalValue;
         }
     }
 }
@@ -892,7 +889,7 @@ public class RifleSkillQuest : Quest
 
         if (Vector2.Distance( projectile.getLocation(), projectile.SpawnLocation ) > projectile.getData().Range * 0.85f)
         {
-            m_currentValue = (int)GoalValue;
+            m_currentValue = GoalValue;
         }
     }
 }

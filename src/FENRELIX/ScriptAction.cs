@@ -1554,9 +1554,8 @@ namespace FENRELIX
                     World.getMap().UseBreath = false;
                     break;
                 case Action.OpenOvermap:
-                    Map cmap = World.getMap();
                     App.getScreenManager().AddScreen(new FENRELIX.Code.GUI.MapLayoutScreen(
-                        App.getScreenManager(), null, this.TargetNames[0], cmap));
+                        App.getScreenManager(), null, this.TargetNames[0], World.getMap()));
                     break;
             }
         }

@@ -42,8 +42,7 @@ namespace FENRELIX
 
         public override LifeStatus update()
         {
-            bool gogo = m_trigger();
-            if (gogo)
+            if (m_trigger())
             {
                 m_callback();
                 return LifeStatus.DEAD;

@@ -342,8 +342,7 @@ namespace FENRELIX
                             {
                                 if (reader.Name.Equals("Kills"))
                                 {
-                                    int value = reader.ReadContentAsInt();
-                                    unitData.ExperienceLevels.Add(value);
+                                    unitData.ExperienceLevels.Add(reader.ReadContentAsInt());
                                 }
                             }
                         }

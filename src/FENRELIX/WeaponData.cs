@@ -431,7 +431,7 @@ namespace FENRELIX
 
         public void Copy(WeaponData original)
         {
-            this.GameDataShallowCopy((GameData)original);
+            this.GameDataShallowCopy(original);
 
             WeaponDataShallowCopy(original);
 

@@ -882,8 +882,7 @@ namespace FENRELIX
                         if ( generatorData.m_thingData.Interaction == null ||
                                 String.IsNullOrEmpty( generatorData.m_thingData.Interaction.RefillWeaponAmmo ) )
                             continue;
-                        string weaponName = generatorData.m_thingData.Interaction.RefillWeaponAmmo;
-                        weaponsToLoad.Add( weaponName );
+                        weaponsToLoad.Add( generatorData.m_thingData.Interaction.RefillWeaponAmmo );
                         break;
 
                     case GameData.Type.OBSTACLE:
@@ -891,8 +890,7 @@ namespace FENRELIX
                         if ( obstacleData.m_thingData.Interaction == null ||
                                 String.IsNullOrEmpty( obstacleData.m_thingData.Interaction.RefillWeaponAmmo ) )
                             continue;
-                        string interWeaponName = obstacleData.m_thingData.Interaction.RefillWeaponAmmo;
-                        weaponsToLoad.Add( interWeaponName );
+                        weaponsToLoad.Add( obstacleData.m_thingData.Interaction.RefillWeaponAmmo );
                         break;
 
                     case GameData.Type.LOOT:

@@ -168,7 +168,7 @@ namespace FENRELIX.Code.Combat
         {
             if ( m_texture.IsNull == false )
             {
-                LineAnimation beam = AnimationManager.createLineAnimation( m_texture, startLocation, endLocation, AnimationData.DEFAULT ) as LineAnimation;
+                LineAnimation beam = AnimationManager.createLineAnimation( m_texture, startLocation, endLocation, AnimationData.DEFAULT );
                 beam.setDuration( m_data.BeamDrawTime );
                 beam.DrawLayer = DrawLayer.OVERLAY;
             }

@@ -48,7 +48,7 @@ namespace FENRELIX.Code.Combat
             if (target != null && m_projectileData.AutoAdjustForTarget)
             {
                 float targetRange = m_owner.getPrimaryWeapon().getRange();
-                float distanceToTarget = MathHelper.Max((float)Functions.distance(m_owner.getLocation(),
+                float distanceToTarget = MathHelper.Max(Functions.distance(m_owner.getLocation(),
                                                                               target.getLocation())
                                                         - (targetRange * 0.9f), 0);
                 blinkDistance = MathHelper.Min(blinkDistance, distanceToTarget);

@@ -218,7 +218,7 @@ namespace FENRELIX.Code.Combat
             bool doShadow = shouldDrawShadow();
             bool doGhostInterval = false;
 
-            float distance = (float)Vector2.Distance( SpawnLocation, m_location );
+            float distance = Vector2.Distance( SpawnLocation, m_location );
             double arcBetweenEach = m_data.ArcSize / (double)(m_data.NumGraphics - 1);
             double currentAngle = m_angle - m_data.ArcSize / 2.0;
 

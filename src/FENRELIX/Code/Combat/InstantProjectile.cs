@@ -45,7 +45,7 @@ namespace FENRELIX.Code.Combat
 
             while ( m_numJumps > 0 )
             {
-                LivingThing thing = jump() as LivingThing;
+                LivingThing thing = jump();
                 if ( thing == null )
                 {
                     break;

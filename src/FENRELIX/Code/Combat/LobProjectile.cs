@@ -146,8 +146,7 @@ namespace FENRELIX.Code.Combat
                                 collisionParameters.BoundBox = getArea();
                                 using (GridManager.CollisionResult result = GridManager.detectCollisions(collisionParameters))
                                 {
-                                    LivingThing attachedThing = result.FirstLivingThing();
-                                    m_attachedTo = attachedThing;
+                                    m_attachedTo = result.FirstLivingThing();
                                 }
                             }
                         }

@@ -42,7 +42,7 @@ namespace FENRELIX.Code.Combat
 
             m_launchTime = World.getElapsedTime();
             float timeToCover = (float)Math.Sqrt((2 * (m_fireDistance/2) / m_simpleAceleration));
-            m_speed = (float)(timeToCover * m_simpleAceleration);
+            m_speed = timeToCover * m_simpleAceleration;
             m_scale = 0.1f;
             m_scaleChangePerSecond = (float)(1.0 / timeToCover);
             DrawLayer = DrawLayer.FLYING;
@@ -81,8 +81,7 @@ namespace FENRELIX.Code.Combat
                             collisionParameters.BoundBox = getArea();
                             using (GridManager.CollisionResult result = GridManager.detectCollisions(collisionParameters))
                             {
-                                LivingThing attachedThing = result.FirstLivingThing();
-                                m_attachedTo = attachedThing;
+                                m_attachedTo = result.FirstLivingThing();
                             }
                         }
 

@@ -967,7 +967,7 @@ namespace FENRELIX.Code.Combat
        
         private float getFallOffMultiplier(float falloff)
         {
-            var val = (float)MathHelper.Clamp((float)((Vector2.Distance(SpawnLocation, m_location) / m_data.Range)), 0, 1);
+            var val = MathHelper.Clamp(Vector2.Distance(SpawnLocation, m_location) / m_data.Range, 0, 1);
             return MathHelper.Lerp(1.0f, falloff, val);
         }
 

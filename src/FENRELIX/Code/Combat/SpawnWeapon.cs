@@ -66,7 +66,7 @@ namespace FENRELIX.Code.Combat
                         {
                             if (result.ObstacleCollisions.Count == 0)
                             {
-                                ObstacleManager.create(obstacle, (Vector2)spawnLocation, m_map);
+                                ObstacleManager.create(obstacle, spawnLocation, m_map);
                             }
                         }
                     }

@@ -93,7 +93,7 @@ namespace FENRELIX.Code.GUI {
                 
                 // if within the arc, draw the point
                 if( m_arc.containsAngle( angle ) ) {
-                    loc = new Vector3( (float)(m_radius.X * (float)Math.Cos( angle ) ), (float)(m_radius.X * (float)Math.Sin( angle ) ), 0 );
+                    loc = new Vector3( m_radius.X * (float)Math.Cos( angle ), m_radius.X * (float)Math.Sin( angle ), 0 );
                     loc.X += drawLocation.X;
                     loc.Y -= drawLocation.Y;
 

@@ -40,8 +40,7 @@ namespace FENRELIX.Code.GUI
 
             locToUse            = new Vector2(m_data.m_location.X, m_data.m_location.Y + 55);
             m_name              = new GUIComponentText(locToUse);
-            string nameToUse    = GameDataManager.getDisplayName(m_data.m_name);
-            m_name.setText(nameToUse);
+            m_name.setText(GameDataManager.getDisplayName(m_data.m_name));
             m_name.setFont(Fonts.MENU_TITLE);
             m_name.setTextColor(GUIConstants.MENU_TEXT_COLOR);
             m_name.setJustification(Justification.CENTER);

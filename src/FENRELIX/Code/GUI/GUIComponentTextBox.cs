@@ -390,9 +390,7 @@ namespace FENRELIX.Code.GUI
         {
           value="-";
         }
-        AttributeType currentAttributeType = change.m_type;
-        string currentAttributeTypeAsString = currentAttributeType.ToString();
-        if (currentAttributeTypeAsString == statName)
+        if (change.m_type.ToString() == statName)
         {
           if (asPercent)
           {

@@ -310,8 +310,7 @@ namespace FENRELIX.Code.GUI
         {
             foreach (PackageLoadParams p in m_packagesToLoad)
             {
-                Action<string> callback = p.Callback;
-                m_assman.startLoadingPackage(p.Name, p.Cmid, true, callback);
+                m_assman.startLoadingPackage(p.Name, p.Cmid, true, p.Callback);
             }
 
             m_assman.resetProgress(m_cmToTrack);

@@ -593,10 +593,8 @@ namespace FENRELIX.Code.GUI
         public Vector2 getCancelButtonLocation()
         {
             Vector2 location = Vector2.Zero;
-            float x = Math.Max(getTopLeftCorner().X, GUIConstants.NATIVE_TITLE_SAFE_AREA.Left) + 40;
-            location.X = x;
-            float y = Math.Min(getBottomRightCorner().Y, GUIConstants.NATIVE_TITLE_SAFE_AREA.Bottom) - 100; ;
-            location.Y = y;
+            location.X = Math.Max(getTopLeftCorner().X, GUIConstants.NATIVE_TITLE_SAFE_AREA.Left) + 40;
+            location.Y = Math.Min(getBottomRightCorner().Y, GUIConstants.NATIVE_TITLE_SAFE_AREA.Bottom) - 100; ;
 
             return location;
         }
@@ -604,12 +602,10 @@ namespace FENRELIX.Code.GUI
         public Vector2 getConfirmButtonLocation()
         {
             Vector2 location = Vector2.Zero;
-            float x = Math.Min(getBottomRightCorner().X, GUIConstants.NATIVE_TITLE_SAFE_AREA.Right) - 230;
-            location.X = x;
+            location.X = Math.Min(getBottomRightCorner().X, GUIConstants.NATIVE_TITLE_SAFE_AREA.Right) - 230;
 
             // PC/gamepad positions are the same for confirming
-            float y = Math.Min(getBottomRightCorner().Y, GUIConstants.NATIVE_TITLE_SAFE_AREA.Bottom) - 100; ;
-            location.Y = y;
+            location.Y = Math.Min(getBottomRightCorner().Y, GUIConstants.NATIVE_TITLE_SAFE_AREA.Bottom) - 100; ;
 
             return location;
         }
@@ -944,8 +940,7 @@ namespace FENRELIX.Code.GUI
             button.setCommand("CANCEL");
             button.setPressSound("MenuBack");
             button.setFont(Fonts.UI_TEXT);
-            string text = GameDataManager.getDisplayName("Cancel");
-            button.setText(text);
+            button.setText(GameDataManager.getDisplayName("Cancel"));
             button.setHotkey(Keys.Escape);
             button.setTextScale(1f);
             button.setTextColor(GamePadButtonTextColor);
@@ -1027,8 +1022,7 @@ namespace FENRELIX.Code.GUI
             button.setCommand("CONFIRM");
 
             button.setFont(Fonts.UI_TEXT);
-            string text = GameDataManager.getDisplayName("Confirm");
-            button.setText(text);
+            button.setText(GameDataManager.getDisplayName("Confirm"));
             button.setTextScale(1f);
             button.setTextColor(GamePadButtonTextColor);
             button.setTextOffset(GAMEPAD_BUTTON_TEXT_OFFSET_X, 6f);

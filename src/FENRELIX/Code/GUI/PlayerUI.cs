@@ -181,9 +181,8 @@ namespace FENRELIX.Code.GUI
 				return;
 
 			Vector2 loc = unit.getLocation();
-			Vector2 targetLoc = targetLocation;
 
-			m_lockOnLine.setVertices( loc, targetLoc );
+			m_lockOnLine.setVertices( loc, targetLocation );
 			m_lockOnLine.show();
 
 			if ( !ConfigOptions.UseMouse )

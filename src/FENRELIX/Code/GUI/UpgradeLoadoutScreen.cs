@@ -130,7 +130,7 @@ namespace FENRELIX.Code.GUI {
 			scaleForResolution();
 			World.stop();
 			AudioManager.PlayCue( "DistilleryOpen" );
-			ProgressManager.playCueOnce( (string)null );
+			ProgressManager.playCueOnce( null );
 			PlayerUnit unit = PlayerManager.getFirstPlayerUnit();
 			unit.cancelWeaponActivity();
 			unit.stop();

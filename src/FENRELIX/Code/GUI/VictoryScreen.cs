@@ -267,27 +267,27 @@ namespace FENRELIX.Code.GUI
 				World.resume();
 				return;
 			}
-			((GameComponent)App.getForegroundFlyers()).Update(gameTime);
+			App.getForegroundFlyers().Update(gameTime);
 			if (!this.m_inputEnabled && FENRELIX.ScreenManager.isTimePast(this.OpenTime + 3f))
 			{
 				if (this.m_cancelButton != null)
 				{
 					this.m_cancelButton.setUseable(true);
-					this.m_cancelButton.scaleInOverDuration((float)MenuScreen.SCALE_IN_DURATION);
+					this.m_cancelButton.scaleInOverDuration(MenuScreen.SCALE_IN_DURATION);
 				}
 				if (this.m_confirmButton != null)
 				{
 					this.m_confirmButton.setUseable(true);
-					this.m_confirmButton.scaleInOverDuration((float)MenuScreen.SCALE_IN_DURATION);
+					this.m_confirmButton.scaleInOverDuration(MenuScreen.SCALE_IN_DURATION);
 				}
 				if (this.m_xButton != null)
 				{
 					this.m_xButton.setUseable(true);
-					this.m_xButton.scaleInOverDuration((float)MenuScreen.SCALE_IN_DURATION);
+					this.m_xButton.scaleInOverDuration(MenuScreen.SCALE_IN_DURATION);
 				}
 				if (this.m_yButton != null)
 				{
-					this.m_yButton.scaleInOverDuration((float)MenuScreen.SCALE_IN_DURATION);
+					this.m_yButton.scaleInOverDuration(MenuScreen.SCALE_IN_DURATION);
 				}
 				this.m_inputEnabled = true;
 			}

@@ -200,7 +200,7 @@ namespace FENRELIX.Code.GUI
             saveOriginalLoadout();
 
             AudioManager.PlayCue("ArsenalOpen");
-            ProgressManager.playCueOnce((string)null);
+            ProgressManager.playCueOnce(null);
 
             PlayerUnit player = PlayerManager.getFirstPlayerUnit();
             player.cancelWeaponActivity();

@@ -123,7 +123,7 @@ namespace FENRELIX.Code.GUI
                 return;
             }
 
-            PlayerUnit player = PlayerManager.getPlayer().getUnit() as PlayerUnit;
+            PlayerUnit player = PlayerManager.getPlayer().getUnit();
 
             // Weapons
 
@@ -331,8 +331,7 @@ namespace FENRELIX.Code.GUI
 
             for (int i = 0; i < WEAPON_SLOTS.Length; ++i)
             {
-                Vector2 weaponLoc = buttonsPanelLoc;
-                m_weaponImages[i].setScaledLocation(weaponLoc + WeaponUI.BUTTON_OFFSETS[i], GUIComponent.Flush.BOTTOM);
+                m_weaponImages[i].setScaledLocation(buttonsPanelLoc + WeaponUI.BUTTON_OFFSETS[i], GUIComponent.Flush.BOTTOM);
             }
 
             const int AMMO_OFFSET_X = 1907;

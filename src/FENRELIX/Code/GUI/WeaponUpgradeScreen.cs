@@ -111,8 +111,7 @@ namespace FENRELIX.Code.GUI
 
                     if (gridComponent != null)
                     {
-                        int value = ProgressManager.getCounterValue(ProgressManager.CounterSet.SEEDS, gridComponent.Name);
-                        gridComponent.setCount(value);
+                        gridComponent.setCount(ProgressManager.getCounterValue(ProgressManager.CounterSet.SEEDS, gridComponent.Name));
 
                         GeneratorData data = GameDataManager.getGeneratorData(gridComponent.Name);
 
@@ -272,8 +271,7 @@ namespace FENRELIX.Code.GUI
 
         public override void HandleInput(InputHandler input)
         {
-            bool debugEnabled = (bool)ConfigOptions.DebugKeysEnabled;
-            if (debugEnabled && input.isCtrlDown() && input.wasKeyPressed(Microsoft.Xna.Framework.Input.Keys.U))
+            if ((bool)ConfigOptions.DebugKeysEnabled && input.isCtrlDown() && input.wasKeyPressed(Microsoft.Xna.Framework.Input.Keys.U))
             {
                 ProgressManager.setCounter(ProgressManager.CounterSet.GENERAL, ProgressManager.MAX_WEAPON_LEVEL, 5);
                 List<GeneratorData> generators = GameDataManager.getGeneratorData();
@@ -303,8 +301,7 @@ namespace FENRELIX.Code.GUI
             {
                 return;
             }
-            bool useMouse = (bool)ConfigOptions.UseMouse;
-            if (!useMouse && ScreenManager.isTimePast((float)(m_lastSelectionTime + 0.1)))
+            if (!(bool)ConfigOptions.UseMouse && ScreenManager.isTimePast((float)(m_lastSelectionTime + 0.1)))
             {
                 if (input.wasDownPressed())
                 {

@@ -352,7 +352,7 @@ namespace FENRELIX.Code.Helpers
 
             // Create stream to long asset from package chunk...
 
-            m_stream = new melvelinSucksStream(m_buffer, (int)m_chunkOrigin + (int)start, (int)size);
+            m_stream = new melvelinSucksStream(m_buffer, m_chunkOrigin + (int)start, size);
             m_streamName = name;
             Texture2D texture = Load<Texture2D>(name, delegate(IDisposable d) { recordDisposable(name, d); });
             m_stream = null;

@@ -665,7 +665,7 @@ namespace FENRELIX.Code.Players
                     m_lastScoredKillTime = -1;
                     ScoreMultiplier++;
                     InGameUI.onScoreMultiplierIncreased();
-                    int multiplierSoundIndex = (int)MathHelper.Clamp(ScoreMultiplier - 2, 0, MULTIPLIER_SOUNDS.Count - 1);
+                    int multiplierSoundIndex = MathHelper.Clamp(ScoreMultiplier - 2, 0, MULTIPLIER_SOUNDS.Count - 1);
                     AudioManager.PlayCue(MULTIPLIER_SOUNDS[multiplierSoundIndex]);
                 }
                 else
@@ -749,8 +749,7 @@ namespace FENRELIX.Code.Players
                 return int.MaxValue;
             }
             
-            int xpNeeded                    = Data.ExperienceLevels[level - 1].Points;
-            return xpNeeded;
+            return Data.ExperienceLevels[level - 1].Points;
         }
 
         // Perform any and all effects that occur when leveling up

@@ -414,8 +414,7 @@ namespace FENRELIX.Code.Things
                 if (data.Random.Count > 0)
                 {
                     int index = RandomMath.RandomInt(data.Random.Count);
-                    ret = create(data.Random[index], owner, location, angle);
-                    return ret; // don't try to add again
+                    return create(data.Random[index], owner, location, angle); // don't try to add again
                 }
             }
             if (ret != null)

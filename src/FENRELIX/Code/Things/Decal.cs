@@ -119,8 +119,7 @@ namespace FENRELIX.Code.Things
 
 		public override Rectangle getArea()
 		{
-			Rectangle area = Functions.getRectangle(getLocation(), m_texture);
-			return area;
+			return Functions.getRectangle(getLocation(), m_texture);
 		}
 
 		protected override void drawExtents(SpriteBatch spriteBatch)

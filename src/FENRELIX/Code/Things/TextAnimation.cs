@@ -40,7 +40,7 @@ namespace FENRELIX.Code.Things
             m_location = location;
             
             Text.clear();
-            ((IComponent)Text).setLocation(location);
+            Text.setLocation(location);
             Text.setJustification(Justification.CENTER);
             Text.centerVertically();
             setFont(Fonts.MENU_DESCRIPTION);
@@ -66,7 +66,7 @@ namespace FENRELIX.Code.Things
 
             if (m_useScreenLocation == false)
             {
-             ((IComponent)Text).setLocation(Functions.convertWorldToScreenLocation(ref m_location));
+             Text.setLocation(Functions.convertWorldToScreenLocation(ref m_location));
             }
 
             if (m_fadeOutStarted == false && m_fadeOutDuration > 0 && isTimePast(m_duration) == true)
@@ -74,7 +74,7 @@ namespace FENRELIX.Code.Things
                 m_fadeOutStarted = true;
                 fadeOutOverDuration(m_fadeOutDuration);
             }
-            ((IComponent)Text).Update(ticksPerSecond);
+            Text.Update(ticksPerSecond);
 
             if (isFinished() == true)
             {

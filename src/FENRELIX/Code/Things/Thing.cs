@@ -853,7 +853,7 @@ namespace FENRELIX.Code.Things {
       if (m_velocity != Vector2.Zero) {
         objectAngle = (float) Functions.getAngle( Vector2.Zero, m_velocity );
       }
-      float angle = (float) (MathHelper.TwoPi - objectAngle);
+      float angle = MathHelper.TwoPi - objectAngle;
       float magnitude = (float) Functions.arcDistance( angle, surfaceNormal );
       if (angle < surfaceNormal) {
         magnitude *= -1f;
@@ -966,7 +966,7 @@ namespace FENRELIX.Code.Things {
       if (m_thingData != null) {
         setAnimation( m_thingData.TouchdownGraphic ); // Will fall back to default graphic if falling is undefined.
         // NOTE: We play this audio cue ourselves, so we ignore the return parameter of this call.
-        if (SpawnTime > 0.01f || (object) this == (object) PlayerManager.getFirstPlayerUnit()) {
+        if (SpawnTime > 0.01f || this == PlayerManager.getFirstPlayerUnit()) {
           AudioManager.PlayCue3D( m_thingData.TouchdownSound, this );
         }
         PlayerManager.getPlayer().requestPersistentRumble(

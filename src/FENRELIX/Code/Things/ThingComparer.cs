@@ -44,7 +44,7 @@ namespace FENRELIX.Code.Things
             {
                 int score1 = thing1.getScaleScore();
                 int score2 = thing2.getScaleScore();
-                int comparison = (int)(score1 - score2);
+                int comparison = score1 - score2;
                 if (comparison == 0)
                 {
                     comparison = (int)(thing1.getLocation().X - thing2.getLocation().X);

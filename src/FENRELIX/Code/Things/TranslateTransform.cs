@@ -132,7 +132,7 @@ namespace FENRELIX.Code.Things
                 float currentFrameDist = (m_speed * elapsedSec);
                 target.Location += (m_dir * currentFrameDist);
                 float currentDistSqrd = (float)Functions.distanceSqrd(m_startLocation, target.Location);
-                float percent = (float)currentDistSqrd / (float)(m_totalDistanceSqrd);
+                float percent = currentDistSqrd / m_totalDistanceSqrd;
                 if (m_startSpeed != m_endSpeed)
                 {
                     m_speed = MathHelper.SmoothStep(m_startSpeed, m_endSpeed, percent);

@@ -231,7 +231,7 @@ namespace FENRELIX.Code.Things
 
         public float getTimeLeft()
         {
-            return (float)(Functions.distance(m_location, m_endLocation) / m_speed);
+            return Functions.distance(m_location, m_endLocation) / m_speed;
         }
 
         public override void onWorldStart()

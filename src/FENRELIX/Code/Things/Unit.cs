@@ -2194,34 +2194,34 @@ namespace FENRELIX.Code.Things
                     m_lifeData.Health = (short)UpgradeData.Rank.Change.applyUpgrade(m_lifeData.Health, change);
                     break;
                 case AttributeType.HealthRegen:
-                    m_lifeData.HealthRegen = (float)UpgradeData.Rank.Change.applyUpgrade(m_lifeData.HealthRegen, change);
+                    m_lifeData.HealthRegen = UpgradeData.Rank.Change.applyUpgrade(m_lifeData.HealthRegen, change);
                     break;
                 case AttributeType.HealthRegenInterval:
-                    m_lifeData.HealthRegenInterval = (float)UpgradeData.Rank.Change.applyUpgrade(m_lifeData.HealthRegenInterval, change);
+                    m_lifeData.HealthRegenInterval = UpgradeData.Rank.Change.applyUpgrade(m_lifeData.HealthRegenInterval, change);
                     break;
                 case AttributeType.MaxLives:
                     m_lifeData.MaxLives = (short)UpgradeData.Rank.Change.applyUpgrade(m_lifeData.MaxLives, change);
                     break;
                 case AttributeType.Reflection:
-                    m_lifeData.Reflection = (float)UpgradeData.Rank.Change.applyUpgrade(m_lifeData.Reflection, change);
+                    m_lifeData.Reflection = UpgradeData.Rank.Change.applyUpgrade(m_lifeData.Reflection, change);
                     break;
                 case AttributeType.ReflectionChance:
-                    m_lifeData.ReflectionChance = (float)UpgradeData.Rank.Change.applyUpgrade(m_lifeData.ReflectionChance, change);
+                    m_lifeData.ReflectionChance = UpgradeData.Rank.Change.applyUpgrade(m_lifeData.ReflectionChance, change);
                     break;
                 case AttributeType.Armor:
-                    m_lifeData.Armor = (float)UpgradeData.Rank.Change.applyUpgrade(m_lifeData.Armor, change);
+                    m_lifeData.Armor = UpgradeData.Rank.Change.applyUpgrade(m_lifeData.Armor, change);
                     break;
                 case AttributeType.ArmorCoverage:
-                    m_lifeData.ArmorCoverage = (float)UpgradeData.Rank.Change.applyUpgrade(m_lifeData.ArmorCoverage, change);
+                    m_lifeData.ArmorCoverage = UpgradeData.Rank.Change.applyUpgrade(m_lifeData.ArmorCoverage, change);
                     break;
                 case AttributeType.LastStandHealth:
                     m_lifeData.LastStandHealth = (short)UpgradeData.Rank.Change.applyUpgrade(m_lifeData.LastStandHealth, change);
                     break;
                 case AttributeType.MoneyDropMultiplier:
-                    m_lifeData.MoneyDropMultiplier = (float)UpgradeData.Rank.Change.applyUpgrade(m_lifeData.MoneyDropMultiplier, change);
+                    m_lifeData.MoneyDropMultiplier = UpgradeData.Rank.Change.applyUpgrade(m_lifeData.MoneyDropMultiplier, change);
                     break;
                 case AttributeType.AmmoDropMultiplier:
-                    m_lifeData.AmmoDropMultiplier = (float)UpgradeData.Rank.Change.applyUpgrade(m_lifeData.AmmoDropMultiplier, change);
+                    m_lifeData.AmmoDropMultiplier = UpgradeData.Rank.Change.applyUpgrade(m_lifeData.AmmoDropMultiplier, change);
                     break;
                 default:
                     {
@@ -2254,37 +2254,37 @@ namespace FENRELIX.Code.Things
             {
                 // unit data
                 case AttributeType.DamageOutputMultiplier:
-                    m_data.DamageOutputMultiplier = (float)UpgradeData.Rank.Change.applyUpgrade(m_data.DamageOutputMultiplier, change);
+                    m_data.DamageOutputMultiplier = UpgradeData.Rank.Change.applyUpgrade(m_data.DamageOutputMultiplier, change);
                     break;
                 case AttributeType.LootMagnetism:
-                    m_data.LootMagnetism = (float)UpgradeData.Rank.Change.applyUpgrade(m_data.LootMagnetism, change);
+                    m_data.LootMagnetism = UpgradeData.Rank.Change.applyUpgrade(m_data.LootMagnetism, change);
                     break;
                 case AttributeType.LifeSteal:
-                    m_data.LifeSteal = (float)UpgradeData.Rank.Change.applyUpgrade(m_data.LifeSteal, change);
+                    m_data.LifeSteal = UpgradeData.Rank.Change.applyUpgrade(m_data.LifeSteal, change);
                     break;
                 case AttributeType.ScoreValue:
-                    m_data.ScoreValue = (int)UpgradeData.Rank.Change.applyUpgrade(m_data.ScoreValue, change);
+                    m_data.ScoreValue = UpgradeData.Rank.Change.applyUpgrade(m_data.ScoreValue, change);
                     break;
                 case AttributeType.CritAddition:
-                    m_data.CritAddition = (float)UpgradeData.Rank.Change.applyUpgrade(m_data.CritAddition, change);
+                    m_data.CritAddition = UpgradeData.Rank.Change.applyUpgrade(m_data.CritAddition, change);
                     break;
                 case AttributeType.FullHealthCritAddition:
-                    m_data.FullHealthCritAddition = (float)UpgradeData.Rank.Change.applyUpgrade(m_data.FullHealthCritAddition, change);
+                    m_data.FullHealthCritAddition = UpgradeData.Rank.Change.applyUpgrade(m_data.FullHealthCritAddition, change);
                     break;
                 case AttributeType.GuranteeCritHealthFraction:
-                    m_data.GuranteeCritHealthFraction = (float)UpgradeData.Rank.Change.applyUpgrade(m_data.GuranteeCritHealthFraction, change);
+                    m_data.GuranteeCritHealthFraction = UpgradeData.Rank.Change.applyUpgrade(m_data.GuranteeCritHealthFraction, change);
                     break;
                 case AttributeType.ObstacleDamageMultiplier:
-                    m_data.ObstacleDamageMultiplier = (float)UpgradeData.Rank.Change.applyUpgrade(m_data.ObstacleDamageMultiplier, change);
+                    m_data.ObstacleDamageMultiplier = UpgradeData.Rank.Change.applyUpgrade(m_data.ObstacleDamageMultiplier, change);
                     break;
                 case AttributeType.ScoreValueMultiplier:
-                    m_data.ScoreValueMultiplier = (float)UpgradeData.Rank.Change.applyUpgrade(m_data.ScoreValueMultiplier, change);
+                    m_data.ScoreValueMultiplier = UpgradeData.Rank.Change.applyUpgrade(m_data.ScoreValueMultiplier, change);
                     break;
                 case AttributeType.OnDeathWeapon:
                     m_data.OnDeathWeapon = UpgradeData.Rank.Change.applyUpgrade(m_data.OnDeathWeapon, change);
                     break;
                 case AttributeType.Speed:
-                    m_data.Speed = (float)UpgradeData.Rank.Change.applyUpgrade(m_data.Speed, change);
+                    m_data.Speed = UpgradeData.Rank.Change.applyUpgrade(m_data.Speed, change);
                     break;
                 case AttributeType.RotationSpeed:
                     m_data.RotationSpeed = UpgradeData.Rank.Change.applyUpgrade(m_data.RotationSpeed, change);
@@ -2519,7 +2519,7 @@ namespace FENRELIX.Code.Things
                     }
                     else
                     {
-                        target = (Thing)World.getActiveMapThing(script.getFirstTargetId());
+                        target = World.getActiveMapThing(script.getFirstTargetId());
                     }
 
                     if (this != target && target != null)

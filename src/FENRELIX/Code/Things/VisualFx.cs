@@ -89,7 +89,7 @@ namespace FENRELIX.Code.Things
             {
                 duration = 1f; // don't want to divide by zero
             }
-            float speed = (float)Functions.distance(start, end) / duration;
+            float speed = Functions.distance(start, end) / duration;
             return uiCollectAtSpeedFx(texture, start, end, color, speed, map);
         }
         #endregion FACTORY: uiCollectOverTimeFx
@@ -125,7 +125,7 @@ namespace FENRELIX.Code.Things
             {
                 duration = 1f; // don't want to divide by zero
             }
-            float speed = (float)Functions.distance(start, end) / duration;
+            float speed = Functions.distance(start, end) / duration;
             return teleportAtSpeedFx(texture, start, end, speed, map);
         }
         #endregion FACTORY: teleportOverTimeFx
