@@ -33,9 +33,9 @@ namespace FENRELIX
             Green = 1.0f;
             Blue = 1.0f;
             Opacity = 1.0f;
-            FlashMin = 0.25f;
-            FlashMax = 0.65f;
-            RefractRate = 0.1f;
+            FlashMin = FENRELIX.Code.GUI.GUIConstants.STANDARD_FLASH_LOW;
+            FlashMax = FENRELIX.Code.GUI.GUIConstants.STANDARD_FLASH_HIGH;
+            RefractRate = FENRELIX.Code.GUI.GUIConstants.STANDARD_REFRACT_RATE;
             RefractAmount = 0;
             this.RefractMode = RefractMode.DEFAULT;
             StartColorFraction = 0.5f;

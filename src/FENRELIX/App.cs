@@ -337,9 +337,9 @@ namespace FENRELIX
             m_fullViewport.Height = height;
             m_fullViewport.X = 0;
             m_fullViewport.Y = 0;
-            if (width * 1080 > height * 1920)
+            if (width * GUIConstants.NATIVE_SCREEN_HEIGHT > height * GUIConstants.NATIVE_SCREEN_WIDTH)
             {
-                m_viewport.Width = height * 1920 / 1080;
+                m_viewport.Width = height * GUIConstants.NATIVE_SCREEN_WIDTH / GUIConstants.NATIVE_SCREEN_HEIGHT;
                 m_viewport.Height = height;
                 m_viewport.X = (width - m_viewport.Width) / 2;
                 m_viewport.Y = 0;
@@ -347,7 +347,7 @@ namespace FENRELIX
             else
             {
                 m_viewport.Width = width;
-                m_viewport.Height = width * 1080 / 1920;
+                m_viewport.Height = width * GUIConstants.NATIVE_SCREEN_HEIGHT / GUIConstants.NATIVE_SCREEN_WIDTH;
                 m_viewport.X = 0;
                 m_viewport.Y = (height - m_viewport.Height) / 2;
             }

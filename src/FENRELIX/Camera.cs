@@ -698,7 +698,7 @@ namespace FENRELIX
         {
             WIDTH = width;
             HEIGHT = height;
-            DefaultZoom = (float)Math.Sqrt((width * height) / (1920.0f * 1080));
+            DefaultZoom = (float)Math.Sqrt((width * height) / ((float)GUIConstants.NATIVE_SCREEN_WIDTH * GUIConstants.NATIVE_SCREEN_HEIGHT));
             DefaultZoom = MathHelper.Clamp(DefaultZoom, 0.5f, 1);
             resetZoom();
             updateArea();

@@ -27,13 +27,13 @@ namespace FENRELIX {
         }
 
         public override Rectangle getArea() {
-            float scale = GUIConstants.SCREEN_WIDTH / 1920f;
+            float scale = GUIConstants.getResolutionScale();
             Rectangle area = this.m_area;
             float x = area.X;
             float y = area.Y;
             x *= scale;
             y *= scale;
-            float spareHeight = GUIConstants.SCREEN_HEIGHT - (scale * 1080f);
+            float spareHeight = GUIConstants.SCREEN_HEIGHT - (scale * GUIConstants.NATIVE_SCREEN_HEIGHT);
             spareHeight *= 0.5f;
             y += spareHeight;
             area.X = (int)(x + 0.5f);

@@ -194,7 +194,7 @@ namespace FENRELIX
                 }
             }
 
-            m_weaponUI = new WeaponUI(new Vector2(1920, 1080));
+            m_weaponUI = new WeaponUI(new Vector2(GUIConstants.NATIVE_SCREEN_WIDTH, GUIConstants.NATIVE_SCREEN_HEIGHT));
             m_subsystems.Add(m_weaponUI);
 
             m_healthUI = new HealthUI(new Vector2(0, 0));
@@ -268,7 +268,7 @@ namespace FENRELIX
             m_scoreUI.resetResolutionScale();
 
             // Money.
-            Vector2 moneyPos = new Vector2(1920, 128);
+            Vector2 moneyPos = new Vector2(GUIConstants.NATIVE_SCREEN_WIDTH, 128);
             m_moneyImage.setScaledLocation(moneyPos); 
             m_moneyImage.modifyScale(scale);
 
@@ -282,7 +282,7 @@ namespace FENRELIX
 
             // Info panel.
             Vector2 infoPanelPos = Vector2.Zero;
-            infoPanelPos.X       = 960;
+            infoPanelPos.X       = GUIConstants.NATIVE_CENTER_X;
             infoPanelPos.Y       = GUIConstants.NATIVE_TITLE_SAFE_AREA.Bottom - 250;
             m_infoPanel.setScaledLocation(infoPanelPos, GUIComponent.Flush.BOTTOM);
             m_infoText. setScaledLocation(infoPanelPos, GUIComponent.Flush.BOTTOM);
@@ -299,7 +299,7 @@ namespace FENRELIX
             m_counterText.setScaledLocation(counterPos, GUIComponent.Flush.BOTTOM);
             m_counterText.modifyScale(scale);
 
-            Vector2 weaponPos = new Vector2(1920, 1020);
+            Vector2 weaponPos = new Vector2(GUIConstants.NATIVE_SCREEN_WIDTH, 1020);
             m_weaponUI.setScaledLocation(weaponPos);
             m_weaponUI.modifyScale(scale);
 

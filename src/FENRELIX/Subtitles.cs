@@ -39,8 +39,8 @@ namespace FENRELIX
         private static TextAnimation m_subtitle = null;
         private static TextAnimation m_prevSubtitle = null;
         
-        private static readonly Vector2 SUBTITLE_DISPLAY_LOCATION = new Vector2(960, 888);
-        private static readonly Vector2 SUPERTITLE_DISPLAY_LOCATION = new Vector2(960, GUIConstants.NATIVE_TITLE_SAFE_AREA.Top);
+        private static readonly Vector2 SUBTITLE_DISPLAY_LOCATION = new Vector2(GUIConstants.NATIVE_CENTER_X, 888);
+        private static readonly Vector2 SUPERTITLE_DISPLAY_LOCATION = new Vector2(GUIConstants.NATIVE_CENTER_X, GUIConstants.NATIVE_TITLE_SAFE_AREA.Top);
         
         public static void init(string root, string lang)
         {

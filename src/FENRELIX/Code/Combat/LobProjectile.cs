@@ -174,7 +174,7 @@ namespace FENRELIX.Code.Combat
 
             m_zLocation = m_startZ + (float)(m_speed * Math.Sin(m_theta) * timeSinceFire ) - 0.5f * m_data.Gravity * Functions.sqr(timeSinceFire);
 
-            if (m_data.LobFallSound != null && m_fallSoundCue == 0 && m_zLocation < lastZ)
+            if (m_data.LobFallSound != null && m_fallSoundCue == AudioManager.NOT_PLAYING_ID && m_zLocation < lastZ)
             {
                 m_fallSoundCue = AudioManager.PlayCue3D(m_data.LobFallSound, this);
             }

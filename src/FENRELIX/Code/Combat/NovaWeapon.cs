@@ -100,7 +100,7 @@ namespace FENRELIX.Code.Combat
 
             int fireSound = AudioManager.PlayCue3D(m_data.FireSound, getOwner());
 
-            if (m_fireSound == 0)
+            if (m_fireSound == AudioManager.NOT_PLAYING_ID)
             {
                 m_fireSound = fireSound;
             }

@@ -53,7 +53,7 @@ namespace FENRELIX.Code.Combat
                 if (obstacle != null)
                 {
                     Vector2 spawnLocation = Functions.snapToClosestGridCorner(m_owner.getLocation());
-                    Rectangle spawnBoundingBox = new Rectangle((int)spawnLocation.X, (int)spawnLocation.Y, 384, 384);
+                    Rectangle spawnBoundingBox = new Rectangle((int)spawnLocation.X, (int)spawnLocation.Y, World.GRID_SQUARE_SIZE, World.GRID_SQUARE_SIZE);
 
                     using (GridManager.CollisionParameters parameters = GridManager.CollisionParameters.create())
                     {

@@ -149,9 +149,9 @@ namespace FENRELIX.Code.Combat {
 			m_equipped = false;
 			m_equippedTime = 0;
 			m_map = null;
-			m_chargeSound = 0;
-			m_chargeFullSound = 0;
-			m_fireSound = 0;
+			m_chargeSound = AudioManager.NOT_PLAYING_ID;
+			m_chargeFullSound = AudioManager.NOT_PLAYING_ID;
+			m_fireSound = AudioManager.NOT_PLAYING_ID;
 			m_lastFireFrame = -1;
 			m_lastFireTime = 0;
 			m_framesTriggerHeldFor = 0;
@@ -471,7 +471,7 @@ namespace FENRELIX.Code.Combat {
 				AnimationManager.create(m_data.ClipStartFx, m_owner, m_owner.getLocation(), m_angle);
 				AudioManager.PlayCue3D(m_data.ClipStartSound, getOwner());
 			}
-			if (!m_data.StopFireSoundOnRelease || m_fireSound == 0) {
+			if (!m_data.StopFireSoundOnRelease || m_fireSound == AudioManager.NOT_PLAYING_ID) {
 				m_fireSound = AudioManager.PlayCue3D(m_data.FireSound, getOwner());
 			}
 			AudioManager.PlayCue3D(m_data.FireSound2, getOwner());
@@ -589,7 +589,7 @@ namespace FENRELIX.Code.Combat {
 					m_owner.Status.disableForDuration(m_data.DisableOwnerForDuration);
 					if (m_data.StopFireSoundOnRelease) {
 						AudioManager.StopCue(m_fireSound);
-						m_fireSound = 0;
+						m_fireSound = AudioManager.NOT_PLAYING_ID;
 					}
 					AudioManager.PlayCue(m_data.ReloadSound);
 				}
@@ -736,7 +736,7 @@ namespace FENRELIX.Code.Combat {
 			cancelCharge();
 			if (m_data.StopFireSoundOnRelease) {
 				AudioManager.StopCue(m_fireSound);
-				m_fireSound = 0;
+				m_fireSound = AudioManager.NOT_PLAYING_ID;
 			}
 		}
 
@@ -835,7 +835,7 @@ namespace FENRELIX.Code.Combat {
 			}
 			
 			if (fraction < 1) {
-				if (m_chargeSound == 0) {
+				if (m_chargeSound == AudioManager.NOT_PLAYING_ID) {
 					m_chargeSound = AudioManager.PlayCue3D(m_data.ChargeSound, getOwner());
 				}
 				if (fraction > PERFECT_CHARGE_FRACTION && m_data.PerfectChargeBonus > 0f) {
@@ -852,7 +852,7 @@ namespace FENRELIX.Code.Combat {
 				}
 			}			
 			else {
-				if (m_chargeFullSound == 0) {
+				if (m_chargeFullSound == AudioManager.NOT_PLAYING_ID) {
 					m_chargeFullSound = AudioManager.PlayCue3D(m_data.ChargeFullSound, getOwner());
 				}
 			}
@@ -1499,8 +1499,8 @@ namespace FENRELIX.Code.Combat {
 			}
 			AudioManager.StopCue(m_chargeSound);
 			AudioManager.StopCue(m_chargeFullSound);
-			m_chargeFullSound = 0;
-			m_chargeSound = 0;
+			m_chargeFullSound = AudioManager.NOT_PLAYING_ID;
+			m_chargeSound = AudioManager.NOT_PLAYING_ID;
 			m_charging = false;
 		}
 

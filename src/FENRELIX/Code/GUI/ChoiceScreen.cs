@@ -183,7 +183,7 @@ namespace FENRELIX.Code.GUI
 			addComponent(titleImage);
 				
 			m_titleText = createTitleText(this);
-			m_titleText.setLocation(new Vector2(960f, 150f));
+			m_titleText.setLocation(new Vector2(GUIConstants.NATIVE_CENTER_X, 150f));
 			m_titleText.setText(GameDataManager.getDisplayName("ChoiceScreenTitle"));
 			titleImage.setLocation(m_titleText.getLocation());
 
@@ -195,7 +195,7 @@ namespace FENRELIX.Code.GUI
 					m_leftChoice = new ChoiceComponent(convoData.m_name, convoData.IconGraphic, GUIConstants.NATIVE_CENTER + (new Vector2(-500f, 150f)), m_speaker, this);
 					addComponent(m_leftChoice);
 
-					m_centerNode = new GUIComponentButton(new Vector2(960f, 356f));
+					m_centerNode = new GUIComponentButton(new Vector2(GUIConstants.NATIVE_CENTER_X, 356f));
 					m_centerNode.setNormalTexture("GUI\\Grey_Node");
 					m_centerNode.setSelectedTexture(null);
 					m_centerNode.setJustification(Justification.CENTER);

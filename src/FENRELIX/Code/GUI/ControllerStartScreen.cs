@@ -12,7 +12,7 @@ namespace FENRELIX.Code.GUI
 		private GUIComponentImage m_startPanel;
 		private GUIComponentButton m_startButton;
 		private GUIComponentBox m_box;
-		Vector2 START_LOCATION = new Vector2(960, 1480);
+		Vector2 START_LOCATION = new Vector2(GUIConstants.NATIVE_CENTER_X, 1480);
 
 		private GUIComponentImage m_woodPanel;
 		private GUIComponentImage m_brickPanel;
@@ -62,7 +62,7 @@ namespace FENRELIX.Code.GUI
 
 			m_box = new GUIComponentBox(Vector2.Zero);
 			m_box.setColors(Color.Transparent, new Color(221, 237, 192));
-			m_box.setSize(1920, 1080);
+			m_box.setSize(GUIConstants.NATIVE_SCREEN_WIDTH, GUIConstants.NATIVE_SCREEN_HEIGHT);
 			addComponent(m_box);
 
 			Vector2 pos = m_location + new Vector2(0f, 200f);
@@ -188,12 +188,12 @@ namespace FENRELIX.Code.GUI
 
 		private void updateLocation(GUIComponent component, float startTime, float endTime)
 		{
-			Vector2 LOGO_LOCATION = new Vector2(960, 350);
+			Vector2 LOGO_LOCATION = new Vector2(GUIConstants.NATIVE_CENTER_X, 350);
 			float t = ScreenManager.getElapsedTime() - OpenTime - startTime;
 			component.resetResolutionScale();
 			float step = 1000f * t - Functions.sqr(t * 14.3f);
 			Vector2 pos = component.getLocation();
-			pos.X = 960f;
+			pos.X = GUIConstants.NATIVE_CENTER_X;
 			pos.Y = START_LOCATION.Y - step;
 
 			if (t > endTime)

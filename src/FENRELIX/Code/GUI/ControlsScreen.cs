@@ -16,7 +16,7 @@ namespace FENRELIX.Code.GUI
 		protected override void createComponents()
 		{
 			m_titleText = createTitleText(this);
-			m_titleText.setLocation(new Vector2(960f, 172f));
+			m_titleText.setLocation(new Vector2(GUIConstants.NATIVE_CENTER_X, 172f));
 			m_titleText.setText(GameDataManager.getDisplayName("ControlsScreenTitle"));
 
 			GUIComponentImage controllerImg = new GUIComponentImage(new Vector2(966, 612));

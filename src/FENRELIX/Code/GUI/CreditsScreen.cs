@@ -14,8 +14,8 @@ namespace FENRELIX.Code.GUI {
 		private List<List<GUIComponentText>> m_creditLines = new List<List<GUIComponentText>>();
 
 		public CreditsScreen( ScreenManager screenManager, bool inGame ) : base( screenManager ) {
-			m_location = new Vector2( 960f, 540f );
-			m_size = new Vector2( 1920, 1080 );
+			m_location = GUIConstants.NATIVE_CENTER;
+			m_size = new Vector2( GUIConstants.NATIVE_SCREEN_WIDTH, GUIConstants.NATIVE_SCREEN_HEIGHT );
 
 			m_inGame = inGame;
 

@@ -6,8 +6,8 @@ namespace FENRELIX.Code.GUI {
 	public class DeathMenuScreen : MenuScreen {
 
 		public DeathMenuScreen( ScreenManager screenManager ) : base( screenManager ) {
-			m_location = new Vector2( 960f, 540f );
-			m_size = new Vector2( 1920, 1080 );
+			m_location = GUIConstants.NATIVE_CENTER;
+			m_size = new Vector2( GUIConstants.NATIVE_SCREEN_WIDTH, GUIConstants.NATIVE_SCREEN_HEIGHT );
 
 			m_drawBorder = false;
 			setBackColor( Color.Black.setOpacity( 0.5f ) );
@@ -20,10 +20,10 @@ namespace FENRELIX.Code.GUI {
 			// Create an image to display behind the title.
 			createBackgroundImage( "Screen_Menus" );
 			m_titleText = createTitleText();
-			m_titleText.setLocation( new Vector2(960, 172 ) );
+			m_titleText.setLocation( new Vector2(GUIConstants.NATIVE_CENTER_X, 172 ) );
 			m_titleText.setText( GameDataManager.getDisplayName( "DeathMenuScreenTitle" ) );
 
-			Vector2 flushVector = new Vector2(960,366);
+			Vector2 flushVector = new Vector2(GUIConstants.NATIVE_CENTER_X,366);
 
 			GUIComponentButton restartButton = new GUIComponentButton( flushVector );
 			MainMenuScreen.setOptionButtonStyle( restartButton );

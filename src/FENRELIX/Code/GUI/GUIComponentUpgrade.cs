@@ -74,7 +74,7 @@ namespace FENRELIX.Code.GUI {
                 }
             }
 
-            float scale = GUIConstants.SCREEN_WIDTH / 1920f;
+            float scale = GUIConstants.getResolutionScale();
             modifyScale( scale );
         }
 

@@ -26,7 +26,7 @@ namespace FENRELIX.Code.GUI
         protected override void createComponents()
         {
             m_titleText = MenuScreen.createTitleText(this);
-            m_titleText.setLocation(new Vector2(960, 172));
+            m_titleText.setLocation(new Vector2(GUIConstants.NATIVE_CENTER_X, 172));
             m_titleText.setText(GameDataManager.getDisplayName("GameStartScreenTitle"));
             Vector2 option_location = getOptionStartLocation();
             m_storyButton = createOptionButton(GameDataManager.getDisplayName("Story"), option_location, pressStory);

@@ -122,7 +122,7 @@ namespace FENRELIX.Code.GUI
             m_textSliders = new TextSlider[TEXT_SLIDER_COUNT];
             m_sliders = new GUIComponentSlider[SLIDER_COUNT];
             m_titleText = MenuScreen.createTitleText(this);
-            m_titleText.setLocation(new Vector2(960, 172));
+            m_titleText.setLocation(new Vector2(GUIConstants.NATIVE_CENTER_X, 172));
             m_titleText.setText(GameDataManager.getDisplayName("Display"));
             m_titleText.toUpperAlways();
 

@@ -25,7 +25,7 @@ namespace FENRELIX.Code.GUI
         protected override void createComponents()
         {
             m_titleText = MenuScreen.createTitleText(this);
-            m_titleText.setLocation(new Vector2(960, 172));
+            m_titleText.setLocation(new Vector2(GUIConstants.NATIVE_CENTER_X, 172));
             if (Localization.isDefaultLang() == false)
             {
                 m_titleText.modifyScale(0.8f);
@@ -38,7 +38,7 @@ namespace FENRELIX.Code.GUI
             m_textBox.ScrollSpeed = 0f;
             addComponent(m_textBox);
 
-            m_upArrow = new GUIComponentImage(new Vector2(960, 325));
+            m_upArrow = new GUIComponentImage(new Vector2(GUIConstants.NATIVE_CENTER_X, 325));
             m_upArrow.setTexture("GUI\\Shell\\lost_and_found_arrows");
             m_upArrow.setJustification(Justification.CENTER);
             m_upArrow.setVerticalJustification(VerticalJustification.CENTER);
@@ -48,7 +48,7 @@ namespace FENRELIX.Code.GUI
             m_upArrow.WobbleSpeed = 0.03f;
             addComponent(m_upArrow);
 
-            m_downArrow = new GUIComponentImage(new Vector2(960, 798));
+            m_downArrow = new GUIComponentImage(new Vector2(GUIConstants.NATIVE_CENTER_X, 798));
             m_downArrow.setTexture("GUI\\Shell\\lost_and_found_arrows");
             m_downArrow.setJustification(Justification.CENTER);
             m_downArrow.setVerticalJustification(VerticalJustification.CENTER);

@@ -495,7 +495,7 @@ namespace FENRELIX.Code.GUI
             addComponent(m_downArrow);
 
             GUIComponentImage characterImage = new GUIComponentImage(
-                new Microsoft.Xna.Framework.Vector2(60, 1080));
+                new Microsoft.Xna.Framework.Vector2(60, GUIConstants.NATIVE_SCREEN_HEIGHT));
             characterImage.setTexture("GUI\\Shell\\lost_and_found_kid");
             characterImage.setJustification(Justification.LEFT);
             characterImage.setVerticalJustification(VerticalJustification.BOTTOM);

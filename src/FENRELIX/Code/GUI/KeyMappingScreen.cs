@@ -258,7 +258,7 @@ namespace FENRELIX.Code.GUI {
             m_controls.Add(Controls.CycleRight);
 
             m_titleText = createTitleText(this);
-            m_titleText.setLocation(new Vector2(960, 172));
+            m_titleText.setLocation(new Vector2(GUIConstants.NATIVE_CENTER_X, 172));
             m_titleText.setText(GameDataManager.getDisplayName("ControlsScreenTitle"));
 
             Vector2 location = getOptionStartLocation();
@@ -478,7 +478,7 @@ namespace FENRELIX.Code.GUI {
             }
 
             if (!PlayerManager.getPlayer().IsConnected) {
-                Color color = new Color(.15f, .15f, .15f);
+                Color color = GUIConstants.DIM_COLOR;
                 m_gamepadTab.setColor(color);
                 m_gamepadIcon.setColor(color);
             } else {

@@ -256,7 +256,7 @@ namespace FENRELIX.Code.GUI
             Color boxOneColor = new Color(0f, 0f, 0f, 0.47f);
             this.m_boxOne = new GUIComponentBox(new Vector2(275, 0));
             this.m_boxOne.setColors(boxOneColor, boxOneColor);
-            this.m_boxOne.setSize(1384, 1080);
+            this.m_boxOne.setSize(1384, GUIConstants.NATIVE_SCREEN_HEIGHT);
             this.addComponent(this.m_boxOne);
 
             Color boxTwoColor = new Color(0f, 0f, 0f, 0.68f);
@@ -272,7 +272,7 @@ namespace FENRELIX.Code.GUI
             this.addComponent(titleBar);
 
             this.m_titleText = MenuScreen.createTitleText(this);
-            this.m_titleText.setLocation(new Vector2(960, 150));
+            this.m_titleText.setLocation(new Vector2(GUIConstants.NATIVE_CENTER_X, 150));
             this.m_titleText.setText(GameDataManager.getDisplayName("LeaderboardSelectScreenTitle"));
 
             titleBar.setLocation(this.m_titleText.getLocation());
@@ -284,7 +284,7 @@ namespace FENRELIX.Code.GUI
             this.m_modeText.setFont(Fonts.SUBTITLES);
             this.addComponent(this.m_modeText);
 
-            this.m_headerBar = new GUIComponentImage(new Vector2(960, 302));
+            this.m_headerBar = new GUIComponentImage(new Vector2(GUIConstants.NATIVE_CENTER_X, 302));
             this.m_headerBar.setTexture("GUI\\Shell\\leaderboard_bar");
             this.m_headerBar.setJustification(GUIComponent.Justification.CENTER);
             this.m_headerBar.setVerticalJustification(GUIComponent.VerticalJustification.CENTER);
@@ -333,7 +333,7 @@ namespace FENRELIX.Code.GUI
             this.m_totalText.setFont(Fonts.SUBTITLES);
             this.addComponent(this.m_totalText);
 
-            Vector2 rowLocation = new Vector2(960, 374);
+            Vector2 rowLocation = new Vector2(GUIConstants.NATIVE_CENTER_X, 374);
             for (int i = 0; i < PAGE_SIZE; i++)
             {
                 LeaderboardRowComponent row = new LeaderboardRowComponent(rowLocation);
@@ -343,7 +343,7 @@ namespace FENRELIX.Code.GUI
                 rowLocation.Y += ROW_HEIGHT;
             }
 
-            this.m_upArrow = new GUIComponentImage(new Vector2(960, 344));
+            this.m_upArrow = new GUIComponentImage(new Vector2(GUIConstants.NATIVE_CENTER_X, 344));
             this.m_upArrow.setTexture("GUI\\Shell\\lost_and_found_arrows");
             this.m_upArrow.setJustification(GUIComponent.Justification.CENTER);
             this.m_upArrow.setVerticalJustification(GUIComponent.VerticalJustification.CENTER);
@@ -353,7 +353,7 @@ namespace FENRELIX.Code.GUI
             this.m_upArrow.WobbleSpeed = 0.03f;
             this.addComponent(this.m_upArrow);
 
-            this.m_downArrow = new GUIComponentImage(new Vector2(960, 820));
+            this.m_downArrow = new GUIComponentImage(new Vector2(GUIConstants.NATIVE_CENTER_X, 820));
             this.m_downArrow.setTexture("GUI\\Shell\\lost_and_found_arrows");
             this.m_downArrow.setJustification(GUIComponent.Justification.CENTER);
             this.m_downArrow.setVerticalJustification(GUIComponent.VerticalJustification.CENTER);

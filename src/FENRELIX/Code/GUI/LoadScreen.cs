@@ -186,7 +186,7 @@ namespace FENRELIX.Code.GUI
             // progress bar
             Vector2 pbLocation = pressButtonTextLocation;
 
-            pbLocation.X = 960f;
+            pbLocation.X = GUIConstants.NATIVE_CENTER_X;
             pbLocation.Y = 950.4f;
 
             m_progressBar = new GUIComponentBar(pbLocation);
@@ -263,7 +263,7 @@ namespace FENRELIX.Code.GUI
             // backdrop for the logos
             m_box = new GUIComponentBox(Vector2.Zero);
             m_box.setColors(Color.Transparent, new Color(221, 237, 192));
-            m_box.setSize(1920, 1080);
+            m_box.setSize(GUIConstants.NATIVE_SCREEN_WIDTH, GUIConstants.NATIVE_SCREEN_HEIGHT);
             m_box.FadeOpacity = 0;
             addComponent(m_box);
 

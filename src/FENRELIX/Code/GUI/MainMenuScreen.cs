@@ -76,7 +76,7 @@ namespace FENRELIX.Code.GUI
 
         protected Vector2 getOptionStartLocation()
         {
-            return new Vector2(960f, 366f);
+            return new Vector2(GUIConstants.NATIVE_CENTER_X, 366f);
         }
 
         public override void HandleInput(InputHandler input)

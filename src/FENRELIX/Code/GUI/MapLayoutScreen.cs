@@ -196,7 +196,7 @@ namespace FENRELIX.Code.GUI
             addComponent(m_markerAnim);
 
             Vector2 descLocation = new Vector2();
-            descLocation.X = 960;
+            descLocation.X = GUIConstants.NATIVE_CENTER_X;
             descLocation.Y = getBottomRightCorner().Y - 200;
             m_descriptionPanel = new GUIComponentImage(new Vector2(1900, 20));
             m_descriptionPanel.setScale(0.8f);
@@ -250,7 +250,7 @@ namespace FENRELIX.Code.GUI
 
             if (ConfigOptions.UseMouse)
             {
-                m_upArrow = new GUIComponentImage(new Vector2(960, 50));
+                m_upArrow = new GUIComponentImage(new Vector2(GUIConstants.NATIVE_CENTER_X, 50));
                 m_upArrow.setTexture("GUI\\Shell\\lost_and_found_arrows");
                 m_upArrow.setJustification(Justification.CENTER);
                 m_upArrow.setVerticalJustification(VerticalJustification.CENTER);
@@ -260,7 +260,7 @@ namespace FENRELIX.Code.GUI
                 m_upArrow.WobbleSpeed = 0.02f;
                 addComponent(m_upArrow);
 
-                m_downArrow = new GUIComponentImage(new Vector2(960, 1030));
+                m_downArrow = new GUIComponentImage(new Vector2(GUIConstants.NATIVE_CENTER_X, 1030));
                 m_downArrow.setTexture("GUI\\Shell\\lost_and_found_arrows");
                 m_downArrow.setJustification(Justification.CENTER);
                 m_downArrow.setVerticalJustification(VerticalJustification.CENTER);
@@ -271,7 +271,7 @@ namespace FENRELIX.Code.GUI
                 m_downArrow.WobbleShift = 30;
                 addComponent(m_downArrow);
 
-                m_leftArrow = new GUIComponentImage(new Vector2(50, 540));
+                m_leftArrow = new GUIComponentImage(new Vector2(50, GUIConstants.NATIVE_CENTER_Y));
                 m_leftArrow.setTexture("GUI\\Shell\\lost_and_found_arrows");
                 m_leftArrow.setJustification(Justification.CENTER);
                 m_leftArrow.setVerticalJustification(VerticalJustification.CENTER);
@@ -282,7 +282,7 @@ namespace FENRELIX.Code.GUI
                 m_leftArrow.WobbleHorizontal = true;
                 addComponent(m_leftArrow);
 
-                m_rightArrow = new GUIComponentImage(new Vector2(1870, 540));
+                m_rightArrow = new GUIComponentImage(new Vector2(1870, GUIConstants.NATIVE_CENTER_Y));
                 m_rightArrow.setTexture("GUI\\Shell\\lost_and_found_arrows");
                 m_rightArrow.setJustification(Justification.CENTER);
                 m_rightArrow.setVerticalJustification(VerticalJustification.CENTER);
@@ -324,7 +324,7 @@ namespace FENRELIX.Code.GUI
 
             m_box = new GUIComponentBox(Vector2.Zero);
             m_box.setColors(Color.Black, Color.Black);
-            m_box.setSize(1920, 1080);
+            m_box.setSize(GUIConstants.NATIVE_SCREEN_WIDTH, GUIConstants.NATIVE_SCREEN_HEIGHT);
             m_box.FadeOpacity = 0;
             addComponent(m_box);
 
@@ -431,8 +431,8 @@ namespace FENRELIX.Code.GUI
                 cloud.Image.setTexture(cData.Graphic);
                 cloud.Image.setScale(RandomMath.RandomFloat(cData.MinScale, cData.MaxScale));
                 Vector2 location = new Vector2(
-                    RandomMath.RandomFloat(0, 1920f),
-                    1080 / (i + 1));
+                    RandomMath.RandomFloat(0, GUIConstants.NATIVE_SCREEN_WIDTH),
+                    GUIConstants.NATIVE_SCREEN_HEIGHT / (i + 1));
                 cloud.Image.setLocation(location);
                 cloud.Speed = RandomMath.RandomFloat(cloudsData.MinSpeed, cloudsData.MaxSpeed);
 
@@ -953,7 +953,7 @@ namespace FENRELIX.Code.GUI
                     cloud.Image.setScale(RandomMath.RandomFloat(cData.MinScale, cData.MaxScale));
                     Rectangle area = cloud.Image.getArea();
                     Vector2 location = new Vector2(-area.Width,
-                        RandomMath.RandomFloat(0f, 1080f));
+                        RandomMath.RandomFloat(0f, GUIConstants.NATIVE_SCREEN_HEIGHT));
                     cloud.Image.setLocation(location);
                     scaleForResolution(cloud.Image);
                     cloud.Speed = RandomMath.RandomFloat(cloudsData.MinSpeed, cloudsData.MaxSpeed);

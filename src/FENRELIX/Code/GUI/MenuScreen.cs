@@ -130,8 +130,8 @@ namespace FENRELIX.Code.GUI
 
             SelectionChangeSound = "MenuCycling";
 
-            m_location = new Vector2(960, 540);
-            m_size = new Vector2(1920, 1080);
+            m_location = GUIConstants.NATIVE_CENTER;
+            m_size = new Vector2(GUIConstants.NATIVE_SCREEN_WIDTH, GUIConstants.NATIVE_SCREEN_HEIGHT);
 
             // --- 6/6/13; Tracking this allows us to protect
             // --- against unsolicited inputs when this menu is opened.
@@ -146,7 +146,7 @@ namespace FENRELIX.Code.GUI
 
             // location is on the baseline 1080p grid so it scales with same
             // method as other UI elements to easily fit custom resolutions.
-            m_location = GUIComponent.getScaledLocation(960f, 540f, GUIComponent.Flush.CENTER, newScale);
+            m_location = GUIComponent.getScaledLocation(GUIConstants.NATIVE_CENTER_X, GUIConstants.NATIVE_CENTER_Y, GUIComponent.Flush.CENTER, newScale);
 
             // size is in the 1920x1080 grid so it doesn't scale and can
             // cover custom resolutions.
@@ -576,7 +576,7 @@ namespace FENRELIX.Code.GUI
         {
             Vector2 location = Vector2.Zero;
             location.X = m_location.X;
-            location.Y = Math.Max(getTopLeftCorner().Y, GUIConstants.NATIVE_TITLE_SAFE_AREA.Y) + 100;
+            location.Y = Math.Max(getTopLeftCorner().Y, GUIConstants.NATIVE_TITLE_SAFE_AREA.Y) + GUIConstants.TITLE_OFFSET_FROM_TOP;
 
             return location;
         }
@@ -585,7 +585,7 @@ namespace FENRELIX.Code.GUI
         {
             Vector2 location = Vector2.Zero;
             location.X = m_location.X;
-            location.Y = Math.Min(getBottomRightCorner().Y, GUIConstants.NATIVE_TITLE_SAFE_AREA.Bottom) - 100;
+            location.Y = Math.Min(getBottomRightCorner().Y, GUIConstants.NATIVE_TITLE_SAFE_AREA.Bottom) - GUIConstants.EXIT_BUTTON_OFFSET_FROM_BOTTOM;
 
             return location;
         }
@@ -616,7 +616,7 @@ namespace FENRELIX.Code.GUI
             location.Y = GUIConstants.NATIVE_TITLE_SAFE_AREA.Bottom - 100;
             if (m_gamepadLocation == GamepadLocation.BOTTOM_CENTER)
             {
-                location.X = 960;
+                location.X = GUIConstants.NATIVE_CENTER_X;
             }
             else
             {
@@ -717,7 +717,7 @@ namespace FENRELIX.Code.GUI
             Color dimColor = Functions.setOpacity(Color.Black, 0.4f);
             m_dimBox = new GUIComponentBox(Vector2.Zero);
             m_dimBox.setColors(dimColor, dimColor);
-            m_dimBox.setSize(1920, 1080);
+            m_dimBox.setSize(GUIConstants.NATIVE_SCREEN_WIDTH, GUIConstants.NATIVE_SCREEN_HEIGHT);
             m_dimBox.fadeOutOverDuration(0f);
             addComponent(m_dimBox);
 

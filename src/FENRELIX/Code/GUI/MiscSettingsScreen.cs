@@ -37,7 +37,7 @@ namespace FENRELIX.Code.GUI
             m_textSliders = new TextSlider[TEXT_SLIDER_COUNT];
 
             m_titleText = createTitleText(this);            
-            m_titleText.setLocation(new Vector2(960f, 172f));
+            m_titleText.setLocation(new Vector2(GUIConstants.NATIVE_CENTER_X, 172f));
             m_titleText.setText(GameDataManager.getDisplayName("SettingsScreenTitle"));
 
             Vector2 optionLocation = getOptionStartLocation();

@@ -22,7 +22,7 @@ namespace FENRELIX.Code.GUI
             TransitionOnTime = TimeSpan.FromSeconds(0.5);
             TransitionOffTime = TimeSpan.FromSeconds(0.5);
             // Text1
-            GUIComponentText text1 = new GUIComponentText(new Vector2(960, 435));
+            GUIComponentText text1 = new GUIComponentText(new Vector2(GUIConstants.NATIVE_CENTER_X, 435));
             text1.setText(GameDataManager.getDisplayName("TrialText1"));
             text1.setJustification(Justification.CENTER);            
             text1.setFont(Fonts.BIG_LETTERS);
@@ -43,7 +43,7 @@ namespace FENRELIX.Code.GUI
             addComponent(ornamentRight);
 
             // Text2
-            GUIComponentText text2 = new GUIComponentText(new Vector2(960, 520));
+            GUIComponentText text2 = new GUIComponentText(new Vector2(GUIConstants.NATIVE_CENTER_X, 520));
             text2.setText(GameDataManager.getDisplayName("NGPScreenLine2"));
             text2.setJustification(Justification.CENTER);
             text2.setOutlineColor(new Color(0, 102, 77));
@@ -214,7 +214,7 @@ namespace FENRELIX.Code.GUI
             squirt.randomizeWobbleShift(30);
             addComponent(squirt);
 
-            GUIComponentImage kid = new GUIComponentImage(new Vector2(1700, 540));
+            GUIComponentImage kid = new GUIComponentImage(new Vector2(1700, GUIConstants.NATIVE_CENTER_Y));
             kid.setTexture("GUI\\Shell\\main_menu_kid");
             kid.setJustification(Justification.CENTER);
             kid.setVerticalJustification(VerticalJustification.CENTER);

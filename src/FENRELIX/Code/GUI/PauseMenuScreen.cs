@@ -12,8 +12,8 @@ namespace FENRELIX.Code.GUI
         public PauseMenuScreen(ScreenManager screenManager, string titleText)
             : base(screenManager)
         {
-            m_location = new Vector2(960f, 540f);
-            m_size = new Vector2(1920f, 1080f);
+            m_location = GUIConstants.NATIVE_CENTER;
+            m_size = new Vector2(GUIConstants.NATIVE_SCREEN_WIDTH, GUIConstants.NATIVE_SCREEN_HEIGHT);
 
             m_drawBorder = false;
             setBackColor(Color.Black.setOpacity(.5f));
@@ -27,10 +27,10 @@ namespace FENRELIX.Code.GUI
             createBackgroundImage("Screen_Menus");
             // MENU TITLE // m_titletext
             m_titleText = createTitleText();
-            m_titleText.setLocation(new Vector2(960f, 172f));
+            m_titleText.setLocation(new Vector2(GUIConstants.NATIVE_CENTER_X, 172f));
             m_titleText.setText(GameDataManager.getDisplayName("PauseMenuScreenTitle"));
 
-            Vector2 buttonLoc = new Vector2(960f, 366f);
+            Vector2 buttonLoc = new Vector2(GUIConstants.NATIVE_CENTER_X, 366f);
 
             var resumeButton = new GUIComponentButton(buttonLoc);
             resumeButton.setNormalTexture(null);
@@ -38,7 +38,7 @@ namespace FENRELIX.Code.GUI
             resumeButton.setText(GameDataManager.getDisplayName("ResumeGame"));
             resumeButton.setGamepadButton(Buttons.B);
             resumeButton.setJustification(Justification.CENTER);
-            resumeButton.setTextColor(new Color(90, 90, 90));
+            resumeButton.setTextColor(GUIConstants.UNSELECTED_TEXT_COLOR);
             resumeButton.SelectedTextColor = Color.Black;
             resumeButton.SelectedTextScale = 1.2f;
             resumeButton.setFont(Fonts.SUBTITLES);
@@ -58,7 +58,7 @@ namespace FENRELIX.Code.GUI
                 returnButton.setSelectedTexture("GUI\\Text_Highlight_03", GUIComponentButton.SelectionTextureType.UNDERLAY);
                 returnButton.setText(GameDataManager.getDisplayName("Back to the Bastion"));
                 returnButton.setJustification(Justification.CENTER);
-                returnButton.setTextColor(new Color(90, 90, 90));
+                returnButton.setTextColor(GUIConstants.UNSELECTED_TEXT_COLOR);
                 returnButton.SelectedTextColor = Color.Black;
                 returnButton.SelectedTextScale = 1.2f;
                 returnButton.setFont(Fonts.SUBTITLES);
@@ -75,7 +75,7 @@ namespace FENRELIX.Code.GUI
             optionsButton.setSelectedTexture("GUI\\Text_Highlight_03", GUIComponentButton.SelectionTextureType.UNDERLAY);
             optionsButton.setText(GameDataManager.getDisplayName("Help and Options"));
             optionsButton.setJustification(Justification.CENTER);
-            optionsButton.setTextColor(new Color(90, 90, 90));
+            optionsButton.setTextColor(GUIConstants.UNSELECTED_TEXT_COLOR);
             optionsButton.SelectedTextColor = Color.Black;
             optionsButton.SelectedTextScale = 1.2f;
             optionsButton.setFont(Fonts.SUBTITLES);
@@ -93,7 +93,7 @@ namespace FENRELIX.Code.GUI
             exitButton.setSelectedTexture("GUI\\Text_Highlight_03", GUIComponentButton.SelectionTextureType.UNDERLAY);
             exitButton.setText(GameDataManager.getDisplayName("Exit to Main Menu"));
             exitButton.setJustification(Justification.CENTER);
-            exitButton.setTextColor(new Color(90, 90, 90));
+            exitButton.setTextColor(GUIConstants.UNSELECTED_TEXT_COLOR);
             exitButton.SelectedTextColor = Color.Black;
             exitButton.SelectedTextScale = 1.2f;
             exitButton.setFont(Fonts.SUBTITLES);

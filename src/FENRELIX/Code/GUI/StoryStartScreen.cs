@@ -45,7 +45,7 @@ namespace FENRELIX.Code.GUI
         protected override void createComponents()
         {
             m_titleText = createTitleText(this);
-            m_titleText.setLocation(new Vector2(960, 172));
+            m_titleText.setLocation(new Vector2(GUIConstants.NATIVE_CENTER_X, 172));
             m_titleText.setText(GameDataManager.getDisplayName("StoryStartScreenTitle"));
 
             Vector2 location = getOptionStartLocation();

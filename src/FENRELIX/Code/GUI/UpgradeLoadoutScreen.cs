@@ -93,13 +93,13 @@ namespace FENRELIX.Code.GUI {
 			m_currentStateText.setJustification( Justification.RIGHT );
 			addComponent( m_currentStateText );
 
-			GUIComponentImage foreground = new GUIComponentImage(new Vector2(0, 1080));
+			GUIComponentImage foreground = new GUIComponentImage(new Vector2(0, GUIConstants.NATIVE_SCREEN_HEIGHT));
 			foreground.setTexture( "GUI\\Shell\\distillery_foreground_bottles" );
 			foreground.setJustification( Justification.LEFT );
 			foreground.setVerticalJustification( VerticalJustification.BOTTOM );
 			addComponent( foreground );
 
-			GUIComponentImage bald = new GUIComponentImage(new Vector2(-10, 1080));
+			GUIComponentImage bald = new GUIComponentImage(new Vector2(-10, GUIConstants.NATIVE_SCREEN_HEIGHT));
 			bald.setTexture( "GUI\\Shell\\distillery_character" );
 			bald.setJustification( Justification.LEFT );
 			bald.setVerticalJustification( VerticalJustification.BOTTOM );

@@ -18,7 +18,7 @@ namespace FENRELIX.Code.GUI
 			this.setBackColor(Functions.setOpacity(Color.Black, 0f));
 			this.GamePadButtonTextColor = Color.Black;
 			this.DrawGamePadTextOutline = false;
-			GUIComponentText gUIComponentText = new GUIComponentText(new Vector2(960f, 435f));
+			GUIComponentText gUIComponentText = new GUIComponentText(new Vector2(GUIConstants.NATIVE_CENTER_X, 435f));
 			gUIComponentText.setText(GameDataManager.getDisplayName("TrialText1"));
 			gUIComponentText.setJustification(Justification.CENTER);
 			gUIComponentText.setFont(Fonts.BIG_LETTERS);
@@ -35,7 +35,7 @@ namespace FENRELIX.Code.GUI
 			gUIComponentImage2.SpriteEffects = SpriteEffects.FlipHorizontally;
 			gUIComponentImage2.setVerticalJustification(VerticalJustification.CENTER);
 			this.addComponent(gUIComponentImage2);
-			GUIComponentText gUIComponentText2 = new GUIComponentText(new Vector2(960f, 520f));
+			GUIComponentText gUIComponentText2 = new GUIComponentText(new Vector2(GUIConstants.NATIVE_CENTER_X, 520f));
 			gUIComponentText2.setText(GameDataManager.getDisplayName("TrialText2"));
 			gUIComponentText2.setJustification(Justification.CENTER);
 			gUIComponentText2.setFont(Fonts.BIG_LETTERS);
@@ -167,7 +167,7 @@ namespace FENRELIX.Code.GUI
 			gUIComponentImage10.WobbleSpeed = 0.016f;
 			gUIComponentImage10.randomizeWobbleShift(30);
 			this.addComponent(gUIComponentImage10);
-			GUIComponentImage gUIComponentImage11 = new GUIComponentImage(new Vector2(1700f, 540f));
+			GUIComponentImage gUIComponentImage11 = new GUIComponentImage(new Vector2(1700f, GUIConstants.NATIVE_CENTER_Y));
 			gUIComponentImage11.setTexture("GUI\\Shell\\main_menu_kid");
 			gUIComponentImage11.setJustification(Justification.CENTER);
 			gUIComponentImage11.setVerticalJustification(VerticalJustification.CENTER);

@@ -8,16 +8,16 @@ namespace FENRELIX.Code.GUI {
 		private FENRELIX.Code.Combat.Weapon m_weapon;
 		private string m_seedName;
 		private const int MAX_RANKS = 5;
-		private UpgradeData[] m_leftUpgrades = new UpgradeData[5];
-		private WeaponLevelUpScreen.UpgadeOptionComponent[] m_leftOptions = new WeaponLevelUpScreen.UpgadeOptionComponent[5];
+		private UpgradeData[] m_leftUpgrades = new UpgradeData[MAX_RANKS];
+		private WeaponLevelUpScreen.UpgadeOptionComponent[] m_leftOptions = new WeaponLevelUpScreen.UpgadeOptionComponent[MAX_RANKS];
 		private GUIComponentImage m_selectionHighlight;
 		private GUIComponentText m_upgradeName;
 		private GUIComponentImage m_weaponIcon;
 		private GUIComponentTextBox m_description;
 		private List<GUIComponentImage> m_costImage = new List<GUIComponentImage>();
 		private List<GUIComponentText> m_costTexts = new List<GUIComponentText>();
-		private UpgradeData[] m_rightUpgrades = new UpgradeData[5];
-		private WeaponLevelUpScreen.UpgadeOptionComponent[] m_rightOptions = new WeaponLevelUpScreen.UpgadeOptionComponent[5];
+		private UpgradeData[] m_rightUpgrades = new UpgradeData[MAX_RANKS];
+		private WeaponLevelUpScreen.UpgadeOptionComponent[] m_rightOptions = new WeaponLevelUpScreen.UpgadeOptionComponent[MAX_RANKS];
 		private MenuScreen m_origin;
 		public WeaponLevelUpScreen(ScreenManager screenManager, FENRELIX.Code.Combat.Weapon weapon, string seedName, MenuScreen origin) : base(screenManager) {
 			this.m_weapon = weapon;
@@ -314,7 +314,7 @@ namespace FENRELIX.Code.GUI {
 							this.upgradePurchasedOrChanged(selected);
 							AudioManager.PlayCue("ForgeSwap");
 							selected.playAnim();
-						} else if (FENRELIX.Code.Players.ProgressHelper.attemptPurchase(selected.Cost) == 0) {
+						} else if (FENRELIX.Code.Players.ProgressHelper.attemptPurchase(selected.Cost) == FENRELIX.Code.Players.ProgressHelper.PurchaseResult.SUCCESS) {
 							ProgressManager.changeCounter(ProgressManager.CounterSet.SEEDS, this.m_seedName, -1);
 							ProgressManager.changeCounter(ProgressManager.CounterSet.WEAPON_SEED_UPGRADES, this.m_weapon.getName(), 1);
 							if (!this.displayInfoPanelOnce(GameDataManager.getDisplayName("Forge_Info_Purchased"))) {

@@ -224,7 +224,7 @@ namespace FENRELIX.Code.Helpers
         {
             // if texture size is less than 0, there was an error saving the atlas
             if (input.ReadInt32() < 0)
-                return 3;
+                return ERROR;
 
             var start = input.Position;
             //count the number of textures in the atlas

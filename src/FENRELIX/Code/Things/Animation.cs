@@ -1061,7 +1061,7 @@ namespace FENRELIX.Code.Things {
             }
             Vector2 offset = this.Offset;
             offset.Y += getYShift();
-            offset = Vector2.Multiply(offset, 1000f / distanceFromCamera);
+            offset = Vector2.Multiply(offset, Camera.DEFAULT_CAMERA_Z / distanceFromCamera);
             if (m_attachedTo != null)
             {
                 offset = Vector2.Multiply(offset, m_attachedTo.Scale);
@@ -1198,7 +1198,7 @@ namespace FENRELIX.Code.Things {
 
         public virtual float getDrawScale(float distanceFromCamera)
         {
-            float drawScale = (getScale() * 1000) / distanceFromCamera;
+            float drawScale = (getScale() * Camera.DEFAULT_CAMERA_Z) / distanceFromCamera;
             drawScale *= m_randomScale;
             if (m_data != null)
             {

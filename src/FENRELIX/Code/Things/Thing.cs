@@ -381,7 +381,7 @@ namespace FENRELIX.Code.Things {
       Scale *= m_thingScale;
       Size = data.Size;
       if (m_thingData.Refract) {
-        refract( 0.1f, 1f );
+        refract( FENRELIX.Code.GUI.GUIConstants.STANDARD_REFRACT_RATE, FENRELIX.Code.GUI.GUIConstants.STANDARD_REFRACT_AMOUNT );
       }
       if (m_thingData.Interaction != null) {
         Interaction = new Interact( this, m_thingData.Interaction );
@@ -1070,7 +1070,7 @@ namespace FENRELIX.Code.Things {
 
 
     protected virtual float getDrawScale( float distanceFromCamera ) {
-      return (getScale() * 1000f) / distanceFromCamera;
+      return (getScale() * Camera.DEFAULT_CAMERA_Z) / distanceFromCamera;
     }
 
 
@@ -1822,10 +1822,10 @@ namespace FENRELIX.Code.Things {
         case ScriptAction.Action.Flash:
           if (script.Duration == 0f) {
             flash( Color.White, script.Speed );
-            setFlashRange( 0.25f, 0.65f );
+            setFlashRange( FENRELIX.Code.GUI.GUIConstants.STANDARD_FLASH_LOW, FENRELIX.Code.GUI.GUIConstants.STANDARD_FLASH_HIGH );
           } else {
             flashForDuration( Color.White, script.Speed, script.Duration );
-            setFlashRange( 0.25f, 0.65f );
+            setFlashRange( FENRELIX.Code.GUI.GUIConstants.STANDARD_FLASH_LOW, FENRELIX.Code.GUI.GUIConstants.STANDARD_FLASH_HIGH );
           }
           break;
         case ScriptAction.Action.StopFlashing:

@@ -520,7 +520,7 @@ namespace FENRELIX.Code.Things
                 float fraction = getChargeFraction();
                 m_player.requestRumble(fraction * m_data.ChargeRumble);
 
-                if (fraction < 1.0f && fraction > 0.85f)
+                if (fraction < 1.0f && fraction > Weapon.PERFECT_CHARGE_FRACTION)
                 {
                     flashForDuration(Color.White, 5.0f, 0.02f);
                 }
