@@ -122,13 +122,7 @@ namespace FENRELIX.Code.GUI
 
 		public void notifyComponentsOfClick( Vector2 clickLocation, PlayerIndex playerIndex )
 		{
-			foreach ( GUIComponent component in m_components )
-			{
-				if ( component.contains( clickLocation ) )
-				{
-					component.onClicked( playerIndex );
-				}
-			}
+			notifyOwnComponentsOfClick( clickLocation, playerIndex );
 			foreach ( UISystem system in m_subsystems )
 			{
 				system.notifyComponentsOfClick( clickLocation, playerIndex );
