@@ -681,7 +681,7 @@ namespace FENRELIX
 
         public float getTileFractionExplored()
         {
-            return getTileFractionExplored();
+            return Terrain.getTileFractionExplored();
         }
 
         public void AddDecal(Decal decal)

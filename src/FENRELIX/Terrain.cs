@@ -270,7 +270,7 @@ namespace FENRELIX
                 }
             }
         }
-        static private float getTileFractionExplored()
+        public static float getTileFractionExplored()
         {
             return NumTilesExplored / (float)NumTilesInBounds;
         }

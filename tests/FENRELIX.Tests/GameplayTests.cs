@@ -217,8 +217,9 @@ namespace FENRELIX.Tests
         }
 
         // Job: Story > New Game loads the intro map (load screen, postLoad, loadWeaponPackage, beginWorld) with its 28 ground
-        // tiles, the player's unit at its start, the crate, the loot and the exit; the player walks on that ground, and the
-        // enemies wait off the map until the player comes within their 600 units, and only those within it wake.
+        // tiles, all explored, the player's unit at its start, the crate, the loot and the exit; the player walks on that
+        // ground, and the enemies wait off the map until the player comes within their 600 units, and only those within it
+        // wake.
         [Fact]
         public void NewGameLoadsTheIntroMapAndEnemiesWakeAsThePlayerNears()
         {
@@ -229,6 +230,7 @@ namespace FENRELIX.Tests
 
                 Assert.Equal("ProtoIntro01", World.getMap().getName());
                 Assert.Equal(28, intro.Count(thing => thing.getName() == "IntroGround"));
+                Assert.Equal(1f, World.getMap().getTileFractionExplored());
                 Assert.Equal(new[] { "Core {X:580 Y:512}", "Crate {X:560 Y:300}", "Fragment {X:560 Y:760}", "Fragment {X:560 Y:760}",
                     "Fragment {X:560 Y:760}", "Idol_Damage {X:740 Y:512}", "Idol_Health {X:660 Y:512}", "SkywayExit {X:1664 Y:512}", "Spirit_Armor {X:1600 Y:900}",
                     "Spirit_Health {X:340 Y:512}", "SwordPlot {X:420 Y:512}", "Watchtower {X:500 Y:512}", "_PlayerUnit {X:256 Y:512}" },
