@@ -225,11 +225,10 @@ namespace FENRELIX.Code.GUI
                             animation.getLocation(),
                             0);
 
-                        ani.useScreenLocation();
-
                         // if animation is not null, mark to be added.
                         if (ani != null)
                         {
+                            ani.useScreenLocation();
                             m_toAdd.Add(ani);
                         }
                     }
