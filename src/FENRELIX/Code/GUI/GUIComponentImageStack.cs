@@ -157,6 +157,14 @@ namespace FENRELIX.Code.GUI
 
             for (int x = 0; x < NumImages; ++x)
             {
+                Rectangle newRect = new Rectangle();
+                newRect.Width = (int)(NormalTexture.Width * Scale);
+                newRect.Height = (int)(NormalTexture.Height * Scale);
+
+                Vector2 imageLocation = savedImageLocation - getOrigin() * Scale;
+                newRect.Location = Functions.getPoint(imageLocation);
+                area = Rectangle.Union(area, newRect);
+
                 //adjust offsets
                 if (StackDirection == Direction.Horizontal)
                 {
@@ -179,14 +187,6 @@ namespace FENRELIX.Code.GUI
                 {
                     numImagesThisRow++;
                 }
-                
-                Rectangle newRect = new Rectangle();
-                newRect.Width = (int)(NormalTexture.Width * Scale);
-                newRect.Height = (int)(NormalTexture.Height * Scale);
-
-                Vector2 imageLocation = savedImageLocation - getOrigin() * Scale;
-                newRect.Location = Functions.getPoint(imageLocation);
-                area = Rectangle.Union(area, newRect);
             }
 
             return area;
