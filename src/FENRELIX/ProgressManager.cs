@@ -933,7 +933,10 @@ namespace FENRELIX {
 
             foreach (CounterSet exempty in exemptions)
             {
-                m_counterSets[exempty] = savedCounterExemptions[ii];
+                if (savedCounterExemptions[ii] != null)
+                {
+                    m_counterSets[exempty] = savedCounterExemptions[ii];
+                }
                 ++ii;
             }
 
