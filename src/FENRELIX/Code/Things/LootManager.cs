@@ -90,7 +90,11 @@ namespace FENRELIX.Code.Things
             {
                 String name = loadData.loadString();
                 Vector2 location = loadData.loadVector2();
-                create(name, location, 0.0f, null);
+                LootData data = GameDataManager.getLootTableData().SelectMany(table => table.m_loot).FirstOrDefault(loot => loot.m_name == name);
+                if (data != null)
+                {
+                    add(create(location, data, null, m_map));
+                }
             }
         }
 
