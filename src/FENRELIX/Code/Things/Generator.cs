@@ -211,7 +211,7 @@ namespace FENRELIX.Code.Things
                 return false;
             }
 
-            if ((m_thingData.Interaction.SpendGoalPiece == true) && (canDepositGoalPiece() == false))
+            if ((m_thingData.Interaction != null) && (m_thingData.Interaction.SpendGoalPiece == true) && (canDepositGoalPiece() == false))
             {
                 return false;
             }
